@@ -1,0 +1,30 @@
+using EvteTo.Horizon.Client.Events;
+using EvteTo.Horizon.Client.UI.Contracts;
+using Prism.Events;
+
+namespace EvteTo.Horizon.Client.UI.Services
+{
+    public class AboutViewService : IAboutViewService
+    {
+        private readonly IDialogServiceEx dialogService;
+        private readonly IEventAggregator eventAggregator;
+
+        public AboutViewService(IDialogServiceEx dialogService,
+                                IEventAggregator eventAggregator)
+        {
+            this.dialogService = dialogService;
+            this.eventAggregator = eventAggregator;
+        }
+
+        public IDialogWindowEx ShowDialog()
+        {
+            var dialog = dialogService.ShowModaless("AboutView");
+            return dialog;
+        }
+
+        public void NavigateToPage()
+        {
+            eventAggregator.GetEvent<AboutViewNavigationEvent>().Publish();
+        }
+    }
+}
