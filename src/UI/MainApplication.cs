@@ -26,7 +26,7 @@ using Windows.Win32.UI.WindowsAndMessaging;
 
 namespace EvteTo.Horizon.Client.UI
 {
-    public class MainApplication : IApplication, IDisposable
+    public partial class MainApplication : IApplication, IDisposable
     {
         #region Local attribute
         private const int LogPolicyDelayMS = 10000;

@@ -38,7 +38,7 @@ namespace EvteTo.Horizon.Client.UI.Views
             this.contentDialogService = new(() => app.Container.TryResolve<IContentDialogService>());
             this.regionService = new(() => app.Container.TryResolve<IRegionService>());
 
-            this.Title = Resources.ApplicationName;
+            this.Title = Properties.Resources.ApplicationName;
             this.WindowStartupLocation = WindowStartupLocation.CenterScreen;
 
             Rect display = SystemParameters.WorkArea;

@@ -16,14 +16,14 @@ namespace EvteTo.Horizon.Client.UI.Services;
 public class ContentDialogService : IContentDialogService
 {
     private readonly ILogger logger;
-    private readonly Controls.Extensions.IApplicationResources applicationResources;
+    private readonly IApplicationResources applicationResources;
     private readonly IMonitorService monitorService;
 
     private Dictionary<object, ContentDialog> dialogs = new Dictionary<object, ContentDialog>();
 
     public ContentDialogService(
         IApplication app,
-        Controls.Extensions.IApplicationResources applicationResources,
+        IApplicationResources applicationResources,
         IMonitorService monitorService)
     {
         this.logger = app.GetLogger<ContentDialogService>();

@@ -1,0 +1,6 @@
+namespace EvteTo.Horizon.Client.Contracts;
+
+public interface IAudioOutDeviceInfo
+{
+    string Description { get; }
+}

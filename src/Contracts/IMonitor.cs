@@ -1,0 +1,10 @@
+using System.Windows;
+
+namespace EvteTo.Horizon.Client.Contracts;
+
+public interface IMonitor
+{
+    int Index { get; }
+
+    Rect Bounds { get; }
+}

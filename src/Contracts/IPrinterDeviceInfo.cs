@@ -1,0 +1,6 @@
+namespace EvteTo.Horizon.Client.Contracts;
+
+public interface IPrinterDeviceInfo
+{
+    bool IsEnabled { get; set; }
+}

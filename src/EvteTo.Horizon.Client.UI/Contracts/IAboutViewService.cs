@@ -1,0 +1,8 @@
+namespace EvteTo.Horizon.Client.UI.Contracts;
+
+public interface IAboutViewService
+{
+    IDialogWindowEx ShowDialog();
+
+    void NavigateToPage();
+}

@@ -1,0 +1,7 @@
+using EvteTo.Horizon.Client.UI.Contracts;
+
+namespace EvteTo.Horizon.Client.UI.Services;
+
+public class ApplicationCommands : IApplicationCommands
+{
+}

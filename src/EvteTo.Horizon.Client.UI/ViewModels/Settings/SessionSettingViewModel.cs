@@ -1,0 +1,37 @@
+using Microsoft.Extensions.Localization;
+using Microsoft.Extensions.Logging;
+using Prism.Commands;
+using Prism.Mvvm;
+using EvteTo.Horizon.Client.Contracts;
+using EvteTo.Horizon.Client.Contracts.Preferences;
+
+namespace EvteTo.Horizon.Client.Remote.ViewModels.Settings;
+
+// A running session in the USB-device and storage-drive setting pages.
+public class SessionSettingViewModel : BindableBase
+{
+    protected readonly IGroupPolicies groupPolicies;
+    protected readonly IContentDialogService contentDialogService;
+    protected readonly ILogger logger;
+    protected readonly IStringLocalizer localizer;
+    private DelegateCommand loadingDevicesCommand;
+    private DelegateCommand loadingDrivesCommand;
+
+    public SessionSettingViewModel(IGroupPolicies groupPolicies, IContentDialogService contentDialogService, ILogger logger,
+                                   IStringLocalizer localizer, ISession session)
+    {
+        this.groupPolicies = groupPolicies;
+        this.contentDialogService = contentDialogService;
+        this.logger = logger;
+        this.localizer = localizer;
+        Session = session;
+    }
+
+    public ISession Session { get; }
+
+    // The session's USB devices and redirected drives come from the remote session (not in the SDK stand-in):
+    // selecting a session only refreshes what the page shows of it.
+    public DelegateCommand LoadingDevicesCommand => loadingDevicesCommand ??= new DelegateCommand(() => RaisePropertyChanged(nameof(Session)));
+
+    public DelegateCommand LoadingDrivesCommand => loadingDrivesCommand ??= new DelegateCommand(() => RaisePropertyChanged(nameof(Session)));
+}

@@ -1,0 +1,37 @@
+using System.Windows;
+using Microsoft.Win32;
+using EvteTo.Horizon.Client.Contracts;
+using WinForms = System.Windows.Forms;
+
+namespace EvteTo.Horizon.Client.Infra;
+
+// The monitors of this machine, in the order Windows lists them.
+public class MonitorService : IMonitorService
+{
+    public event EventHandler DisplayChanged
+    {
+        add => SystemEvents.DisplaySettingsChanged += value;
+        remove => SystemEvents.DisplaySettingsChanged -= value;
+    }
+
+    public IMonitor[] AllMonitors => WinForms.Screen.AllScreens.Select((s, i) => new MonitorInfo(i, ToRect(s.Bounds))).ToArray<IMonitor>();
+
+    public IMonitor? At(int index)
+    {
+        var monitors = AllMonitors;
+        return index >= 0 && index < monitors.Length ? monitors[index] : null;
+    }
+
+    public IMonitor GetMonitor(nint hwnd)
+    {
+        var screen = WinForms.Screen.FromHandle(hwnd);
+        return new MonitorInfo(Array.IndexOf(WinForms.Screen.AllScreens, screen), ToRect(screen.Bounds));
+    }
+
+    // Which sets of monitors a session may span is a later issue.
+    public bool IsValidateMonitors(List<int>? indices, out string? errorMessage) => throw new NotImplementedException();
+
+    private static Rect ToRect(System.Drawing.Rectangle r) => new Rect(r.X, r.Y, r.Width, r.Height);
+
+    private sealed record MonitorInfo(int Index, Rect Bounds) : IMonitor;
+}

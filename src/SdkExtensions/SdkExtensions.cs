@@ -1,0 +1,41 @@
+using EvteTo.Horizon.Client.Contracts;
+using EvteTo.Horizon.Client.Contracts.Preferences;
+using EvteTo.Horizon.Client.SDK;
+
+namespace EvteTo.Horizon.Client.SdkExtensions;
+
+// Conversions from the project's settings to the SDK's, and the unattended (kiosk) login.
+public static class SdkExtensions
+{
+    public static CertificateCheckMode ToSdkCertificateMode(this CertificateVerifyMode mode) => mode switch
+    {
+        CertificateVerifyMode.CertCheckModeNever => CertificateCheckMode.NeverConnectUntrusted,
+        CertificateVerifyMode.CertCheckModeNone => CertificateCheckMode.NoVerification,
+        _ => CertificateCheckMode.WarnUntrusted,
+    };
+
+    public static CertificateCheckMode ToSdkProtocolCertMode(this ProtocolConnectionCertCheckMode mode) => mode switch
+    {
+        ProtocolConnectionCertCheckMode.CertCheckModeNever => CertificateCheckMode.NeverConnectUntrusted,
+        ProtocolConnectionCertCheckMode.CertCheckModeNone => CertificateCheckMode.NoVerification,
+        _ => CertificateCheckMode.WarnUntrusted,
+    };
+
+    // Passes a screen without anyone at the client: the screens in keepPaths are left to their own views (they log in
+    // by policy or card), a disclaimer is accepted when acceptDisclaimer; any other screen cannot be answered (false).
+    public static bool AutoLogin(this IAuthenticationScreen screen, IGroupPolicies policies, out string errMsg, List<string> keepPaths, bool acceptDisclaimer)
+    {
+        errMsg = null;
+        if (keepPaths?.Contains(screen.Name) == true)
+        {
+            return true;
+        }
+        if (screen.Name == "Disclaimer" && acceptDisclaimer && string.IsNullOrEmpty(screen.Error))
+        {
+            screen.Server.ContinueAuthentication();
+            return true;
+        }
+        errMsg = string.IsNullOrEmpty(screen.Error) ? $"The screen '{screen.Name}' needs an answer from the user and cannot be passed unattended." : screen.Error;
+        return false;
+    }
+}
