@@ -10,7 +10,7 @@ namespace EvteTo.Horizon.Client.Models;
 
 // The saved servers and the one the client works with. The connect, authenticate, launch and log-out state machine
 // (through the SDK, publishing the server events) is a later issue.
-public class ServerService : IServerService
+public partial class ServerService : IServerService
 {
     private readonly IEventAggregator eventAggregator;
     private readonly IPreference preference;
@@ -74,8 +74,6 @@ public class ServerService : IServerService
 
     public void RequestDisconnect(IServer server, bool signOut) => throw new NotImplementedException();
 
-    public void RequestEntitlementAction(EntitlementLaunchRequest request) => throw new NotImplementedException();
-
     public void CancelPendingActions() => throw new NotImplementedException();
 
     public void Cancelled() => throw new NotImplementedException();
@@ -85,10 +83,4 @@ public class ServerService : IServerService
     public void AuthenticationFailed(IServer server, string message) => throw new NotImplementedException();
 
     public void LoggedOut(IServer server) => throw new NotImplementedException();
-
-    public void EntitlementLaunching(IServer server, IEntitlement entitlement) => throw new NotImplementedException();
-
-    public void SessionConnected(IServer server) => throw new NotImplementedException();
-
-    public void GrabLastLaunchedDesktop() => throw new NotImplementedException();
 }
