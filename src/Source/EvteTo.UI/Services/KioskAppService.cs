@@ -108,14 +108,14 @@ namespace EvteTo.Horizon.Client.UI.Services
             {
                app.RunOnUIThread(() =>
                {
-                  app.Shutdown(null);
+                  app.Shutdown(exitCode);
                });
             }, TaskContinuationOptions.OnlyOnRanToCompletion);
          }
          else
          {
             // normal shutdown.
-            app.Shutdown(null);
+            app.Shutdown(exitCode);
          }
       }
 
