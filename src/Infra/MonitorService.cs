@@ -1,6 +1,7 @@
 using System.Windows;
 using Microsoft.Win32;
 using EvteTo.Horizon.Client.Contracts;
+using EvteTo.Horizon.Client.Extensions;
 using WinForms = System.Windows.Forms;
 
 namespace EvteTo.Horizon.Client.Infra;
@@ -28,8 +29,20 @@ public class MonitorService : IMonitorService
         return new MonitorInfo(Array.IndexOf(WinForms.Screen.AllScreens, screen), ToRect(screen.Bounds));
     }
 
-    // Which sets of monitors a session may span is a later issue.
-    public bool IsValidateMonitors(List<int>? indices, out string? errorMessage) => throw new NotImplementedException();
+    // The chosen monitors must form one block: grown from the first through the monitors touching it, it takes them all.
+    public bool IsValidateMonitors(List<int>? indices, out string? errorMessage)
+    {
+        var chosen = indices.OrEmpty().Select(At).OfType<IMonitor>().Select(m => m.Bounds).ToList();
+        var block = chosen.Take(1).ToList();
+        for (var grown = true; grown;)
+        {
+            var touching = chosen.Except(block).Where(r => block.Any(b => b.IntersectsWith(r))).ToList();
+            block.AddRange(touching);
+            grown = touching.Count > 0;
+        }
+        errorMessage = block.Count == chosen.Distinct().Count() ? null : UI.Properties.Resources.MonitorsNotAdjacent_Text;
+        return errorMessage is null;
+    }
 
     private static Rect ToRect(System.Drawing.Rectangle r) => new Rect(r.X, r.Y, r.Width, r.Height);
 

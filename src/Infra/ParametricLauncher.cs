@@ -1,12 +1,28 @@
+using System.Security;
 using Prism.Events;
 using EvteTo.Horizon.Client.Contracts;
 using EvteTo.Horizon.Client.Contracts.Preferences;
+using EvteTo.Horizon.Client.Events;
+using EvteTo.Horizon.Client.Extensions;
+using EvteTo.Horizon.Client.Models;
+using EvteTo.Horizon.Client.Models.Requests;
+using EvteTo.Horizon.Client.Preferences;
+using EvteTo.Horizon.Client.UI.Properties;
 
 namespace EvteTo.Horizon.Client.Infra;
 
-// Runs a command line or a URI: connect, log in, launch. Parsing and running them is a later issue.
+// Runs a command line or a URI: connect, log in, launch.
+// Command line: -serverURL host -userName u -desktopName d -launchMinimized ... (names as the preference members,
+// any case; the flags take no value). URI: evteto-horizon-client://[user@]server[:port]/[desktop][?name=value&...],
+// the same names as query arguments, flags as true/false.
 public class ParametricLauncher : IParametricLauncher
 {
+    public const string UriScheme = "evteto-horizon-client";
+
+    private static readonly string[] Flags = ["launchMinimized", "unattended", "nonInteractive", "installShortcutsThenQuit"];
+    private static readonly string[] Texts = ["serverURL", "userName", "tokenUserName", "domainName", "desktopName",
+                                              "unauthenticatedAccessAccount", "appProtocol", "ota", "refreshToken"];
+
     private readonly IApplication app;
     private readonly IServerService serverService;
     private readonly IEventAggregator eventAggregator;
@@ -18,6 +34,169 @@ public class ParametricLauncher : IParametricLauncher
         this.eventAggregator = eventAggregator;
     }
 
-    public IParametricPreference Invoke(string[] args, bool initializeMode = false, bool sendImmediately = true) =>
-        throw new NotImplementedException("Command-line and URI launching is not written yet.");
+    // initializeMode: only parse (the start reads the flags). Otherwise (arguments handed on by a later instance) connect
+    // or launch at once, or, without sendImmediately, once the UI thread is free.
+    public IParametricPreference Invoke(string[] args, bool initializeMode = false, bool sendImmediately = true)
+    {
+        var preference = Parse(args);
+
+        if (!initializeMode && preference.ExitCode is null)
+        {
+            if (sendImmediately)
+            {
+                Send(preference);
+            }
+            else
+            {
+                app.RunOnUIThread(() => Send(preference), runAsync: true);
+            }
+        }
+
+        return preference;
+    }
+
+    private void Send(ParametricPreference preference)
+    {
+        eventAggregator.GetEvent<ClientShowEvent>().Publish();
+
+        if (preference.ServerUri is null)
+        {
+            return;
+        }
+
+        var server = serverService.Resolve(preference.ServerUri);
+        if (server is Server known)
+        {
+            known.ParametricPreference = preference;
+        }
+
+        var entitlement = server.IsLoggedIn && preference.DesktopName is not null
+            ? server.GetEntitlements().FirstOrDefault(e => e.Name.CompareNoCase(preference.DesktopName) == 0)
+            : null;
+
+        if (entitlement is not null)
+        {
+            serverService.RequestEntitlementAction(new EntitlementLaunchRequest(serverService) { Entitlement = entitlement.Id, ParametricPreference = preference });
+        }
+        else
+        {
+            serverService.RequestConnect(new ServerConnectRequest(server, serverService));
+        }
+    }
+
+    private static ParametricPreference Parse(string[] args)
+    {
+        var preference = new ParametricPreference();
+        var values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+
+        if (args is [var single] && Uri.TryCreate(single, UriKind.Absolute, out var uri) && uri.Scheme == UriScheme)
+        {
+            preference.ParametricType = ParametricType.URI;
+            if (uri.Host.Length > 0)
+            {
+                values["serverURL"] = uri.IsDefaultPort ? uri.Host : $"{uri.Host}:{uri.Port}";
+            }
+            if (uri.UserInfo.Length > 0)
+            {
+                values["userName"] = Uri.UnescapeDataString(uri.UserInfo);
+            }
+            if (uri.AbsolutePath.Trim('/') is { Length: > 0 } desktop)
+            {
+                values["desktopName"] = Uri.UnescapeDataString(desktop);
+            }
+            foreach (var pair in uri.Query.TrimStart('?').Split('&', StringSplitOptions.RemoveEmptyEntries))
+            {
+                var (name, value) = pair.Split('=', 2) is [var n, var v] ? (n, v) : (pair, "");
+                name = Uri.UnescapeDataString(name);
+                if (!Flags.Contains(name, StringComparer.OrdinalIgnoreCase) && !Texts.Contains(name, StringComparer.OrdinalIgnoreCase))
+                {
+                    return Fail(preference, Resources.UnknownOption_Format, name);
+                }
+                values[name] = Uri.UnescapeDataString(value);
+            }
+        }
+        else
+        {
+            for (int i = 0; i < args.Length; i++)
+            {
+                var name = args[i].StartsWith('-') ? args[i].TrimStart('-') : null;
+                if (Flags.Contains(name, StringComparer.OrdinalIgnoreCase))
+                {
+                    values[name!] = "true";
+                }
+                else if (Texts.Contains(name, StringComparer.OrdinalIgnoreCase))
+                {
+                    if (i + 1 == args.Length)
+                    {
+                        return Fail(preference, Resources.BadOptionValue_Format, args[i], "");
+                    }
+                    values[name!] = args[++i];
+                }
+                else
+                {
+                    return Fail(preference, Resources.UnknownOption_Format, args[i]);
+                }
+            }
+        }
+
+        foreach (var (name, value) in values)
+        {
+            if (!Apply(preference, name.ToLowerInvariant(), value))
+            {
+                return Fail(preference, Resources.BadOptionValue_Format, name, value);
+            }
+        }
+
+        return preference;
+    }
+
+    private static bool Apply(ParametricPreference preference, string name, string value)
+    {
+        if (Flags.Contains(name, StringComparer.OrdinalIgnoreCase))
+        {
+            if (!bool.TryParse(value, out var flag))
+            {
+                return false;
+            }
+            switch (name)
+            {
+                case "launchminimized": preference.LaunchMinimized = flag; break;
+                case "unattended": preference.Unattended = flag; break;
+                case "noninteractive": preference.NonInteractive = flag; break;
+                default: preference.InstallShortcutsThenQuit = flag; break;
+            }
+            return true;
+        }
+
+        switch (name)
+        {
+            case "serverurl": return (preference.ServerUri = value.BuildHttpsUri()) is not null;
+            case "appprotocol":
+                preference.AppProtocol = Enum.TryParse<RemoteProtocol>(value, true, out var protocol) && Enum.IsDefined(protocol) ? protocol : null;
+                return preference.AppProtocol is not null;
+            case "ota":
+                preference.Ota = new SecureString();
+                foreach (var c in value)
+                {
+                    preference.Ota.AppendChar(c);
+                }
+                preference.Ota.MakeReadOnly();
+                break;
+            case "username": preference.UserName = value; break;
+            case "tokenusername": preference.TokenUserName = value; break;
+            case "domainname": preference.DomainName = value; break;
+            case "desktopname": preference.DesktopName = value; break;
+            case "unauthenticatedaccessaccount": preference.UnauthenticatedAccessAccount = value; break;
+            default: preference.RefreshToken = value; break;
+        }
+        return value.Length > 0;
+    }
+
+    private static ParametricPreference Fail(ParametricPreference preference, string format, params object[] args)
+    {
+        preference.ClearSensitiveInfo();
+        preference.ExitCode = ExitCode.OperationFailed;
+        preference.Error = string.Format(format, args);
+        return preference;
+    }
 }

@@ -1,11 +1,39 @@
+using Prism.Events;
 using EvteTo.Horizon.Client.Contracts;
+using EvteTo.Horizon.Client.Events;
+using EvteTo.Horizon.Client.Extensions;
 
 namespace EvteTo.Horizon.Client.Models;
 
-// Authentication at an external endpoint (OAuth in the browser). The behaviour comes with the sign-in flow.
+// Authentication at an external endpoint (OAuth in the browser): the server's authorization page opens in the browser
+// while the authenticating screen waits. The code comes back through the client's URI (not handled here).
 public class AuthenticationEndpointService : IAuthenticationEndpointService
 {
-    public void Authenticate(IServer server, string domain, string state, string? loginHint, bool domainSelected, string? ota, string codeChallenge, string codeChallengeMethod) => throw new NotImplementedException();
+    private readonly IEventAggregator eventAggregator;
 
-    public void CancelAuthentication(IAuthenticationEndpoint endpoint) => throw new NotImplementedException();
+    public AuthenticationEndpointService(IEventAggregator eventAggregator)
+    {
+        this.eventAggregator = eventAggregator;
+    }
+
+    public void Authenticate(IServer server, string domain, string state, string? loginHint, bool domainSelected, string? ota, string codeChallenge, string codeChallengeMethod)
+    {
+        var query = new Dictionary<string, string?>
+        {
+            ["state"] = state, ["domain"] = domain, ["login_hint"] = loginHint, ["ota"] = ota,
+            ["code_challenge"] = codeChallenge, ["code_challenge_method"] = codeChallengeMethod,
+        };
+        var endpoint = new AuthenticationEndpoint(new Uri(server.Uri, "/broker/oauth/authorize?" + string.Join("&",
+            query.Where(q => !string.IsNullOrEmpty(q.Value)).Select(q => $"{q.Key}={Uri.EscapeDataString(q.Value!)}"))));
+
+        eventAggregator.GetEvent<ServerAuthenticatingEvent>().Publish(new ServerAuthenticatingEventArgs { Server = server, AuthenticationEndpoint = endpoint });
+        endpoint.Uri.ToString().OpenUri();
+    }
+
+    // The browser page is the user's to close; nothing else waits.
+    public void CancelAuthentication(IAuthenticationEndpoint endpoint)
+    {
+    }
+
+    private sealed record AuthenticationEndpoint(Uri Uri) : IAuthenticationEndpoint;
 }

@@ -1,14 +1,19 @@
+using System.IO;
 using EvteTo.Horizon.Client.Contracts;
+using EvteTo.Horizon.Client.Infra;
 
 namespace EvteTo.Horizon.Client.Models;
 
-// A desktop or application the server offers to the user.
+// A desktop or application the server offers to the user; a favourite when its server's favourite list holds it.
 public class Entitlement : IEntitlement
 {
-    public Entitlement(string id, string name)
+    private readonly Server? server;
+
+    public Entitlement(string id, string name, Server? server = null)
     {
         Id = id;
         Name = name;
+        this.server = server;
     }
 
     public string Id { get; }
@@ -37,7 +42,11 @@ public class Entitlement : IEntitlement
 
     public bool IsMultiLaunchEnforcedOn { get; set; }
 
-    public bool IsFavorite { get; set; }
+    public bool IsFavorite
+    {
+        get => server?.GetFavoriteList().Contains(Id) == true;
+        set => server?.SetFavorite(Id, value);
+    }
 
     public bool IsAutoConnect { get; set; }
 
@@ -54,7 +63,16 @@ public class Entitlement : IEntitlement
 
     public string GetAppPreferredIcon() => IconFile;
 
-    public void CreateDesktopShortcut() => throw new NotImplementedException();
+    public void CreateDesktopShortcut() => CreateShortcut(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
 
-    public void CreateStartMenuShortcut() => throw new NotImplementedException();
+    public void CreateStartMenuShortcut() => CreateShortcut(server!.ShortcutFolder);
+
+    // An Internet shortcut to the client's URI that launches this item on its server.
+    private void CreateShortcut(string folder)
+    {
+        Directory.CreateDirectory(folder);
+        var name = string.Concat(Name.Split(Path.GetInvalidFileNameChars()));
+        File.WriteAllText(Path.Combine(folder, name + ".url"),
+            $"[InternetShortcut]\r\nURL={ParametricLauncher.UriScheme}://{server!.Uri.Authority}/{Uri.EscapeDataString(Name)}\r\n");
+    }
 }

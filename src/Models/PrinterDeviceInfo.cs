@@ -15,4 +15,6 @@ public class PrinterDeviceInfo(string name) : BindableBase, IPrinterDeviceInfo
         get => isEnabled;
         set => SetProperty(ref isEnabled, value);
     }
+
+    public override string ToString() => Name;
 }

@@ -8,4 +8,6 @@ public class RtavDeviceInfo(string? id, string name) : IRtavDeviceInfo
     public string? Id { get; } = id;
     public string Name { get; } = name;
     public MicrophoneSelectOption MicrophoneOption { get; init; }
+
+    public override string ToString() => Name;
 }

@@ -1,21 +1,39 @@
 using System.Security;
 using System.Security.Cryptography.X509Certificates;
+using Microsoft.Extensions.Logging;
+using Prism.Events;
 using EvteTo.Horizon.Client.Contracts;
 using EvteTo.Horizon.Client.Contracts.Preferences;
+using EvteTo.Horizon.Client.Events;
+using EvteTo.Horizon.Client.Extensions;
+using EvteTo.Horizon.Client.Infra;
 using EvteTo.Horizon.Client.Models.Requests;
+using EvteTo.Horizon.Client.SDK;
 
 namespace EvteTo.Horizon.Client.Models;
 
-// A connection server. What it knows is plain state here; every request to the server (connect, the authentication
-// steps, launch, log off, reset, restart, disconnect) is a later issue.
+// A connection server: connecting and signing in through the SDK (the certificate, each screen the server asks for,
+// logged in), publishing the server events, and logging out. Entitlements and sessions are in Server.Sessions.cs.
 public partial class Server : IServer
 {
-    public Server(Uri uri, IServerPreference serverPreference, IPreference preference)
+    private readonly ILogger logger;
+
+    public Server(Uri uri, IServerPreference serverPreference, IPreference preference, IEventAggregator eventAggregator, ILogger logger)
     {
         Uri = uri;
         ServerPreference = serverPreference;
         Preference = preference;
+        EventAggregator = eventAggregator;
+        this.logger = logger;
     }
+
+    // The SDK connection while connected (null before, after a failure and after logging out).
+    internal BrokerConnection? Connection { get; private set; }
+
+    internal IEventAggregator EventAggregator { get; }
+
+    // Loads what a logged-in server offers (Server.Sessions.cs), between ServerLoggedInEvent and EntitlementLoadedEvent.
+    partial void OnLoggedIn();
 
     public Uri Uri { get; }
 
@@ -59,28 +77,199 @@ public partial class Server : IServer
 
     public RemoteProtocol? GlobalPreferredProtocol { get; set; }
 
-    public void ProceedToConnection(ISecondaryConnection secondaryConnection) => throw new NotImplementedException();
+    // Opens a connection: a certificate that is not valid waits for ProceedToConnection (ServerCertificateErrorEvent),
+    // else the first screen or logged in; no server there gives ServerConnetionFailedEvent.
+    internal void Connect()
+    {
+        Connection?.Disconnect();
+        IsAnonymousAuthenticated = false;
+        try
+        {
+            Connection = HorizonClient.Current().Connect(Uri.ToString());
+        }
+        catch (HorizonException e)
+        {
+            ConnectionFailed(e.Message);
+            return;
+        }
 
-    public void SubmitAnonymousLogin(string userName) => throw new NotImplementedException();
+        if (!Connection.CertificatePending)
+        {
+            Connected(Connection.CertificateState == BrokerCertificateStatus.Valid ? CertificateState.None : CertificateState.WarnCertificateTrust);
+            return;
+        }
 
-    public void SubmitSecurIdPasscode(string userName, SecureString passcode) => throw new NotImplementedException();
+        logger.For().Warn("The certificate of {server} is {state}.", Uri, Connection.CertificateState);
+        EventAggregator.GetEvent<ServerCertificateErrorEvent>().Publish(new ServerCertificateErrorEventArgs
+        {
+            Server = this,
+            Url = Uri.ToString(),
+            Error = $"The certificate of {Connection.Address} is not valid ({Connection.CertificateState}).",
+            PeerCertificateErrorCode = Connection.CertificateState switch
+            {
+                BrokerCertificateStatus.Untrusted => PeerCertificateErrorCode.Exchange_ServerUntrustedRoot,
+                BrokerCertificateStatus.SelfSigned => PeerCertificateErrorCode.ErrUntrustedSelfSigned,
+                BrokerCertificateStatus.NameMismatch => PeerCertificateErrorCode.ErrCertificateName,
+                BrokerCertificateStatus.Expired => PeerCertificateErrorCode.Handshake_CertificateExpired,
+                BrokerCertificateStatus.NotYetValid => PeerCertificateErrorCode.Handshake_CertificateNotYetValid,
+                BrokerCertificateStatus.Revoked => PeerCertificateErrorCode.Handshake_CertificateRevoked,
+                _ => PeerCertificateErrorCode.Success,
+            },
+            Certificates = PeerCertificates,
+            SecondaryConnection = new PendingCertificate(Connection),
+        });
+    }
 
-    public void SubmitSecurIdNextTokencode(SecureString tokencode) => throw new NotImplementedException();
+    public void ProceedToConnection(ISecondaryConnection secondaryConnection)
+    {
+        if (secondaryConnection is not PendingCertificate pending || pending.Connection != Connection)
+        {
+            logger.For().Warn("No certificate of {server} waits for a decision.", Uri);
+            return;
+        }
 
-    public void SubmitSecurIdPinChange(SecureString newPin, SecureString confirmPin) => throw new NotImplementedException();
+        var result = Connection.AcceptCertificate();
+        if (result.Ok)
+        {
+            Connected(CertificateState.WarnCertificateTrust);
+        }
+        else
+        {
+            ConnectionFailed(result.Error);
+        }
+    }
 
-    public void SubmitWindowsPassword(string userName, SecureString password, string domain) => throw new NotImplementedException();
+    public void SubmitAnonymousLogin(string userName)
+    {
+        IsAnonymousAuthenticated = true;
+        Submit("AnonymousAuth", ("username", userName));
+    }
 
-    public void SubmitWindowsPasswordChange(SecureString oldPassword, SecureString newPassword, SecureString confirmPassword) => throw new NotImplementedException();
+    public void SubmitSecurIdPasscode(string userName, SecureString passcode)
+    {
+        ServerPreference.LastRSAUser = userName;
+        Submit("SecurIdPasscode", ("username", userName), ("passcode", passcode.ToPlainString()));
+    }
 
-    public void SubmitSmartCardPin(string userName, SecureString pin) => throw new NotImplementedException();
+    public void SubmitSecurIdNextTokencode(SecureString tokencode) => Submit("SecurIdNextTokencode", ("tokencode", tokencode.ToPlainString()));
 
-    public void ContinueAuthentication() => throw new NotImplementedException();
+    public void SubmitSecurIdPinChange(SecureString newPin, SecureString confirmPin) =>
+        Submit("SecurIdPinChange", ("pin", newPin.ToPlainString()), ("confirmPin", confirmPin.ToPlainString()));
 
-    public void AuthenticationCanceled() => throw new NotImplementedException();
+    public void SubmitWindowsPassword(string userName, SecureString password, string domain) =>
+        Submit("WindowsPassword", ("username", userName), ("password", password.ToPlainString()), ("domain", domain));
 
-    public void CancelLogin(bool? isReAuthentication) => throw new NotImplementedException();
+    public void SubmitWindowsPasswordChange(SecureString oldPassword, SecureString newPassword, SecureString confirmPassword) =>
+        Submit("WinPwdChange", ("oldPassword", oldPassword.ToPlainString()), ("newPassword", newPassword.ToPlainString()), ("confirmPassword", confirmPassword.ToPlainString()));
 
-    public void Disconnect(bool notify = true) => throw new NotImplementedException();
+    // "SmartCardAuth" or "SmartCardReAuth", whichever the server asks for.
+    public void SubmitSmartCardPin(string userName, SecureString pin) =>
+        Submit(Connection?.NextScreen ?? "SmartCardAuth", ("username", userName), ("pin", pin.ToPlainString()));
 
+    // Passes the screen asked for now with nothing to enter (disclaimer, SecurID wait, peer certificate), or the OAuth
+    // code screen as the signed-in user with the refresh token of the command line.
+    public void ContinueAuthentication() =>
+        Submit(Connection?.NextScreen, ("username", ParametricPreference?.UserName ?? SignedInUserName), ("code", ParametricPreference?.RefreshToken));
+
+    public void AuthenticationCanceled() => logger.For().Info("The authentication at {server} is cancelled.", Uri);
+
+    public void CancelLogin(bool? isReAuthentication)
+    {
+        if (isReAuthentication == true)
+        {
+            EventAggregator.GetEvent<ServerReAuthCanceledEvent>().Publish(this);
+        }
+        else
+        {
+            Disconnect(false);
+        }
+    }
+
+    // Both forms log out and return to the server list (ServerLoggingOutEvent when logged in, then ServerLoggedOutEvent).
+    public void Disconnect(bool notify = true)
+    {
+        logger.For().Info("Disconnecting from {server} (notify: {notify}).", Uri, notify);
+        if (IsLoggedIn)
+        {
+            EventAggregator.GetEvent<ServerLoggingOutEvent>().Publish(this);
+        }
+
+        LoggedOut();
+    }
+
+    internal void LoggedOut()
+    {
+        Connection?.Disconnect();
+        Connection = null;
+        IsLoggedIn = false;
+        EventAggregator.GetEvent<ServerLoggedOutEvent>().Publish(this);
+    }
+
+    internal void ConnectionFailed(string message)
+    {
+        logger.For().Error("{server}: {error}", Uri, message);
+        Connection?.Disconnect();
+        Connection = null;
+        EventAggregator.GetEvent<ServerConnetionFailedEvent>().Publish(new ConnectionFailedEventArgs { Server = this, Error = message });
+    }
+
+    internal void AuthenticationFailed(string message)
+    {
+        logger.For().Error("{server}: {error}", Uri, message);
+        EventAggregator.GetEvent<ServerAuthenticationFailedEvent>().Publish(new ServerAuthenticationFailedEventArgs { Server = this, Error = message });
+    }
+
+    private void Connected(CertificateState trustState)
+    {
+        ServerTrustState = trustState;
+        EventAggregator.GetEvent<ServerConnectedEvent>().Publish(this);
+        Next(null);
+    }
+
+    private void Submit(string? screen, params (string Key, string? Value)[] values)
+    {
+        if (Connection == null || screen == null)
+        {
+            AuthenticationFailed($"No authentication is pending at {Uri.Host}.");
+            return;
+        }
+
+        var result = Connection.Submit(screen, values.Where(v => v.Value != null).ToDictionary(v => v.Key, v => v.Value!));
+        Next(result.Error);
+    }
+
+    // The screen the server asks for now (again with the error of a wrong answer), else logged in.
+    private void Next(string? error)
+    {
+        if (Connection?.NextScreen is { } name)
+        {
+            var values = Connection.ScreenValues.ToDictionary(
+                v => v.Key switch { "@accounts" => Keys.AnonymousAccounts, "@defaultAccount" => Keys.AnonymousDefaultAccount, _ => v.Key },
+                v => v.Value is BrokerCertificateStatus state ? (object?)(state switch
+                {
+                    BrokerCertificateStatus.Valid => PeerCertificateErrorCode.Success,
+                    BrokerCertificateStatus.Expired => PeerCertificateErrorCode.Expired,
+                    BrokerCertificateStatus.Untrusted or BrokerCertificateStatus.SelfSigned => PeerCertificateErrorCode.Untrusted,
+                    _ => PeerCertificateErrorCode.Invalid,
+                }) : v.Value);
+            EventAggregator.GetEvent<ServerAuthenticateEvent>().Publish(new AuthenticationScreen(name, this, values, IsLoggedIn, error));
+        }
+        else if (Connection?.IsLoggedIn == true)
+        {
+            IsLoggedIn = true;
+            SignedInUserName = Connection.User;
+            SignedInUPN = Connection.Domain == null ? Connection.User : $"{Connection.User}@{Connection.Domain}";
+            logger.For().Info("Logged in to {server} as {user}.", Uri, SignedInUPN);
+            EventAggregator.GetEvent<ServerLoggedInEvent>().Publish(this);
+            OnLoggedIn();
+            EventAggregator.GetEvent<EntitlementLoadedEvent>().Publish(this);
+        }
+        else
+        {
+            AuthenticationFailed(error ?? $"The connection to {Uri.Host} is closed.");
+        }
+    }
+
+    // The connection whose certificate waits for the user (ServerCertificateErrorEventArgs.SecondaryConnection).
+    private sealed record PendingCertificate(BrokerConnection Connection) : ISecondaryConnection;
 }

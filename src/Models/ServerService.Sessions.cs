@@ -1,4 +1,6 @@
+using Prism.Ioc;
 using EvteTo.Horizon.Client.Contracts;
+using EvteTo.Horizon.Client.Events;
 using EvteTo.Horizon.Client.Models.Requests;
 
 namespace EvteTo.Horizon.Client.Models;
@@ -6,11 +8,33 @@ namespace EvteTo.Horizon.Client.Models;
 // Launching desktops and applications and following their sessions.
 public partial class ServerService
 {
-    public void RequestEntitlementAction(EntitlementLaunchRequest request) => throw new NotImplementedException();
+    // A launch asked for without the entitlement list (kiosk, command line): on the current server.
+    public void RequestEntitlementAction(EntitlementLaunchRequest request)
+    {
+        var server = Current!;
+        if (server.LookupEntitlement(request.Entitlement) is { } entitlement)
+        {
+            EntitlementLaunching(server, entitlement);
+        }
 
-    public void EntitlementLaunching(IServer server, IEntitlement entitlement) => throw new NotImplementedException();
+        server.RequestEntitlementAction(request);
+    }
 
-    public void SessionConnected(IServer server) => throw new NotImplementedException();
+    public void EntitlementLaunching(IServer server, IEntitlement entitlement) =>
+        eventAggregator.GetEvent<SessionLaunchingEvent>().Publish(new SessionLaunchingEventArgs { Server = server, Entitlement = entitlement });
 
-    public void GrabLastLaunchedDesktop() => throw new NotImplementedException();
+    // Back to the server's list once its session is open; a desktop session hooks the desktop hot keys (HotkeyService,
+    // which needs this service: resolved here, not injected).
+    public void SessionConnected(IServer server)
+    {
+        eventAggregator.GetEvent<ShowEntitlementsEvent>().Publish(server);
+        var hotKeyService = ContainerLocator.Container.Resolve<IHotKeyService>();
+        foreach (var session in server.Sessions.Where(s => s.IsDesktop))
+        {
+            hotKeyService.RegisterDesktopHotKeys(session);
+        }
+    }
+
+    // The grab-desktop hot key brings back the desktop launched last.
+    public void GrabLastLaunchedDesktop() => Current?.Sessions.LastOrDefault(s => s.IsDesktop)?.SwitchTo();
 }

@@ -5,23 +5,41 @@ using EvteTo.Horizon.Client.Contracts.Preferences;
 using EvteTo.Horizon.Client.Events;
 using EvteTo.Horizon.Client.Infra;
 using EvteTo.Horizon.Client.Models.Requests;
+using EvteTo.Horizon.Client.SDK;
+using EvteTo.Horizon.Client.SdkExtensions;
 
 namespace EvteTo.Horizon.Client.Models;
 
-// The saved servers and the one the client works with. The connect, authenticate, launch and log-out state machine
-// (through the SDK, publishing the server events) is a later issue.
+// The saved servers and the one the client works with (Current: the server being connected to or logged in). A
+// connect request while another server is logged in waits for its log-out (asked first; CancelPendingActions drops it).
 public partial class ServerService : IServerService
 {
     private readonly IEventAggregator eventAggregator;
     private readonly IPreference preference;
+    private readonly IGroupPolicies groupPolicies;
     private readonly ILogger logger;
     private readonly List<Server> servers = new();
+    private ServerConnectRequest? pendingConnect;
 
-    public ServerService(IApplication app, IEventAggregator eventAggregator, IPreference preference)
+    public ServerService(ILogger logger, IEventAggregator eventAggregator, IPreference preference, IGroupPolicies groupPolicies)
     {
         this.eventAggregator = eventAggregator;
         this.preference = preference;
-        logger = app.GetLogger<ServerService>();
+        this.groupPolicies = groupPolicies;
+        this.logger = logger;
+        eventAggregator.GetEvent<ServerLoggedOutEvent>().Subscribe(server =>
+        {
+            if (Current == server)
+            {
+                Current = null;
+            }
+
+            if (pendingConnect is { } request)
+            {
+                pendingConnect = null;
+                RequestConnect(request);
+            }
+        });
     }
 
     public IServer? Current { get; private set; }
@@ -30,6 +48,7 @@ public partial class ServerService : IServerService
 
     public void Startup()
     {
+        HorizonClient.Current().CertificateMode = (groupPolicies.CertificateVerification ?? preference.CertificateVerification).ToSdkCertificateMode();
         foreach (var serverPreference in preference.Servers)
         {
             Resolve(serverPreference.Uri);
@@ -57,7 +76,7 @@ public partial class ServerService : IServerService
         var server = servers.FirstOrDefault(s => Uri.Compare(s.Uri, uri, UriComponents.SchemeAndServer, UriFormat.Unescaped, StringComparison.OrdinalIgnoreCase) == 0);
         if (server is null)
         {
-            server = new Server(uri, preference.GetServer(uri), preference);
+            server = new Server(uri, preference.GetServer(uri), preference, eventAggregator, logger);
             servers.Add(server);
         }
 
@@ -70,17 +89,36 @@ public partial class ServerService : IServerService
         preference.RemoveServer(server.Uri);
     }
 
-    public void RequestConnect(ServerConnectRequest request) => throw new NotImplementedException();
+    public void RequestConnect(ServerConnectRequest request)
+    {
+        var server = (Server)request.Server;
+        if (Current is { IsLoggedIn: true } current && current != server)
+        {
+            pendingConnect = request;
+            RequestDisconnect(current, false);
+        }
+        else if (server.IsLoggedIn)
+        {
+            eventAggregator.GetEvent<ShowEntitlementsEvent>().Publish(server);
+        }
+        else
+        {
+            Current = server;
+            eventAggregator.GetEvent<ServerConnectingEvent>().Publish(server);
+            server.Connect();
+        }
+    }
 
-    public void RequestDisconnect(IServer server, bool signOut) => throw new NotImplementedException();
+    public void RequestDisconnect(IServer server, bool signOut) =>
+        eventAggregator.GetEvent<ServerDisconnectRequestEvent>().Publish(new ServerDisconnectRequestEventArgs { Server = server, SignOut = signOut });
 
-    public void CancelPendingActions() => throw new NotImplementedException();
+    public void CancelPendingActions() => pendingConnect = null;
 
-    public void Cancelled() => throw new NotImplementedException();
+    public void Cancelled() => Current?.Disconnect();
 
-    public void ConnectionFailed(IServer server, string message) => throw new NotImplementedException();
+    public void ConnectionFailed(IServer server, string message) => ((Server)server).ConnectionFailed(message);
 
-    public void AuthenticationFailed(IServer server, string message) => throw new NotImplementedException();
+    public void AuthenticationFailed(IServer server, string message) => ((Server)server).AuthenticationFailed(message);
 
-    public void LoggedOut(IServer server) => throw new NotImplementedException();
+    public void LoggedOut(IServer server) => ((Server)server).LoggedOut();
 }

@@ -2,8 +2,8 @@ using EvteTo.Horizon.Client.Contracts;
 
 namespace EvteTo.Horizon.Client.Models;
 
-// A remote session of a server. What it is, is plain state; acting on the live session (its window, the settings
-// sent to it) is a later issue.
+// A remote session of a server, opened by a launch through the SDK. The stand-in draws no remote display: the calls
+// that act on its window or send it settings have nothing to reach, and the hot keys it should hook are only noted.
 public class Session : ISession
 {
     public Session(IServer server, string id, string entitlementId)
@@ -18,6 +18,8 @@ public class Session : ISession
     public string EntitlementId { get; }
 
     public IServer Server { get; }
+
+    public RemoteProtocol Protocol { get; set; }
 
     public bool IsDesktop { get; set; }
 
@@ -41,21 +43,40 @@ public class Session : ISession
 
     public bool RelativeMouseEnabled { get; set; }
 
-    public void AddHookedHotKey(uint key, uint modifier) => throw new NotImplementedException();
+    // The keys the remote display hands back to the client (IHotKeyService.HotKeyPressed) instead of the desktop.
+    internal HashSet<(uint Key, uint Modifier)> HookedHotKeys { get; } = new();
 
-    public void SetLocalIMEEnable(bool enabled) => throw new NotImplementedException();
+    public void AddHookedHotKey(uint key, uint modifier) => HookedHotKeys.Add((key, modifier));
 
-    public void SetAutoSyncToggleKeysMode(ToggleKey mode) => throw new NotImplementedException();
+    public void SetLocalIMEEnable(bool enabled)
+    {
+    }
 
-    public void SetWebrtcSharingPerm(bool allowed) => throw new NotImplementedException();
+    public void SetAutoSyncToggleKeysMode(ToggleKey mode)
+    {
+    }
 
-    public void SetGeolocationRedirectionEnabled(bool enabled) => throw new NotImplementedException();
+    public void SetWebrtcSharingPerm(bool allowed)
+    {
+    }
 
-    public void ApplyFolderRedirectionSetting(bool accessRemovable, List<string> directories) => throw new NotImplementedException();
+    public void SetGeolocationRedirectionEnabled(bool enabled)
+    {
+    }
 
-    public void SwitchTo() => throw new NotImplementedException();
+    public void ApplyFolderRedirectionSetting(bool accessRemovable, List<string> directories)
+    {
+    }
 
-    public void Minimize() => throw new NotImplementedException();
+    public void SwitchTo()
+    {
+    }
 
-    public void RequestUngrab() => throw new NotImplementedException();
+    public void Minimize()
+    {
+    }
+
+    public void RequestUngrab()
+    {
+    }
 }

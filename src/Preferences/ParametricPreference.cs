@@ -10,6 +10,8 @@ public class ParametricPreference : IParametricPreference
     public ExitCode? ExitCode { get; set; }
     public string? Error { get; set; }
     public ParametricType ParametricType { get; set; }
+    public Uri? ServerUri { get; set; }
+    public string? DesktopName { get; set; }
     public bool? LaunchMinimized { get; set; }
     public bool? InstallShortcutsThenQuit { get; set; }
     public bool? Unattended { get; set; }

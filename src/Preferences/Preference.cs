@@ -51,6 +51,11 @@ public class Preference : PreferenceValues, IPreference
     public bool IsSharingDirectoriesDirty { get; set; }
     public CertificateVerifyMode CertificateVerification { get => Get(CertificateVerifyMode.CertCheckModeWarn); set => Set(value); }
     public ProtocolConnectionCertCheckMode ProtocolCertCheckMode { get => Get(ProtocolConnectionCertCheckMode.CertCheckModeWarn); set => Set(value); }
+    public string? RtavWebcam { get => Get<string?>(null); set => Set(value); }
+    public string? RtavMicrophone { get => Get<string?>(null); set => Set(value); }
+    public AudioOutDeviceSelectOption AudioOutOption { get => Get(AudioOutDeviceSelectOption.DefaultDevice); set => Set(value); }
+    public string? AudioOutDevice { get => Get<string?>(null); set => Set(value); }
+    public PrinterRedirectionOption PrinterRedirOption { get => Get(PrinterRedirectionOption.AllPrinters); set => Set(value); }
 
     public IReadOnlyList<IServerPreference> Servers => servers;
 

@@ -28,6 +28,7 @@ public class ServerPreference : PreferenceValues, IServerPreference
     public bool IsLocalIMEEnabled { get => Get(false); set => Set(value); }
     public bool IsAppScalingEnabled { get => Get(false); set => Set(value); }
     public bool IsFileRedirEnabled { get => Get(false); set => Set(value); }
+    public List<string> Favorites { get => Get(new List<string>()); set => Set(value); }
 
     public ISessionPreference GetDesktop(string entitlementId) => Child(Desktops, entitlementId);
 

@@ -8,6 +8,8 @@ public interface IParametricPreference
     ExitCode? ExitCode { get; }
     string? Error { get; }
     ParametricType ParametricType { get; }
+    Uri? ServerUri { get; }
+    string? DesktopName { get; }
     bool? LaunchMinimized { get; }
     bool? InstallShortcutsThenQuit { get; }
     bool? Unattended { get; }

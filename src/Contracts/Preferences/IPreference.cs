@@ -31,6 +31,11 @@ public interface IPreference
     bool IsSharingDirectoriesDirty { get; set; }
     CertificateVerifyMode CertificateVerification { get; set; }
     ProtocolConnectionCertCheckMode ProtocolCertCheckMode { get; set; }
+    string? RtavWebcam { get; set; }
+    string? RtavMicrophone { get; set; }
+    AudioOutDeviceSelectOption AudioOutOption { get; set; }
+    string? AudioOutDevice { get; set; }
+    PrinterRedirectionOption PrinterRedirOption { get; set; }
 
     IReadOnlyList<IServerPreference> Servers { get; }
     IServerPreference GetServer(Uri uri);

@@ -16,6 +16,7 @@ public interface IServerPreference
     bool IsLocalIMEEnabled { get; set; }
     bool IsAppScalingEnabled { get; set; }
     bool IsFileRedirEnabled { get; set; }
+    List<string> Favorites { get; set; }
 
     ISessionPreference GetDesktop(string entitlementId);
     ISessionPreference GetFarm(string originId);

@@ -1,9 +1,36 @@
+using System.Windows;
+using System.Windows.Shell;
 using EvteTo.Horizon.Client.Contracts;
+using EvteTo.Horizon.Client.Contracts.Preferences;
 
 namespace EvteTo.Horizon.Client.UI.Services;
 
-// Skeleton: the taskbar jump list is a later issue's.
+// The taskbar jump list: one task per saved server, starting the client with the command line "-serverURL server"
+// (a running client is handed the arguments and connects).
 public class JumpListService : IJumpListService
 {
-    public Task SetUpAsync() => Task.CompletedTask;
+    private readonly IPreference preference;
+
+    public JumpListService(IPreference preference)
+    {
+        this.preference = preference;
+    }
+
+    public Task SetUpAsync()
+    {
+        var list = new JumpList { ShowFrequentCategory = false, ShowRecentCategory = false };
+        foreach (var server in preference.Servers)
+        {
+            list.JumpItems.Add(new JumpTask
+            {
+                Title = server.Uri.Authority,
+                ApplicationPath = Environment.ProcessPath,
+                Arguments = $"-serverURL {server.Uri.Authority}",
+            });
+        }
+
+        JumpList.SetJumpList(Application.Current, list);
+        list.Apply();
+        return Task.CompletedTask;
+    }
 }
