@@ -22,6 +22,7 @@ public enum ParametricType
     None,
     URI,
     API,
+    CommandLine,
 }
 
 public enum ErrorTypes
@@ -92,7 +93,6 @@ public enum DesktopLayout
 public enum SettingType
 {
     GeneralUserSettings,
-    Shared,
     Application,
     Desktop,
     Sessions,
@@ -107,6 +107,7 @@ public enum SettingType
 
     APP = Application,
     DESKTOP = Desktop,
+    Shared = Sharing,
 }
 
 // Server certificate checking; the default warns before connecting to an untrusted server.

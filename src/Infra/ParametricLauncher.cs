@@ -14,14 +14,14 @@ namespace EvteTo.Horizon.Client.Infra;
 // Runs a command line or a URI: connect, log in, launch.
 // Command line: -serverURL host -userName u -desktopName d -launchMinimized ... (names as the preference members,
 // any case; the flags take no value). URI: evteto-horizon-client://[user@]server[:port]/[desktop][?name=value&...],
-// the same names as query arguments, flags as true/false.
+// the same names as query arguments, flags as true/false. -password: the account's password for an unattended login.
 public class ParametricLauncher : IParametricLauncher
 {
     public const string UriScheme = "evteto-horizon-client";
 
     private static readonly string[] Flags = ["launchMinimized", "unattended", "nonInteractive", "installShortcutsThenQuit"];
     private static readonly string[] Texts = ["serverURL", "userName", "tokenUserName", "domainName", "desktopName",
-                                              "unauthenticatedAccessAccount", "appProtocol", "ota", "refreshToken"];
+                                              "unauthenticatedAccessAccount", "appProtocol", "ota", "refreshToken", "password"];
 
     private readonly IApplication app;
     private readonly IServerService serverService;
@@ -34,15 +34,20 @@ public class ParametricLauncher : IParametricLauncher
         this.eventAggregator = eventAggregator;
     }
 
-    // initializeMode: only parse (the start reads the flags). Otherwise (arguments handed on by a later instance) connect
-    // or launch at once, or, without sendImmediately, once the UI thread is free.
+    // initializeMode: the start reads the flags, and the server named is asked for once the start is done (the mode
+    // service subscribes first). Otherwise (arguments handed on by a later instance) show the client and connect or
+    // launch at once, or, without sendImmediately, once the UI thread is free.
     public IParametricPreference Invoke(string[] args, bool initializeMode = false, bool sendImmediately = true)
     {
         var preference = Parse(args);
 
-        if (!initializeMode && preference.ExitCode is null)
+        if (preference.ExitCode is null)
         {
-            if (sendImmediately)
+            if (initializeMode)
+            {
+                app.RunOnUIThread(() => Request(preference), runAsync: true);
+            }
+            else if (sendImmediately)
             {
                 Send(preference);
             }
@@ -58,7 +63,12 @@ public class ParametricLauncher : IParametricLauncher
     private void Send(ParametricPreference preference)
     {
         eventAggregator.GetEvent<ClientShowEvent>().Publish();
+        Request(preference);
+    }
 
+    // Connects to the server the arguments name, or launches the desktop they name there when logged in already.
+    internal void Request(ParametricPreference preference)
+    {
         if (preference.ServerUri is null)
         {
             return;
@@ -84,7 +94,7 @@ public class ParametricLauncher : IParametricLauncher
         }
     }
 
-    private static ParametricPreference Parse(string[] args)
+    internal static ParametricPreference Parse(string[] args)
     {
         var preference = new ParametricPreference();
         var values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -117,6 +127,7 @@ public class ParametricLauncher : IParametricLauncher
         }
         else
         {
+            preference.ParametricType = ParametricType.CommandLine;
             for (int i = 0; i < args.Length; i++)
             {
                 var name = args[i].StartsWith('-') ? args[i].TrimStart('-') : null;
@@ -174,14 +185,8 @@ public class ParametricLauncher : IParametricLauncher
             case "appprotocol":
                 preference.AppProtocol = Enum.TryParse<RemoteProtocol>(value, true, out var protocol) && Enum.IsDefined(protocol) ? protocol : null;
                 return preference.AppProtocol is not null;
-            case "ota":
-                preference.Ota = new SecureString();
-                foreach (var c in value)
-                {
-                    preference.Ota.AppendChar(c);
-                }
-                preference.Ota.MakeReadOnly();
-                break;
+            case "ota": preference.Ota = Secure(value); break;
+            case "password": preference.Password = Secure(value); break;
             case "username": preference.UserName = value; break;
             case "tokenusername": preference.TokenUserName = value; break;
             case "domainname": preference.DomainName = value; break;
@@ -190,6 +195,17 @@ public class ParametricLauncher : IParametricLauncher
             default: preference.RefreshToken = value; break;
         }
         return value.Length > 0;
+    }
+
+    private static SecureString Secure(string value)
+    {
+        var secure = new SecureString();
+        foreach (var c in value)
+        {
+            secure.AppendChar(c);
+        }
+        secure.MakeReadOnly();
+        return secure;
     }
 
     private static ParametricPreference Fail(ParametricPreference preference, string format, params object[] args)

@@ -32,7 +32,7 @@ public partial class Server
     private bool brokerWarned;
     private bool idleWarned;
     private bool idleTimedOut;
-    private IDisposable? openApplicationsToken;
+    private bool subscribed;
 
     public IEnumerable<ISession> Sessions => sessions;
 
@@ -162,13 +162,26 @@ public partial class Server
         }
         idleDropped.Clear();
 
-        openApplicationsToken ??= EventAggregator.GetEvent<OpenApplicationsEvent>().Subscribe(server =>
+        if (!subscribed)
         {
-            if (server == this)
+            subscribed = true;
+            EventAggregator.GetEvent<OpenApplicationsEvent>().Subscribe(server =>
             {
-                ApplicationsLeftOpen().Select(s => (Entitlement)LookupEntitlement(s.EntitlementId)).ToList().ForEach(e => Launch(e, null));
-            }
-        });
+                if (server == this)
+                {
+                    ApplicationsLeftOpen().Select(s => (Entitlement)LookupEntitlement(s.EntitlementId)).ToList().ForEach(e => Launch(e, null));
+                }
+            });
+
+            // Logging out disconnects the sessions here (they stay open on the server).
+            EventAggregator.GetEvent<ServerLoggedOutEvent>().Subscribe(server =>
+            {
+                if (server == this)
+                {
+                    sessions.ToList().ForEach(Disconnected);
+                }
+            });
+        }
 
         loggedInAt = lastActivity = DateTime.UtcNow;
         brokerWarned = idleWarned = idleTimedOut = false;

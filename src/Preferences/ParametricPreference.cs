@@ -22,11 +22,14 @@ public class ParametricPreference : IParametricPreference
     public string? UnauthenticatedAccessAccount { get; set; }
     public RemoteProtocol? AppProtocol { get; set; }
     public SecureString? Ota { get; set; }
+    public SecureString? Password { get; set; }
     public string? RefreshToken { get; set; }
 
     public void ClearSensitiveInfo()
     {
         Ota?.Dispose();
         Ota = null;
+        Password?.Dispose();
+        Password = null;
     }
 }

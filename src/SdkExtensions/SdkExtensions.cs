@@ -21,8 +21,9 @@ public static class SdkExtensions
         _ => CertificateCheckMode.WarnUntrusted,
     };
 
-    // Passes a screen without anyone at the client: the screens in keepPaths are left to their own views (they log in
-    // by policy or card), a disclaimer is accepted when acceptDisclaimer; any other screen cannot be answered (false).
+    // Passes a screen without anyone at the client: the screens in keepPaths are left to the broker, a disclaimer is
+    // accepted when acceptDisclaimer, the password screen gets the account of the command line; any other screen, or
+    // one asked again with an error (a wrong password), cannot be answered (false).
     public static bool AutoLogin(this IAuthenticationScreen screen, IGroupPolicies policies, out string errMsg, List<string> keepPaths, bool acceptDisclaimer)
     {
         errMsg = null;
@@ -33,6 +34,11 @@ public static class SdkExtensions
         if (screen.Name == "Disclaimer" && acceptDisclaimer && string.IsNullOrEmpty(screen.Error))
         {
             screen.Server.ContinueAuthentication();
+            return true;
+        }
+        if (screen.Name == "WindowsPassword" && string.IsNullOrEmpty(screen.Error) && screen.Server.ParametricPreference is { Password: { } password } parametric)
+        {
+            screen.Server.SubmitWindowsPassword(parametric.UserName, password, parametric.DomainName);
             return true;
         }
         errMsg = string.IsNullOrEmpty(screen.Error) ? $"The screen '{screen.Name}' needs an answer from the user and cannot be passed unattended." : screen.Error;

@@ -144,6 +144,10 @@ public class SessionTests : IDisposable
         Assert.False(session.IsFullscreen);
         Assert.Equal("RDP", server.Connection!.Sessions.Single().Protocol);
         Assert.Equal("desk", server.LastUsedDesktop);
+
+        server.Disconnect(false);
+        Assert.Empty(server.Sessions);
+        Assert.Equal("SessionDisconnected", Names.Last());
     }
 
     // A launch by name (command line, kiosk) of the open desktop: the SDK's error, a protocol switch, an unknown name.

@@ -57,18 +57,15 @@ public class StartupTests : IDisposable
         Assert.Equal([shown], region.Shown);
     }
 
-    // J2: what MainApplication.ProcessCommandLine reads, from a command line and from a URI; nothing is sent at the start.
+    // J2: what MainApplication.ProcessCommandLine reads, from a command line and from a URI.
     [Fact]
     public void Command_line_and_uri_set_the_start_flags_and_the_request()
     {
-        var launcher = new ParametricLauncher(null, null, null);
+        var line = ParametricLauncher.Parse(["-serverURL", "horizon.example.test", "-userName", "alice", "-DomainName", "EXAMPLE",
+                                    "-launchMinimized", "--unattended", "-appProtocol", "pcoip"]);
+        var uri = ParametricLauncher.Parse(["evteto-horizon-client://bob@kiosk.example.test:8443/Developer%20Desktop?nonInteractive=true&installShortcutsThenQuit=false"]);
 
-        var line = launcher.Invoke(["-serverURL", "horizon.example.test", "-userName", "alice", "-DomainName", "EXAMPLE",
-                                    "-launchMinimized", "--unattended", "-appProtocol", "pcoip"], initializeMode: true);
-        var uri = launcher.Invoke(["evteto-horizon-client://bob@kiosk.example.test:8443/Developer%20Desktop?nonInteractive=true&installShortcutsThenQuit=false"],
-                                  initializeMode: true);
-
-        Assert.Equal((null, ParametricType.None, true, true, null, "https://horizon.example.test/", "alice", "EXAMPLE", RemoteProtocol.PCOIP),
+        Assert.Equal((null, ParametricType.CommandLine, true, true, null, "https://horizon.example.test/", "alice", "EXAMPLE", RemoteProtocol.PCOIP),
                      (line.ExitCode, line.ParametricType, line.LaunchMinimized, line.Unattended, line.NonInteractive,
                       line.ServerUri?.ToString(), line.UserName, line.DomainName, line.AppProtocol));
         Assert.Equal((null, ParametricType.URI, true, false, "https://kiosk.example.test:8443/", "bob", "Developer Desktop"),

@@ -20,6 +20,7 @@ public interface IParametricPreference
     string? UnauthenticatedAccessAccount { get; }
     RemoteProtocol? AppProtocol { get; }
     SecureString? Ota { get; }
+    SecureString? Password { get; }
     string? RefreshToken { get; }
 
     void ClearSensitiveInfo();

@@ -1,10 +1,12 @@
 using Microsoft.Extensions.Logging;
 using EvteTo.Horizon.Client.Contracts;
+using EvteTo.Horizon.Client.Infra;
 
 namespace EvteTo.Horizon.Client.UI.Services;
 
-// App management mode (install shortcuts then quit). Skeleton: the mode's job is a later issue's.
-internal class AppMgtAppService : BaseApplicationService
+// App management mode (the command line's install-shortcuts-then-quit option): connects and signs in as the
+// non-interactive mode does, installs the server's shortcuts (the command line stands for the user's yes) and quits.
+internal class AppMgtAppService : NonInteractiveAppService
 {
     private readonly ILogger logger;
 
@@ -16,7 +18,10 @@ internal class AppMgtAppService : BaseApplicationService
 
     protected override ILogger Logger => logger;
 
-    public override void Startup() => throw new NotImplementedException("The app management mode is not written yet.");
-
-    public override void Shutdown() => OnClientQuit();
+    public override void OnServerLoaded(IServer server)
+    {
+        Logger.For().Info("Installing the shortcuts of {server}.", server.Uri);
+        server.UserConfirmedShortcutsInstall(true);
+        Shutdown();
+    }
 }

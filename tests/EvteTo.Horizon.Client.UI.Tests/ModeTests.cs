@@ -1,0 +1,126 @@
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Microsoft.Extensions.Logging.Abstractions;
+using Prism.Events;
+using EvteTo.Horizon.Client.Contracts;
+using EvteTo.Horizon.Client.Events;
+using EvteTo.Horizon.Client.Infra;
+using EvteTo.Horizon.Client.Models;
+using EvteTo.Horizon.Client.Preferences;
+using EvteTo.Horizon.Client.SDK;
+using EvteTo.Horizon.Client.UI.Services;
+using Xunit;
+
+namespace EvteTo.Horizon.Client.UI.Tests;
+
+// Kiosk (J32), non-interactive and app-management (J33) modes: the command line parsed as the start parses it, handed
+// on to the server service as the launcher does once the start is done, and the mode service's handlers subscribed as
+// MainApplication.SubscribeEvents does, against the SDK stand-in (Data/kiosk.json), ending in the service's exit code
+// and ClientQuitEvent. The services take IApplication (WPF) in their constructor and show or hide the window in
+// Startup, OnServerConnecting and OnSessionConnected: they are made without the constructor, those handlers left out.
+[Collection("Sdk")]
+public class ModeTests : IDisposable
+{
+    private readonly string dir = Directory.CreateTempSubdirectory("w6-").FullName;
+    private readonly EventAggregator events = new();
+    private readonly GroupPolicies policies = new(new Dictionary<string, object>());
+    private readonly ServerService servers;
+    private bool quit;
+    private Session? session;
+
+    public ModeTests()
+    {
+        Environment.SetEnvironmentVariable("HORIZON_SDK_DATA", Path.Combine(AppContext.BaseDirectory, "Data", "kiosk.json"));
+        HorizonClient.Current().Reload();
+        servers = new ServerService(NullLogger.Instance, events, new Preference(dir), policies);
+        events.GetEvent<ClientQuitEvent>().Subscribe(() => quit = true);
+        events.GetEvent<SessionConnectedEvent>().Subscribe(s => session = (Session)s);
+    }
+
+    public void Dispose() => Directory.Delete(dir, true);
+
+    // Runs the command line with the mode service T; returns the exit code it set.
+    private ExitCode? Run<T>(string commandLine) where T : BaseApplicationService
+    {
+        var service = (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
+        FieldInfo Field(Type type, string name) => type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!;
+        Field(typeof(BaseApplicationService), "serverService").SetValue(service, servers);
+        Field(typeof(BaseApplicationService), "groupPolicies").SetValue(service, policies);
+        for (var type = typeof(T); type != typeof(BaseApplicationService); type = type.BaseType!)
+        {
+            Field(type, "logger").SetValue(service, NullLogger.Instance);
+        }
+        events.GetEvent<ServerCertificateErrorEvent>().Subscribe(service.OnServerCertificateError);
+        events.GetEvent<ServerConnetionFailedEvent>().Subscribe(service.OnServerConnectionFailed);
+        events.GetEvent<ServerAuthenticateEvent>().Subscribe(service.OnServerAuthenticate);
+        events.GetEvent<ServerAuthenticationFailedEvent>().Subscribe(service.OnServerAuthenticationFailed);
+        events.GetEvent<EntitlementLoadedEvent>().Subscribe(service.OnServerLoaded);
+        events.GetEvent<EntitlementNotFoundEvent>().Subscribe(service.OnServerEntitlementNotFound);
+        events.GetEvent<LaunchFailedEvent>().Subscribe(service.OnSessionLaunchFailed);
+
+        servers.Startup();
+        new ParametricLauncher(null, servers, events).Request(ParametricLauncher.Parse(commandLine.Split(' ')));
+
+        return (ExitCode?)Field(typeof(BaseApplicationService), "exitCode").GetValue(service);
+    }
+
+    // The options MainApplication.SetApplicationMode reads to pick the service; a command line is not a plain start, so
+    // MainAppService does not also auto-connect to the saved server.
+    [Theory]
+    [InlineData("-unattended", true, false, false)]
+    [InlineData("-nonInteractive", false, true, false)]
+    [InlineData("-installShortcutsThenQuit", false, false, true)]
+    public void Each_mode_is_selected_by_its_command_line_option(string option, bool unattended, bool nonInteractive, bool installShortcuts)
+    {
+        var preference = ParametricLauncher.Parse(["-serverURL", "apps.example.test", option]);
+
+        Assert.Equal((ParametricType.CommandLine, unattended, nonInteractive, installShortcuts),
+                     (preference.ParametricType, preference.Unattended == true, preference.NonInteractive == true, preference.InstallShortcutsThenQuit == true));
+    }
+
+    // J32: the self-signed certificate is passed, the disclaimer accepted, the command line's account submitted and the
+    // first entitlement launched; a wrong password (the screen asked again with the error) quits instead of looping.
+    [Theory]
+    [InlineData("Kiosk#1", null, "desktop-lobby")]
+    [InlineData("Wrong#1", ExitCode.AuthenticationFailed, null)]
+    public void Kiosk_logs_in_with_the_command_line_account_and_launches(string password, ExitCode? exit, string? launched)
+    {
+        var code = Run<KioskAppService>($"-serverURL kiosk.example.test -userName kiosk-lobby -domainName KIOSK -password {password} -unattended");
+
+        Assert.Equal((exit, exit is not null, launched), (code, quit, session?.EntitlementId));
+    }
+
+    // J33, non-interactive: signs in and launches what the command line names, else quits with the reason's exit code.
+    [Theory]
+    [InlineData("apps.example.test", "Apps#1", "Editor", null, "app-editor")]
+    [InlineData("apps.example.test", "Apps#1", "Nowhere", ExitCode.EntitlementNotFound, null)]
+    [InlineData("apps.example.test", "Wrong#1", "Editor", ExitCode.AuthenticationFailed, null)]
+    [InlineData("kiosk.example.test", "Kiosk#1", "Lobby", ExitCode.CertificateError, null)]
+    [InlineData("absent.example.test", "Apps#1", "Editor", ExitCode.ServerConnectionError, null)]
+    public void Non_interactive_launches_the_named_item_or_quits_with_an_exit_code(string server, string password, string desktop, ExitCode? exit, string? launched)
+    {
+        var code = Run<NonInteractiveAppService>($"-serverURL {server} -userName erin -password {password} -desktopName {desktop} -nonInteractive");
+
+        Assert.Equal((exit, exit is not null, launched), (code, quit, session?.EntitlementId));
+    }
+
+    // J33, app management: signs in, installs the server's shortcuts (the Start menu folder of Server.UserConfirmedShortcutsInstall)
+    // and quits with no error, launching nothing.
+    [Fact]
+    public void App_management_installs_the_shortcuts_and_quits()
+    {
+        var folder = ((Server)servers.Resolve(new Uri("https://apps.example.test/"))).ShortcutFolder;
+        try
+        {
+            var code = Run<AppMgtAppService>("-serverURL apps.example.test -userName erin -password Apps#1 -installShortcutsThenQuit");
+
+            Assert.Equal((null, true, null), (code, quit, session));
+            Assert.Equal(["Apps Desktop.url", "Editor.url"], Directory.GetFiles(folder).Select(Path.GetFileName).Order());
+        }
+        finally
+        {
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
+        }
+    }
+}
