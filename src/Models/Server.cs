@@ -241,7 +241,12 @@ public partial class Server : IServer
     // The screen the server asks for now (again with the error of a wrong answer), else logged in.
     private void Next(string? error)
     {
-        if (Connection?.NextScreen is { } name)
+        if (Connection?.NextScreen is "AnonymousAuth" && error is null && ParametricPreference?.Unattended == true)
+        {
+            // Unattended (kiosk): the broker signs in with the command line's unauthenticated account, else its default one.
+            SubmitAnonymousLogin(ParametricPreference.UnauthenticatedAccessAccount ?? Connection.ScreenValues.GetValueOrDefault("@defaultAccount") as string);
+        }
+        else if (Connection?.NextScreen is { } name)
         {
             var values = Connection.ScreenValues.ToDictionary(
                 v => v.Key switch { "@accounts" => Keys.AnonymousAccounts, "@defaultAccount" => Keys.AnonymousDefaultAccount, _ => v.Key },

@@ -80,13 +80,15 @@ public class ModeTests : IDisposable
     }
 
     // J32: the self-signed certificate is passed, the disclaimer accepted, the command line's account submitted and the
-    // first entitlement launched; a wrong password (the screen asked again with the error) quits instead of looping.
+    // first entitlement launched; a wrong password (the screen asked again with the error) quits instead of looping;
+    // an unauthenticated-access server is signed in by the broker with the command line's account.
     [Theory]
-    [InlineData("Kiosk#1", null, "desktop-lobby")]
-    [InlineData("Wrong#1", ExitCode.AuthenticationFailed, null)]
-    public void Kiosk_logs_in_with_the_command_line_account_and_launches(string password, ExitCode? exit, string? launched)
+    [InlineData("kiosk.example.test -userName kiosk-lobby -domainName KIOSK -password Kiosk#1", null, "desktop-lobby")]
+    [InlineData("kiosk.example.test -userName kiosk-lobby -domainName KIOSK -password Wrong#1", ExitCode.AuthenticationFailed, null)]
+    [InlineData("guest.example.test -unauthenticatedAccessAccount guest-2", null, "desktop-guest")]
+    public void Kiosk_logs_in_with_the_command_line_account_and_launches(string account, ExitCode? exit, string? launched)
     {
-        var code = Run<KioskAppService>($"-serverURL kiosk.example.test -userName kiosk-lobby -domainName KIOSK -password {password} -unattended");
+        var code = Run<KioskAppService>($"-serverURL {account} -unattended");
 
         Assert.Equal((exit, exit is not null, launched), (code, quit, session?.EntitlementId));
     }
