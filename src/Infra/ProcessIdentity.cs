@@ -2,11 +2,11 @@ using EvteTo.Horizon.Client.Contracts;
 
 namespace EvteTo.Horizon.Client.Infra;
 
-// Hands the arguments of a later instance to the running one. Listening for them is a later issue: the task fails.
+// Would hand the arguments of a later instance to the running one. Nothing in this program sends them (a later
+// instance starts on its own unless the single-instance policy stops it), so there is nothing to receive.
 public class ProcessIdentity : IProcessIdentity
 {
-    public Task StartAsync(Action<string[]> onArguments) =>
-        Task.FromException(new NotImplementedException("Receiving arguments from another instance is not written yet."));
+    public Task StartAsync(Action<string[]> onArguments) => Task.CompletedTask;
 
     public void Stop()
     {
