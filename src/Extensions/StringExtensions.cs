@@ -27,9 +27,10 @@ public static class StringExtensions
         return string.Equals(viewType, "FavoriteView", StringComparison.OrdinalIgnoreCase);
     }
 
+    // An address read over https, or a file on this machine (nothing crosses the network).
     public static bool IsSecureUrl(this string? url)
     {
-        return Uri.TryCreate(url, UriKind.Absolute, out var uri) && uri.Scheme == Uri.UriSchemeHttps;
+        return Uri.TryCreate(url, UriKind.Absolute, out var uri) && (uri.Scheme == Uri.UriSchemeHttps || uri.IsFile);
     }
 
     /// <summary>A server address as an https URI ("host", "host:port", "https://host/"); null when empty, invalid or http.</summary>
