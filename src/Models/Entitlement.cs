@@ -58,10 +58,8 @@ public class Entitlement : IEntitlement
 
     public int PreferredRemoteSystemDPI { get; set; }
 
-    // The icon file the server sent for an application; null when none.
-    public string? IconFile { get; set; }
-
-    public string GetAppPreferredIcon() => IconFile;
+    // The stand-in sends no application icons.
+    public string GetAppPreferredIcon() => null;
 
     public void CreateDesktopShortcut() => CreateShortcut(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
 

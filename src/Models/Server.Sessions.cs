@@ -315,7 +315,6 @@ public partial class Server
             sessions.RemoveAll(s => s.Id == launched.Id);
             var session = new Session(this, launched.Id, entitlement.Id)
             {
-                Protocol = protocol,
                 IsDesktop = entitlement.IsDesktop,
                 IsApplication = entitlement.IsApplication,
                 IsFullscreen = desktop?.DesktopLayout <= DesktopLayout.FullScreen,

@@ -19,8 +19,6 @@ public class Session : ISession
 
     public IServer Server { get; }
 
-    public RemoteProtocol Protocol { get; set; }
-
     public bool IsDesktop { get; set; }
 
     public bool IsApplication { get; set; }
@@ -43,10 +41,9 @@ public class Session : ISession
 
     public bool RelativeMouseEnabled { get; set; }
 
-    // The keys the remote display hands back to the client (IHotKeyService.HotKeyPressed) instead of the desktop.
-    internal HashSet<(uint Key, uint Modifier)> HookedHotKeys { get; } = new();
-
-    public void AddHookedHotKey(uint key, uint modifier) => HookedHotKeys.Add((key, modifier));
+    public void AddHookedHotKey(uint key, uint modifier)
+    {
+    }
 
     public void SetLocalIMEEnable(bool enabled)
     {

@@ -14,12 +14,9 @@ public static class SdkExtensions
         _ => CertificateCheckMode.WarnUntrusted,
     };
 
-    public static CertificateCheckMode ToSdkProtocolCertMode(this ProtocolConnectionCertCheckMode mode) => mode switch
-    {
-        ProtocolConnectionCertCheckMode.CertCheckModeNever => CertificateCheckMode.NeverConnectUntrusted,
-        ProtocolConnectionCertCheckMode.CertCheckModeNone => CertificateCheckMode.NoVerification,
-        _ => CertificateCheckMode.WarnUntrusted,
-    };
+    // The two modes have the same values.
+    public static CertificateCheckMode ToSdkProtocolCertMode(this ProtocolConnectionCertCheckMode mode) =>
+        ((CertificateVerifyMode)mode).ToSdkCertificateMode();
 
     // Passes a screen without anyone at the client: the screens in keepPaths are left to the broker, a disclaimer is
     // accepted when acceptDisclaimer, the password screen gets the account of the command line; any other screen, or

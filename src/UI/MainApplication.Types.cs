@@ -5,7 +5,6 @@ using Microsoft.Extensions.Logging;
 using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
-using Prism.Services.Dialogs;
 using EvteTo.Horizon.Client.Contracts;
 using EvteTo.Horizon.Client.Contracts.Preferences;
 using EvteTo.Horizon.Client.Controls.Extensions;
@@ -38,7 +37,6 @@ namespace EvteTo.Horizon.Client.UI
                 "EvteTo.Horizon.Client.UI.Properties.Resources", new ResourceNamesCache(), GetLogger(nameof(IStringLocalizer))));
 
             c.RegisterSingleton<IRegionManager, RegionManager>();
-            c.RegisterSingleton<IDialogService, DialogServiceEx>();
             c.RegisterSingleton<IDialogServiceEx, DialogServiceEx>();
             c.RegisterSingleton<IRegionService, RegionService>();
             c.RegisterSingleton<IContentDialogService, ContentDialogService>();

@@ -16,7 +16,5 @@ public static class ThemeManager
     public static readonly DependencyProperty IsThemeAwareProperty =
         DependencyProperty.RegisterAttached("IsThemeAware", typeof(bool), typeof(ThemeManager), new PropertyMetadata(false));
 
-    public static bool GetIsThemeAware(Window window) => (bool)window.GetValue(IsThemeAwareProperty);
-
     public static void SetIsThemeAware(Window window, bool value) => window.SetValue(IsThemeAwareProperty, value);
 }

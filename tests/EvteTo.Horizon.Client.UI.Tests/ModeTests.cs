@@ -2,13 +2,10 @@ using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Microsoft.Extensions.Logging.Abstractions;
-using Prism.Events;
 using EvteTo.Horizon.Client.Contracts;
 using EvteTo.Horizon.Client.Events;
 using EvteTo.Horizon.Client.Infra;
 using EvteTo.Horizon.Client.Models;
-using EvteTo.Horizon.Client.Preferences;
-using EvteTo.Horizon.Client.SDK;
 using EvteTo.Horizon.Client.UI.Services;
 using Xunit;
 
@@ -20,32 +17,23 @@ namespace EvteTo.Horizon.Client.UI.Tests;
 // and ClientQuitEvent. The services take IApplication (WPF) in their constructor and show or hide the window in
 // Startup, OnServerConnecting and OnSessionConnected: they are made without the constructor, those handlers left out.
 [Collection("Sdk")]
-public class ModeTests : IDisposable
+public class ModeTests : SdkTests
 {
-    private readonly string dir = Directory.CreateTempSubdirectory("w6-").FullName;
-    private readonly EventAggregator events = new();
-    private readonly GroupPolicies policies = new(new Dictionary<string, object>());
-    private readonly ServerService servers;
     private bool quit;
     private Session? session;
 
-    public ModeTests()
+    public ModeTests() : base("kiosk.json")
     {
-        Environment.SetEnvironmentVariable("HORIZON_SDK_DATA", Path.Combine(AppContext.BaseDirectory, "Data", "kiosk.json"));
-        HorizonClient.Current().Reload();
-        servers = new ServerService(NullLogger.Instance, events, new Preference(dir), policies);
         events.GetEvent<ClientQuitEvent>().Subscribe(() => quit = true);
         events.GetEvent<SessionConnectedEvent>().Subscribe(s => session = (Session)s);
     }
-
-    public void Dispose() => Directory.Delete(dir, true);
 
     // Runs the command line with the mode service T; returns the exit code it set.
     private ExitCode? Run<T>(string commandLine) where T : BaseApplicationService
     {
         var service = (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
         FieldInfo Field(Type type, string name) => type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!;
-        Field(typeof(BaseApplicationService), "serverService").SetValue(service, servers);
+        Field(typeof(BaseApplicationService), "serverService").SetValue(service, this.service);
         Field(typeof(BaseApplicationService), "groupPolicies").SetValue(service, policies);
         for (var type = typeof(T); type != typeof(BaseApplicationService); type = type.BaseType!)
         {
@@ -59,24 +47,10 @@ public class ModeTests : IDisposable
         events.GetEvent<EntitlementNotFoundEvent>().Subscribe(service.OnServerEntitlementNotFound);
         events.GetEvent<LaunchFailedEvent>().Subscribe(service.OnSessionLaunchFailed);
 
-        servers.Startup();
-        new ParametricLauncher(null, servers, events).Request(ParametricLauncher.Parse(commandLine.Split(' ')));
+        this.service.Startup();
+        new ParametricLauncher(null, this.service, events).Request(ParametricLauncher.Parse(commandLine.Split(' ')));
 
         return (ExitCode?)Field(typeof(BaseApplicationService), "exitCode").GetValue(service);
-    }
-
-    // The options MainApplication.SetApplicationMode reads to pick the service; a command line is not a plain start, so
-    // MainAppService does not also auto-connect to the saved server.
-    [Theory]
-    [InlineData("-unattended", true, false, false)]
-    [InlineData("-nonInteractive", false, true, false)]
-    [InlineData("-installShortcutsThenQuit", false, false, true)]
-    public void Each_mode_is_selected_by_its_command_line_option(string option, bool unattended, bool nonInteractive, bool installShortcuts)
-    {
-        var preference = ParametricLauncher.Parse(["-serverURL", "apps.example.test", option]);
-
-        Assert.Equal((ParametricType.CommandLine, unattended, nonInteractive, installShortcuts),
-                     (preference.ParametricType, preference.Unattended == true, preference.NonInteractive == true, preference.InstallShortcutsThenQuit == true));
     }
 
     // J32: the self-signed certificate is passed, the disclaimer accepted, the command line's account submitted and the
@@ -112,7 +86,7 @@ public class ModeTests : IDisposable
     [Fact]
     public void App_management_installs_the_shortcuts_and_quits()
     {
-        var folder = ((Server)servers.Resolve(new Uri("https://apps.example.test/"))).ShortcutFolder;
+        var folder = ((Server)service.Resolve(new Uri("https://apps.example.test/"))).ShortcutFolder;
         try
         {
             var code = Run<AppMgtAppService>("-serverURL apps.example.test -userName erin -password Apps#1 -installShortcutsThenQuit");

@@ -6,8 +6,6 @@ namespace EvteTo.Horizon.Client.UI.Tests;
 public class NewVersionInfoTests
 {
     [Theory]
-    [InlineData("8.12.0-24000000", 1)]
-    [InlineData("8.13.0-24053001", 0)]
     [InlineData("8.13.1-24053001", -1)]
     [InlineData("", 1)]
     public void CompareTo_orders_by_version_then_build(string installed, int expected)

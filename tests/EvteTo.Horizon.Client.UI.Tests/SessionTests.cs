@@ -1,7 +1,4 @@
-using System.IO;
-using System.Security;
 using Microsoft.Extensions.Logging.Abstractions;
-using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
 using Prism.Unity;
@@ -20,23 +17,13 @@ namespace EvteTo.Horizon.Client.UI.Tests;
 // Entitlements and sessions (J21-J23, J25-J27): a first-commit view model or service -> Server/ServerService -> the
 // SDK stand-in (Data/sessions.json) -> the event the next screen reacts to.
 [Collection("Sdk")]
-public class SessionTests : IDisposable
+public class SessionTests : SdkTests
 {
-    private readonly string dir = Directory.CreateTempSubdirectory("w3-").FullName;
-    private readonly EventAggregator events = new();
-    private readonly GroupPolicies policies = new(new Dictionary<string, object>());
-    private readonly List<(string Name, object Payload)> seen = new();
-    private readonly Preference preference;
-    private readonly ServerService service;
     private readonly Server server;
     private readonly DateTime loginTime = DateTime.UtcNow;
 
-    public SessionTests()
+    public SessionTests() : base("sessions.json")
     {
-        Environment.SetEnvironmentVariable("HORIZON_SDK_DATA", Path.Combine(AppContext.BaseDirectory, "Data", "sessions.json"));
-        HorizonClient.Current().Reload();
-        preference = new Preference(dir);
-        service = new ServerService(NullLogger.Instance, events, preference, policies);
         Watch<SessionLaunchingEvent, SessionLaunchingEventArgs>(); Watch<SessionConnectedEvent, ISession>();
         Watch<LaunchFailedEvent, LaunchFailedEventArgs>(); Watch<SwitchProtocolEvent, SwitchProtocolEventArgs>();
         Watch<SessionDisconnectedEvent, SessionDisconnectedEventArgs>(); Watch<ServerGeneralErrorEvent, ServerGeneralErrorEventArgs>();
@@ -47,22 +34,6 @@ public class SessionTests : IDisposable
         server = (Server)service.Resolve(new Uri("https://sessions.example.test/"));
         service.RequestConnect(new ServerConnectRequest(server, service));
         server.SubmitWindowsPassword("dana", Secret("Sample#1"), null);
-    }
-
-    public void Dispose() => Directory.Delete(dir, true);
-
-    private void Watch<TEvent, T>() where TEvent : PubSubEvent<T>, new() =>
-        events.GetEvent<TEvent>().Subscribe(payload => seen.Add((typeof(TEvent).Name.Replace("Event", ""), payload!)));
-
-    private string[] Names => seen.Select(s => s.Name).ToArray();
-
-    private T Last<T>() => seen.Select(s => s.Payload).OfType<T>().Last();
-
-    private static SecureString Secret(string text)
-    {
-        var s = new SecureString();
-        foreach (var c in text) s.AppendChar(c);
-        return s;
     }
 
     // Another client of the same user (sessions opened or ended there).
@@ -139,9 +110,7 @@ public class SessionTests : IDisposable
         item.LaunchCommand.Execute();
 
         Assert.Equal(["SessionLaunching", "SessionConnected"], Names);
-        var session = Assert.IsType<Session>(server.LookupSession("desk"));
-        Assert.Equal(RemoteProtocol.RDP, session.Protocol);
-        Assert.False(session.IsFullscreen);
+        Assert.False(server.LookupSession("desk").IsFullscreen);
         Assert.Equal("RDP", server.Connection!.Sessions.Single().Protocol);
         Assert.Equal("desk", server.LastUsedDesktop);
 
@@ -172,7 +141,7 @@ public class SessionTests : IDisposable
         service.RequestEntitlementAction(new EntitlementLaunchRequest(service) { Entitlement = name });
 
         Assert.Equal(expected, Names.Last());
-        Assert.Equal(RemoteProtocol.BLAST, Assert.IsType<Session>(Assert.Single(server.Sessions)).Protocol);
+        Assert.Single(server.Sessions);
     }
 
     // The item's Reset asks for confirmation (MainAppService, WPF); confirmed, it calls the server as MainAppService does.

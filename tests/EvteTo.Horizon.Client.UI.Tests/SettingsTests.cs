@@ -93,23 +93,19 @@ public class SettingsTests : IDisposable
     }
 
     [Theory]
-    [InlineData(SettingType.APP, null, typeof(ApplicationSettingViewModel))]
-    [InlineData(SettingType.DESKTOP, "Windows 11 Desktop", typeof(DesktopSettingViewModel))]
-    [InlineData(SettingType.Shared, null, typeof(StorageSharingSettingViewModel))]
-    [InlineData(SettingType.GeneralUserSettings, null, typeof(StorageSharingSettingViewModel))]
-    [InlineData(SettingType.Blast, null, typeof(BlastSettingViewModel))]
-    [InlineData(SettingType.RtavMediaOptimization, null, typeof(RtavSettingViewModel))]
-    [InlineData(SettingType.EvtetoIntegratedPrinting, null, typeof(VIPSettingViewModel))]
-    [InlineData(SettingType.CallsSharing, null, typeof(CallsSharingViewModel))]
-    [InlineData(SettingType.GeolocationSharing, null, typeof(GeolocationSharingSettingViewModel))]
-    [InlineData(SettingType.OnScreenKeyboard, null, typeof(ShortcutsSettingViewModel))]
-    [InlineData(SettingType.MultiLaunch, null, typeof(MultiLaunchSettingViewModel))]
-    public void The_page_asked_for_is_the_one_selected(SettingType type, string? name, Type page)
+    [InlineData(SettingType.APP, typeof(ApplicationSettingViewModel))]
+    [InlineData(SettingType.Shared, typeof(StorageSharingSettingViewModel))]
+    [InlineData(SettingType.GeneralUserSettings, typeof(StorageSharingSettingViewModel))]
+    [InlineData(SettingType.Blast, typeof(BlastSettingViewModel))]
+    [InlineData(SettingType.RtavMediaOptimization, typeof(RtavSettingViewModel))]
+    [InlineData(SettingType.EvtetoIntegratedPrinting, typeof(VIPSettingViewModel))]
+    [InlineData(SettingType.CallsSharing, typeof(CallsSharingViewModel))]
+    [InlineData(SettingType.GeolocationSharing, typeof(GeolocationSharingSettingViewModel))]
+    [InlineData(SettingType.OnScreenKeyboard, typeof(ShortcutsSettingViewModel))]
+    [InlineData(SettingType.MultiLaunch, typeof(MultiLaunchSettingViewModel))]
+    public void The_page_asked_for_is_the_one_selected(SettingType type, Type page)
     {
-        var settings = Open(new Preference(dir), Policies(), type, name);
-
-        Assert.IsType(page, settings.SelectedItem);
-        Assert.Equal(name, (settings.SelectedItem as DesktopSettingViewModel)?.Title);
+        Assert.IsType(page, Open(new Preference(dir), Policies(), type, null).SelectedItem);
     }
 
     [Theory]

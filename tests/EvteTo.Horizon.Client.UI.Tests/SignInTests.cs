@@ -1,5 +1,3 @@
-using System.IO;
-using System.Security;
 using Microsoft.Extensions.Logging.Abstractions;
 using Prism.Events;
 using Prism.Regions;
@@ -18,21 +16,10 @@ namespace EvteTo.Horizon.Client.UI.Tests;
 // Servers, connecting and signing in (J7-J20, J24): a first-commit view model's command -> ServerService/Server ->
 // the SDK stand-in (Data/servers.json) -> the event the next screen reacts to.
 [Collection("Sdk")]
-public class SignInTests : IDisposable
+public class SignInTests : SdkTests
 {
-    private readonly string dir = Directory.CreateTempSubdirectory("w2-").FullName;
-    private readonly EventAggregator events = new();
-    private readonly GroupPolicies policies = new(new Dictionary<string, object>());
-    private readonly List<(string Name, object Payload)> seen = new();
-    private readonly Preference preference;
-    private readonly ServerService service;
-
-    public SignInTests()
+    public SignInTests() : base("servers.json")
     {
-        Environment.SetEnvironmentVariable("HORIZON_SDK_DATA", Path.Combine(AppContext.BaseDirectory, "Data", "servers.json"));
-        HorizonClient.Current().Reload();
-        preference = new Preference(dir);
-        service = new ServerService(NullLogger.Instance, events, preference, policies);
         service.Startup();
         Watch<ServerConnectingEvent, IServer>(); Watch<ServerCertificateErrorEvent, ServerCertificateErrorEventArgs>();
         Watch<ServerAuthenticateEvent, IAuthenticationScreen>(); Watch<ServerAuthenticationFailedEvent, ServerAuthenticationFailedEventArgs>();
@@ -41,31 +28,17 @@ public class SignInTests : IDisposable
         Watch<ServerDisconnectRequestEvent, ServerDisconnectRequestEventArgs>(); Watch<ServerReAuthCanceledEvent, IServer>();
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
         HorizonClient.Current().CertificateMode = CertificateCheckMode.WarnUntrusted;
-        Directory.Delete(dir, true);
+        base.Dispose();
     }
-
-    private void Watch<TEvent, T>() where TEvent : PubSubEvent<T>, new() =>
-        events.GetEvent<TEvent>().Subscribe(payload => seen.Add((typeof(TEvent).Name.Replace("Event", ""), payload!)));
-
-    private string[] Names => seen.Select(s => s.Name).ToArray();
-
-    private T Last<T>() => seen.Select(s => s.Payload).OfType<T>().Last();
 
     private static NavigationContext Nav(params (string Key, object Value)[] parameters)
     {
         var p = new NavigationParameters();
         foreach (var (key, value) in parameters) p.Add(key, value);
         return new NavigationContext(null, null, p);
-    }
-
-    private static SecureString Secret(string text)
-    {
-        var s = new SecureString();
-        foreach (var c in text) s.AppendChar(c);
-        return s;
     }
 
     // Connects and returns the first screen asked for (the events seen so far are dropped).

@@ -2,7 +2,7 @@ using Prism.Services.Dialogs;
 
 namespace EvteTo.Horizon.Client.UI.Contracts;
 
-public interface IDialogServiceEx : IDialogService
+public interface IDialogServiceEx
 {
     IDialogWindowEx ShowModaless(string name, IDialogParameters parameters = null, Action<IDialogResult> callback = null);
 

@@ -32,8 +32,6 @@ public abstract class AuthenticationScreenViewModel : BindableBase, INavigationA
 
     public bool IsHideServerInfo => screen?.Server?.IsHideServerInfo == true;
 
-    public CertificateState ServerTrustState => screen?.Server.ServerTrustState ?? default;
-
     public string ErrorFooterText => groupPolicies.ErrorFooterText;
 
     public string Error
@@ -107,6 +105,5 @@ public abstract class AuthenticationScreenViewModel : BindableBase, INavigationA
 
         RaisePropertyChanged(nameof(ServerUrl));
         RaisePropertyChanged(nameof(IsHideServerInfo));
-        RaisePropertyChanged(nameof(ServerTrustState));
     }
 }

@@ -16,6 +16,4 @@ public class UserNameViewModel
     public bool IsDefault { get; }
 
     public string DisplayName => IsDefault ? $"{UserName} (default)" : UserName;
-
-    public override string ToString() => DisplayName;
 }

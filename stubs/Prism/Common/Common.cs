@@ -9,11 +9,7 @@ public abstract class ParametersBase : IEnumerable<KeyValuePair<string, object>>
 {
     private readonly Dictionary<string, object> entries = new();
 
-    public object this[string key] => entries.TryGetValue(key, out var value) ? value : null;
-
     public void Add(string key, object value) => entries[key] = value;
-
-    public bool ContainsKey(string key) => entries.ContainsKey(key);
 
     public T GetValue<T>(string key) => TryGetValue<T>(key, out var value) ? value : default;
 

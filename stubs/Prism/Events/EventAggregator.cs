@@ -5,7 +5,6 @@ public enum ThreadOption
 {
     PublisherThread,
     UIThread,
-    BackgroundThread,
 }
 
 public interface IEventAggregator
@@ -90,10 +89,6 @@ public abstract class EventBase
             if (option == ThreadOption.UIThread && SynchronizationContext is not null)
             {
                 SynchronizationContext.Post(_ => action(payload), null);
-            }
-            else if (option == ThreadOption.BackgroundThread)
-            {
-                Task.Run(() => action(payload));
             }
             else
             {

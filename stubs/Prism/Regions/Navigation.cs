@@ -39,15 +39,11 @@ public interface IRegionNavigationService
 
 public interface IRegionNavigationJournal
 {
-    bool CanGoBack { get; }
-
     void GoBack();
 }
 
 public interface IRegion
 {
-    string Name { get; }
-
     IEnumerable<object> ActiveViews { get; }
 }
 
@@ -77,8 +73,6 @@ public class RegionNavigationJournal : IRegionNavigationJournal
         this.navigate = navigate;
     }
 
-    public bool CanGoBack => backStack.Count > 0;
-
     public void RecordNavigation(string target, NavigationParameters parameters)
     {
         if (current is { } entry)
@@ -91,7 +85,7 @@ public class RegionNavigationJournal : IRegionNavigationJournal
 
     public void GoBack()
     {
-        if (CanGoBack && navigate(backStack.Peek().Target, backStack.Peek().Parameters))
+        if (backStack.Count > 0 && navigate(backStack.Peek().Target, backStack.Peek().Parameters))
         {
             current = backStack.Pop();
         }

@@ -8,8 +8,6 @@ namespace EvteTo.Horizon.Client.UI.ViewModels.Settings;
 
 public class ApplicationSessionViewModel : SessionSettingViewModel
 {
-    public string Image => "/Assets/application.png";
-
     public ApplicationSessionViewModel(IGroupPolicies groupPolicies, IContentDialogService contentDialogService, ILogger logger,
                                        IStringLocalizer localizer, ISession session)
         : base(groupPolicies, contentDialogService, logger, localizer, session)

@@ -10,20 +10,12 @@ namespace EvteTo.Horizon.Client.Remote.ViewModels.Settings;
 // A running session in the USB-device and storage-drive setting pages.
 public class SessionSettingViewModel : BindableBase
 {
-    protected readonly IGroupPolicies groupPolicies;
-    protected readonly IContentDialogService contentDialogService;
-    protected readonly ILogger logger;
-    protected readonly IStringLocalizer localizer;
     private DelegateCommand loadingDevicesCommand;
     private DelegateCommand loadingDrivesCommand;
 
     public SessionSettingViewModel(IGroupPolicies groupPolicies, IContentDialogService contentDialogService, ILogger logger,
                                    IStringLocalizer localizer, ISession session)
     {
-        this.groupPolicies = groupPolicies;
-        this.contentDialogService = contentDialogService;
-        this.logger = logger;
-        this.localizer = localizer;
         Session = session;
     }
 

@@ -16,32 +16,8 @@ public class DialogService : IDialogService
         this.containerExtension = containerExtension;
     }
 
-    public void Show(string name, IDialogParameters parameters, Action<IDialogResult> callback, string windowName = null) =>
-        ShowDialogInternal(name, parameters, callback, false, windowName);
-
-    public void ShowDialog(string name, IDialogParameters parameters, Action<IDialogResult> callback, string windowName = null) =>
-        ShowDialogInternal(name, parameters, callback, true, windowName);
-
-    private void ShowDialogInternal(string name, IDialogParameters parameters, Action<IDialogResult> callback, bool isModal,
-                                    string windowName)
-    {
-        var dialogWindow = CreateDialogWindow(windowName);
-        ConfigureDialogWindowEvents(dialogWindow, callback);
-        ConfigureDialogWindowContent(name, dialogWindow, parameters ?? new DialogParameters());
-        ShowDialogWindow(dialogWindow, isModal);
-    }
-
-    protected virtual void ShowDialogWindow(IDialogWindow dialogWindow, bool isModal)
-    {
-        if (isModal)
-        {
-            dialogWindow.ShowDialog();
-        }
-        else
-        {
-            dialogWindow.Show();
-        }
-    }
+    // Only the modeless form is called (DialogServiceEx).
+    protected virtual void ShowDialogWindow(IDialogWindow dialogWindow, bool isModal) => dialogWindow.Show();
 
     // The default window unless a window was registered under the given name.
     protected virtual IDialogWindow CreateDialogWindow(string name) =>
