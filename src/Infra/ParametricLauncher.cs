@@ -21,7 +21,7 @@ public class ParametricLauncher : IParametricLauncher
 
     private static readonly string[] Flags = ["launchMinimized", "unattended", "nonInteractive", "installShortcutsThenQuit"];
     private static readonly string[] Texts = ["serverURL", "userName", "tokenUserName", "domainName", "desktopName",
-                                              "unauthenticatedAccessAccount", "appProtocol", "ota", "refreshToken", "password"];
+                                              "unauthenticatedAccessAccount", "appProtocol", "ota", "refreshToken", "password", "action"];
 
     private readonly IApplication app;
     private readonly IServerService serverService;
@@ -84,7 +84,11 @@ public class ParametricLauncher : IParametricLauncher
             ? server.GetEntitlements().FirstOrDefault(e => e.Name.CompareNoCase(preference.DesktopName) == 0)
             : null;
 
-        if (entitlement is not null)
+        if (entitlement is not null && preference.Action == "browse")
+        {
+            eventAggregator.GetEvent<EntitlementBrowseEvent>().Publish(new EntitlementBrowseEventArgs { Server = server, Entitlement = entitlement.Id });
+        }
+        else if (entitlement is not null)
         {
             serverService.RequestEntitlementAction(new EntitlementLaunchRequest(serverService) { Entitlement = entitlement.Id, ParametricPreference = preference });
         }
@@ -191,6 +195,7 @@ public class ParametricLauncher : IParametricLauncher
             case "tokenusername": preference.TokenUserName = value; break;
             case "domainname": preference.DomainName = value; break;
             case "desktopname": preference.DesktopName = value; break;
+            case "action": return (preference.Action = value.ToLowerInvariant()) is "browse" or "start-session";
             case "unauthenticatedaccessaccount": preference.UnauthenticatedAccessAccount = value; break;
             default: preference.RefreshToken = value; break;
         }

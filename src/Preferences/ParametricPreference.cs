@@ -12,6 +12,9 @@ public class ParametricPreference : IParametricPreference
     public ParametricType ParametricType { get; set; }
     public Uri? ServerUri { get; set; }
     public string? DesktopName { get; set; }
+
+    // What a URI asks done with the desktop it names: "browse" selects it in the list, "start-session" launches it.
+    public string? Action { get; set; }
     public bool? LaunchMinimized { get; set; }
     public bool? InstallShortcutsThenQuit { get; set; }
     public bool? Unattended { get; set; }

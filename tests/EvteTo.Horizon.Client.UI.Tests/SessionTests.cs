@@ -5,6 +5,7 @@ using Prism.Unity;
 using EvteTo.Horizon.Client.Contracts;
 using EvteTo.Horizon.Client.Contracts.Preferences;
 using EvteTo.Horizon.Client.Events;
+using EvteTo.Horizon.Client.Infra;
 using EvteTo.Horizon.Client.Models;
 using EvteTo.Horizon.Client.Models.Requests;
 using EvteTo.Horizon.Client.Preferences;
@@ -250,5 +251,19 @@ public class SessionTests : SdkTests
 
         Assert.Same(server.LookupSession("desk"), Assert.Single(hotKeys.Registered));
         Assert.Equal(2, Names.Count(n => n == "ShowEntitlements"));
+    }
+
+    // J2/J21: a URI handed on to the logged-in client: "browse" selects the desktop it names in the list, else it launches.
+    [Theory]
+    [InlineData("?action=browse", "EntitlementBrowse")]
+    [InlineData("", "SessionConnected")]
+    public void A_uri_naming_a_desktop_browses_to_it_or_launches_it(string query, string next)
+    {
+        Watch<EntitlementBrowseEvent, EntitlementBrowseEventArgs>();
+
+        new ParametricLauncher(null, service, events).Request(ParametricLauncher.Parse([$"evteto-horizon-client://sessions.example.test/Lab%20Desktop{query}"]));
+
+        Assert.Equal(next, Names.Last());
+        Assert.Equal("lab", next == "EntitlementBrowse" ? Last<EntitlementBrowseEventArgs>().Entitlement : ((Session)Last<ISession>()).EntitlementId);
     }
 }
