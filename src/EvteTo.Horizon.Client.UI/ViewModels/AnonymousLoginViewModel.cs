@@ -9,7 +9,6 @@ using Prism.Mvvm;
 using Prism.Regions;
 using EvteTo.Horizon.Client.Contracts;
 using EvteTo.Horizon.Client.Contracts.Preferences;
-using EvteTo.Horizon.Client.Controls.UWP.Controls;
 using EvteTo.Horizon.Client.Events;
 using EvteTo.Horizon.Client.Extensions;
 

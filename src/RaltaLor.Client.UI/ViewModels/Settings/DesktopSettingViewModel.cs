@@ -13,7 +13,6 @@ using EvteTo.Horizon.Client.Contracts.Preferences;
 using EvteTo.Horizon.Client.Controls.Extensions;
 using EvteTo.Horizon.Client.Events;
 using EvteTo.Horizon.Client.Extensions;
-using EvteTo.Horizon.Client.UI.ViewModels.Preference;
 using Prism.Commands;
 
 namespace EvteTo.Horizon.Client.UI.ViewModels.Settings
