@@ -172,15 +172,6 @@ public partial class Server
                     ApplicationsLeftOpen().Select(s => (Entitlement)LookupEntitlement(s.EntitlementId)).ToList().ForEach(e => Launch(e, null));
                 }
             });
-
-            // Logging out disconnects the sessions here (they stay open on the server).
-            EventAggregator.GetEvent<ServerLoggedOutEvent>().Subscribe(server =>
-            {
-                if (server == this)
-                {
-                    sessions.ToList().ForEach(Disconnected);
-                }
-            });
         }
 
         loggedInAt = lastActivity = DateTime.UtcNow;
@@ -212,6 +203,9 @@ public partial class Server
 
         EventAggregator.GetEvent<FileInstallInfoAllReadyEvent>().Publish(new FileInstallInfoAllReadyEventArgs());
     }
+
+    // Logging out disconnects the sessions here (they stay open on the server).
+    partial void OnLoggedOut() => sessions.ToList().ForEach(Disconnected);
 
     // The countdowns (the timer calls this each second): a warning once, then the timeout.
     internal void CheckTimeouts(DateTime now)

@@ -35,6 +35,9 @@ public partial class Server : IServer
     // Loads what a logged-in server offers (Server.Sessions.cs), between ServerLoggedInEvent and EntitlementLoadedEvent.
     partial void OnLoggedIn();
 
+    // Disconnects the sessions here (Server.Sessions.cs), before ServerLoggedOutEvent.
+    partial void OnLoggedOut();
+
     public Uri Uri { get; }
 
     public string Name => Uri.Host;
@@ -202,6 +205,7 @@ public partial class Server : IServer
         Connection?.Disconnect();
         Connection = null;
         IsLoggedIn = false;
+        OnLoggedOut();
         EventAggregator.GetEvent<ServerLoggedOutEvent>().Publish(this);
     }
 
