@@ -37,7 +37,7 @@ public class ModeTests : SdkTests
         Field(typeof(BaseApplicationService), "groupPolicies").SetValue(service, policies);
         for (var type = typeof(T); type != typeof(BaseApplicationService); type = type.BaseType!)
         {
-            Field(type, "logger").SetValue(service, NullLogger.Instance);
+            Field(type, "logger")?.SetValue(service, NullLogger.Instance);
         }
         events.GetEvent<ServerCertificateErrorEvent>().Subscribe(service.OnServerCertificateError);
         events.GetEvent<ServerConnetionFailedEvent>().Subscribe(service.OnServerConnectionFailed);

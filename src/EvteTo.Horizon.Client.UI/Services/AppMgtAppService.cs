@@ -1,4 +1,3 @@
-using Microsoft.Extensions.Logging;
 using EvteTo.Horizon.Client.Contracts;
 using EvteTo.Horizon.Client.Infra;
 
@@ -8,15 +7,10 @@ namespace EvteTo.Horizon.Client.UI.Services;
 // non-interactive mode does, installs the server's shortcuts (the command line stands for the user's yes) and quits.
 internal class AppMgtAppService : NonInteractiveAppService
 {
-    private readonly ILogger logger;
-
     public AppMgtAppService(IApplication app, IClientService clientService, IServerService serverService)
         : base(app, clientService, serverService)
     {
-        logger = app.GetLogger<AppMgtAppService>();
     }
-
-    protected override ILogger Logger => logger;
 
     public override void OnServerLoaded(IServer server)
     {

@@ -11,25 +11,15 @@ public abstract class ParametersBase : IEnumerable<KeyValuePair<string, object>>
 
     public void Add(string key, object value) => entries[key] = value;
 
-    public T GetValue<T>(string key) => TryGetValue<T>(key, out var value) ? value : default;
-
-    public bool TryGetValue<T>(string key, out T value)
-    {
-        value = default;
-        if (!entries.TryGetValue(key, out var entry))
-        {
-            return false;
-        }
-
-        value = entry switch
+    public T GetValue<T>(string key) => entries.TryGetValue(key, out var entry)
+        ? entry switch
         {
             null => default,
             T typed => typed,
             _ when typeof(T).IsEnum => (T)Enum.Parse(typeof(T), entry.ToString()),
             _ => (T)Convert.ChangeType(entry, Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T)),
-        };
-        return true;
-    }
+        }
+        : default;
 
     public IEnumerator<KeyValuePair<string, object>> GetEnumerator() => entries.GetEnumerator();
 

@@ -68,7 +68,7 @@ public abstract class EventBase
         return token;
     }
 
-    public virtual void Unsubscribe(SubscriptionToken token)
+    private void Unsubscribe(SubscriptionToken token)
     {
         lock (subscriptions)
         {

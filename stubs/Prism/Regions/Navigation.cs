@@ -12,13 +12,10 @@ public class NavigationContext
     public NavigationContext(IRegionNavigationService navigationService, Uri uri, NavigationParameters navigationParameters = null)
     {
         NavigationService = navigationService;
-        Uri = uri;
         Parameters = navigationParameters ?? new NavigationParameters();
     }
 
     public IRegionNavigationService NavigationService { get; }
-
-    public Uri Uri { get; }
 
     public NavigationParameters Parameters { get; }
 }

@@ -7,41 +7,36 @@ namespace Prism.Unity;
 
 public class UnityContainerExtension : IContainerExtension, IContainerInfo
 {
-    public UnityContainerExtension() : this(new UnityContainer())
+    private readonly IUnityContainer container = new UnityContainer();
+
+    public UnityContainerExtension()
     {
+        container.RegisterInstance<IContainerExtension>(this);
+        container.RegisterInstance<IContainerProvider>(this);
     }
 
-    public UnityContainerExtension(IUnityContainer container)
-    {
-        Instance = container;
-        Instance.RegisterInstance<IContainerExtension>(this);
-        Instance.RegisterInstance<IContainerProvider>(this);
-    }
+    public object Resolve(Type type) => container.Resolve(type);
 
-    public IUnityContainer Instance { get; }
-
-    public object Resolve(Type type) => Instance.Resolve(type);
-
-    public object Resolve(Type type, string name) => Instance.Resolve(type, name);
+    public object Resolve(Type type, string name) => container.Resolve(type, name);
 
     public IContainerRegistry RegisterInstance(Type type, object instance)
     {
-        Instance.RegisterInstance(type, instance);
+        container.RegisterInstance(type, instance);
         return this;
     }
 
     public IContainerRegistry RegisterSingleton(Type from, Type to)
     {
-        Instance.RegisterSingleton(from, to);
+        container.RegisterSingleton(from, to);
         return this;
     }
 
     public IContainerRegistry Register(Type from, Type to, string name)
     {
-        Instance.RegisterType(from, to, name, new TransientLifetimeManager());
+        container.RegisterType(from, to, name, new TransientLifetimeManager());
         return this;
     }
 
     public Type GetRegistrationType(string name) =>
-        Instance.Registrations.FirstOrDefault(r => r.Name == name)?.MappedToType;
+        container.Registrations.FirstOrDefault(r => r.Name == name)?.MappedToType;
 }

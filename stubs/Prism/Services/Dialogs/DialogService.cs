@@ -7,7 +7,7 @@ using Prism.Mvvm;
 
 namespace Prism.Services.Dialogs;
 
-public class DialogService : IDialogService
+public class DialogService
 {
     private readonly IContainerExtension containerExtension;
 
@@ -19,11 +19,8 @@ public class DialogService : IDialogService
     // Only the modeless form is called (DialogServiceEx).
     protected virtual void ShowDialogWindow(IDialogWindow dialogWindow, bool isModal) => dialogWindow.Show();
 
-    // The default window unless a window was registered under the given name.
-    protected virtual IDialogWindow CreateDialogWindow(string name) =>
-        string.IsNullOrWhiteSpace(name)
-            ? new DialogWindow()
-            : (IDialogWindow)containerExtension.Resolve(typeof(IDialogWindow), name);
+    // Only the default window is called for (no window is registered under a name).
+    protected virtual IDialogWindow CreateDialogWindow(string name) => new DialogWindow();
 
     protected virtual void ConfigureDialogWindowContent(string dialogName, IDialogWindow window, IDialogParameters parameters)
     {

@@ -51,7 +51,3 @@ public interface IDialogWindow
 
     void Show();
 }
-
-public interface IDialogService
-{
-}
