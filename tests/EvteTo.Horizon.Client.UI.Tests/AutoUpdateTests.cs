@@ -11,31 +11,39 @@ using Xunit;
 namespace EvteTo.Horizon.Client.UI.Tests;
 
 // J31: the update feed (Data/update/feed.json, version 8.14.0-24120101) read by AutoUpdateService as the program starts it
-// (Startup(AutoUpdateURL)), seen by the update window's and the entitlement list's view models.
+// (Startup(AutoUpdateURL)), seen by the update window's and the entitlement list's view models. PATH is emptied (hence
+// the collection): on Linux the installer stand-in, not executable, could only be started by a desktop opener (xdg-open).
+[Collection("Sdk")]
 public class AutoUpdateTests : IDisposable
 {
     private static readonly string Feed = Path.Combine(AppContext.BaseDirectory, "Data", "update", "feed.json");
+    private static readonly string? SearchPath = Environment.GetEnvironmentVariable("PATH");
 
     private readonly string dir = Directory.CreateTempSubdirectory("w5-update").FullName;
     // Made off the test's synchronization context, so that UI-thread subscribers run at once.
     private readonly EventAggregator events = Task.Run(() => new EventAggregator()).Result;
     private readonly GroupPolicies policies = new(new Dictionary<string, object>());
 
-    public void Dispose() => Directory.Delete(dir, true);
+    public AutoUpdateTests() => Environment.SetEnvironmentVariable("PATH", dir);
+
+    public void Dispose()
+    {
+        Environment.SetEnvironmentVariable("PATH", SearchPath);
+        Directory.Delete(dir, true);
+    }
 
     [Theory]
-    [InlineData("8.13.0 (24053001)", false, AutoUpdateState.WaitForDownload, true)]
-    [InlineData("8.14.0 (24120101)", false, AutoUpdateState.NoNewVersion, false)]
-    [InlineData("8.13.0 (24053001)", true, AutoUpdateState.WaitForDownload, false)]
-    public void Check_offers_a_newer_version_and_badges_it_unless_skipped(string installed, bool skip, AutoUpdateState state, bool badge)
+    [InlineData("feed.json", "8.13.0 (24053001)", false, AutoUpdateState.WaitForDownload, true)]
+    [InlineData("feed.json", "8.14.0 (24120101)", false, AutoUpdateState.NoNewVersion, false)]
+    [InlineData("feed.json", "8.13.0 (24053001)", true, AutoUpdateState.WaitForDownload, false)]
+    [InlineData("client-setup.exe", "8.13.0 (24053001)", false, AutoUpdateState.DownloadFailed, false)] // not JSON
+    public async Task Check_offers_a_newer_version_and_badges_it_unless_skipped(string feed, string installed, bool skip, AutoUpdateState state, bool badge)
     {
-        var (service, window, preference) = Start(installed, Feed);
+        var (service, window, preference) = await Start(installed, Path.Combine(Path.GetDirectoryName(Feed)!, feed));
         if (skip)
         {
             preference.SkippedVersion = service.GetFormattedVersion(); // as AutoUpdateViewModel.SkipUpdateCommand stores it
         }
-
-        window.CheckForUpdateCommand.Execute();
 
         var list = new EntitlementsViewModel(null!, null!, new Client(installed), events, null!, preference, policies, NullLogger.Instance,
                                              service, null!, null!, null!);
@@ -43,10 +51,11 @@ public class AutoUpdateTests : IDisposable
         Assert.Equal(badge, list.ClientHasNewVersion);
     }
 
+    // The installer copied but unable to start (a text stand-in, no opener on PATH), or not found beside the feed.
     [Theory]
-    [InlineData(true, AutoUpdateState.WaitForInstall, 100)]
-    [InlineData(false, AutoUpdateState.DownloadFailed, 0)]
-    public async Task Download_copies_the_installer_the_feed_names(bool installerBesideFeed, AutoUpdateState state, double progress)
+    [InlineData(true, 100)]
+    [InlineData(false, 0)]
+    public async Task Download_fails_unless_the_installer_the_feed_names_starts(bool installerBesideFeed, double progress)
     {
         var feed = installerBesideFeed ? Feed : Path.Combine(dir, "feed.json");
         if (!installerBesideFeed)
@@ -54,26 +63,38 @@ public class AutoUpdateTests : IDisposable
             File.Copy(Feed, feed);
         }
 
-        var (_, window, _) = Start("8.13.0 (24053001)", feed);
-        var done = new TaskCompletionSource();
-        events.GetEvent<NewVersionDownloadedEvent>().Subscribe(() => done.TrySetResult());
-        events.GetEvent<NewVersionDownloadFailedEvent>().Subscribe(() => done.TrySetResult());
+        var (_, window, _) = await Start("8.13.0 (24053001)", feed);
+        var ended = Ended();
 
         window.DownloadInstallCommand.Execute();
 
-        await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
-        Assert.Equal(state, window.AutoUpdateState);
+        await ended;
+        Assert.Equal(AutoUpdateState.DownloadFailed, window.AutoUpdateState);
         Assert.Equal(progress, window.AutoUpdateProgress);
     }
 
-    private (AutoUpdateService, AutoUpdateViewModel, Preference) Start(string installed, string feed)
+    // The update window and the service as the program starts them, once the check that Startup begins has ended.
+    private async Task<(AutoUpdateService, AutoUpdateViewModel, Preference)> Start(string installed, string feed)
     {
         var preference = new Preference(dir);
         var client = new Client(installed);
         var service = new AutoUpdateService(policies, preference, events, client, NullLogger.Instance);
         var window = new AutoUpdateViewModel(policies, preference, events, service, client);
+        var ended = Ended();
         service.Startup(new Uri(feed).AbsoluteUri);
+        await ended;
         return (service, window, preference);
+    }
+
+    // The last event of a check or a download.
+    private Task Ended()
+    {
+        var done = new TaskCompletionSource();
+        events.GetEvent<NewVersionAvailableEvent>().Subscribe(_ => done.TrySetResult());
+        events.GetEvent<NewVersionNotFoundEvent>().Subscribe(() => done.TrySetResult());
+        events.GetEvent<NewVersionDownloadFailedEvent>().Subscribe(() => done.TrySetResult());
+        events.GetEvent<ClientQuitEvent>().Subscribe(() => done.TrySetResult());
+        return done.Task.WaitAsync(TimeSpan.FromSeconds(10));
     }
 
     private sealed class Client(string productBuild) : IClientService

@@ -1,28 +1,33 @@
 using System.IO;
+using System.Net.Http;
 using System.Text.Json;
 using Microsoft.Extensions.Logging;
 using Prism.Events;
 using EvteTo.Horizon.Client.Contracts;
 using EvteTo.Horizon.Client.Contracts.Preferences;
+using EvteTo.Horizon.Client.Control.Helpers;
 using EvteTo.Horizon.Client.Events;
+using EvteTo.Horizon.Client.Extensions;
 using EvteTo.Horizon.Client.Infra;
 
 namespace EvteTo.Horizon.Client.UI.Services;
 
-// Software updates from the feed that AutoUpdateURL names: a JSON file on this machine (a path or a file: URI) giving the
-// newest version (the NewVersionInfo members) and its "Installer" (a path, relative to the feed's folder). Download
-// copies the installer into the updates folder under the temporary directory; installing it is left to the user.
+// Software updates from the feed that AutoUpdateURL names: a JSON document read over https or from this machine (a path
+// or a file: URI) giving the newest version (the NewVersionInfo members) and its "Installer" (an address relative to
+// the feed's). Download saves the installer in the updates folder under the temporary directory, starts it and quits
+// the client so that it can install.
 public class AutoUpdateService : IAutoUpdateService
 {
     private static readonly string DownloadFolder = Path.Combine(Path.GetTempPath(), "EvteTo Horizon Client Updates");
     private static readonly JsonSerializerOptions JsonOptions = new() { PropertyNameCaseInsensitive = true };
+    private static readonly HttpClient Http = new();
 
     private readonly IGroupPolicies groupPolicies;
     private readonly IPreference preference;
     private readonly IEventAggregator eventAggregator;
     private readonly IClientService clientService;
     private readonly ILogger logger;
-    private string? feedPath;
+    private Uri? feedUri;
     private CancellationTokenSource? download;
 
     public AutoUpdateService(IGroupPolicies groupPolicies, IPreference preference, IEventAggregator eventAggregator,
@@ -43,7 +48,7 @@ public class AutoUpdateService : IAutoUpdateService
 
     public void Startup(string? autoUpdateUrl)
     {
-        feedPath = Uri.TryCreate(autoUpdateUrl, UriKind.Absolute, out var uri) ? (uri.IsFile ? uri.LocalPath : null) : autoUpdateUrl;
+        feedUri = autoUpdateUrl.IsSecureUrl() ? new Uri(autoUpdateUrl!) : null;
 
         if (AutoCheckForUpdate)
         {
@@ -65,24 +70,34 @@ public class AutoUpdateService : IAutoUpdateService
     // is the entitlement list's business (its badge).
     public void CheckForUpdates()
     {
-        if (groupPolicies.AutoUpdateAllowed == false || string.IsNullOrEmpty(feedPath))
+        if (groupPolicies.AutoUpdateAllowed == false || feedUri is not { } uri)
         {
-            logger.For().Info("No update check: updates are not allowed or no local feed is named.");
-            return;
-        }
-
-        Feed? feed;
-        try
-        {
-            feed = JsonSerializer.Deserialize<Feed>(File.ReadAllText(feedPath), JsonOptions);
-        }
-        catch (Exception e) when (e is IOException or UnauthorizedAccessException or JsonException)
-        {
-            logger.For().Exception(e, "Cannot read the update feed {feed}.", feedPath);
+            logger.For().Info("No update check: updates are not allowed or no https or local feed is named.");
             return;
         }
 
         eventAggregator.GetEvent<CheckForUpdatesStartEvent>().Publish();
+        Task.Run(() => CheckAsync(uri));
+    }
+
+    // Reads the feed off the calling thread; one that cannot be read ends the check as a failed download.
+    private async Task CheckAsync(Uri uri)
+    {
+        Feed? feed;
+        try
+        {
+            var (stream, _) = await OpenAsync(uri, default);
+            await using (stream)
+            {
+                feed = await JsonSerializer.DeserializeAsync<Feed>(stream, JsonOptions);
+            }
+        }
+        catch (Exception e) when (IsReadFault(e))
+        {
+            logger.For().Exception(e, "Cannot read the update feed {feed}.", uri);
+            eventAggregator.GetEvent<NewVersionDownloadFailedEvent>().Publish();
+            return;
+        }
 
         var installed = clientService.ProductBuild.Replace("(", "-").Replace(")", string.Empty);
         NewVersion = feed?.CompareTo(installed) > 0 ? feed : null;
@@ -103,16 +118,18 @@ public class AutoUpdateService : IAutoUpdateService
         Abort();
         var cancel = download = new CancellationTokenSource();
         var installer = (NewVersion as Feed)?.Installer;
-        var folder = Path.GetDirectoryName(Path.GetFullPath(feedPath ?? "."))!;
+        var feed = feedUri!;
 
         Task.Run(async () =>
         {
             try
             {
-                var source = Path.Combine(folder, installer ?? throw new IOException("The feed names no installer."));
+                var source = new Uri(feed, installer ?? throw new IOException("The feed names no installer."));
+                var target = Path.Combine(DownloadFolder, Path.GetFileName(source.LocalPath));
                 Directory.CreateDirectory(DownloadFolder);
-                await using (var input = File.OpenRead(source))
-                await using (var output = File.Create(Path.Combine(DownloadFolder, Path.GetFileName(source))))
+                var (input, length) = await OpenAsync(source, cancel.Token);
+                await using (input)
+                await using (var output = File.Create(target))
                 {
                     var buffer = new byte[81920];
                     int read;
@@ -120,18 +137,24 @@ public class AutoUpdateService : IAutoUpdateService
                     {
                         await output.WriteAsync(buffer.AsMemory(0, read), cancel.Token);
                         eventAggregator.GetEvent<AutoUpdateProgressEvent>().Publish(
-                            new AutoUpdateProgressEventArgs { Action = AutoUpdateAction.Download, Percent = 100.0 * output.Length / input.Length });
+                            new AutoUpdateProgressEventArgs { Action = AutoUpdateAction.Download, Percent = length > 0 ? 100.0 * output.Length / length.Value : 0 });
                     }
                 }
 
-                logger.For().Info("Downloaded {installer} to {folder}.", source, DownloadFolder);
+                if (!target.LaunchApp())
+                {
+                    throw new IOException($"Cannot start the installer {target}.");
+                }
+
+                logger.For().Info("Downloaded {installer} to {folder} and started it: the client quits.", source, DownloadFolder);
                 eventAggregator.GetEvent<NewVersionDownloadedEvent>().Publish();
+                eventAggregator.GetEvent<ClientQuitEvent>().Publish();
             }
-            catch (OperationCanceledException)
+            catch (OperationCanceledException) when (cancel.IsCancellationRequested)
             {
                 logger.For().Info("The download was aborted.");
             }
-            catch (Exception e) when (e is IOException or UnauthorizedAccessException)
+            catch (Exception e) when (IsReadFault(e))
             {
                 logger.For().Exception(e, "The download failed.");
                 eventAggregator.GetEvent<NewVersionDownloadFailedEvent>().Publish();
@@ -143,6 +166,23 @@ public class AutoUpdateService : IAutoUpdateService
     {
         download?.Cancel();
         download = null;
+    }
+
+    // A file, a network or a timeout fault, or a feed that is not JSON.
+    private static bool IsReadFault(Exception e) =>
+        e is IOException or UnauthorizedAccessException or HttpRequestException or OperationCanceledException or JsonException;
+
+    // The content at the address (a file, or https) and its length when known.
+    private static async Task<(Stream, long?)> OpenAsync(Uri uri, CancellationToken cancel)
+    {
+        if (uri.IsFile)
+        {
+            var file = File.OpenRead(uri.LocalPath);
+            return (file, file.Length);
+        }
+
+        var response = (await Http.GetAsync(uri, HttpCompletionOption.ResponseHeadersRead, cancel)).EnsureSuccessStatusCode();
+        return (await response.Content.ReadAsStreamAsync(cancel), response.Content.Headers.ContentLength);
     }
 
     private sealed class Feed : NewVersionInfo
