@@ -1,9 +1,10 @@
 using EvteTo.Horizon.Client.Contracts;
+using EvteTo.Horizon.Client.SDK;
 
 namespace EvteTo.Horizon.Client.Infra;
 
-// The client itself: its version and the native client bound to the main window. Hardware decoding is not probed
-// (a later issue): no HEVC or AV1.
+// The client itself: its version, the native client bound to the main window, and the video codecs the hardware decodes
+// (as the SDK reports them).
 public class ClientService : IClientService
 {
     private readonly Version version = typeof(ClientService).Assembly.GetName().Version ?? new Version(1, 0, 0, 0);
@@ -17,17 +18,19 @@ public class ClientService : IClientService
 
     public string CopyrightYears => DateTime.Now.Year.ToString();
 
-    public bool HardwareSupportsHEVC => false;
+    public bool HardwareSupportsHEVC => Decodes("HEVC");
 
-    public bool HardwareSupportsHEVCYUV444 => false;
+    public bool HardwareSupportsHEVCYUV444 => Decodes("HEVC_YUV444");
 
-    public bool HardwareSupportsHEVCHDR => false;
+    public bool HardwareSupportsHEVCHDR => Decodes("HEVC_HDR");
 
-    public bool HardwareSupportsAV1 => false;
+    public bool HardwareSupportsAV1 => Decodes("AV1");
 
     public bool AllowDataSharing { get; set; }
 
     public bool Initialize() => initialized = MainWindowHandle != IntPtr.Zero;
 
     public void Uninitialize() => initialized = false;
+
+    private static bool Decodes(string codec) => HorizonClient.Current().Devices.Decoders.Contains(codec);
 }

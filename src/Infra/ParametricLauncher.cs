@@ -15,13 +15,14 @@ namespace EvteTo.Horizon.Client.Infra;
 // Command line: -serverURL host -userName u -desktopName d -launchMinimized ... (names as the preference members,
 // any case; the flags take no value). URI: evteto-horizon-client://[user@]server[:port]/[desktop][?name=value&...],
 // the same names as query arguments, flags as true/false. -password: the account's password for an unattended login.
+// The OAuth answer comes back as evteto-horizon-client://server/?code=...&state=... to the server waiting for it.
 public class ParametricLauncher : IParametricLauncher
 {
     public const string UriScheme = "evteto-horizon-client";
 
     private static readonly string[] Flags = ["launchMinimized", "unattended", "nonInteractive", "installShortcutsThenQuit"];
     private static readonly string[] Texts = ["serverURL", "userName", "tokenUserName", "domainName", "desktopName",
-                                              "unauthenticatedAccessAccount", "appProtocol", "ota", "refreshToken", "password", "action"];
+                                              "unauthenticatedAccessAccount", "appProtocol", "ota", "refreshToken", "password", "action", "code", "state"];
 
     private readonly IApplication app;
     private readonly IServerService serverService;
@@ -75,6 +76,12 @@ public class ParametricLauncher : IParametricLauncher
         }
 
         var server = serverService.Resolve(preference.ServerUri);
+        if (server is Server waiting && preference.Code is not null)
+        {
+            waiting.SubmitOAuthCode(preference.Code, preference.State);
+            return;
+        }
+
         if (server is Server known)
         {
             known.ParametricPreference = preference;
@@ -197,6 +204,8 @@ public class ParametricLauncher : IParametricLauncher
             case "desktopname": preference.DesktopName = value; break;
             case "action": return (preference.Action = value.ToLowerInvariant()) is "browse" or "start-session";
             case "unauthenticatedaccessaccount": preference.UnauthenticatedAccessAccount = value; break;
+            case "code": preference.Code = value; break;
+            case "state": preference.State = value; break;
             default: preference.RefreshToken = value; break;
         }
         return value.Length > 0;

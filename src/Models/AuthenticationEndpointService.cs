@@ -2,11 +2,13 @@ using Prism.Events;
 using EvteTo.Horizon.Client.Contracts;
 using EvteTo.Horizon.Client.Events;
 using EvteTo.Horizon.Client.Extensions;
+using EvteTo.Horizon.Client.Infra;
 
 namespace EvteTo.Horizon.Client.Models;
 
 // Authentication at an external endpoint (OAuth in the browser): the server's authorization page opens in the browser
-// while the authenticating screen waits. The code comes back through the client's URI (not handled here).
+// while the authenticating screen waits. The code comes back through the client's URI (redirect_uri), which a later
+// start hands to the running client (ProcessIdentity, ParametricLauncher: Server.SubmitOAuthCode).
 public class AuthenticationEndpointService : IAuthenticationEndpointService
 {
     private readonly IEventAggregator eventAggregator;
@@ -22,10 +24,12 @@ public class AuthenticationEndpointService : IAuthenticationEndpointService
         {
             ["state"] = state, ["domain"] = domain, ["login_hint"] = loginHint, ["ota"] = ota,
             ["code_challenge"] = codeChallenge, ["code_challenge_method"] = codeChallengeMethod,
+            ["redirect_uri"] = $"{ParametricLauncher.UriScheme}://{server.Uri.Authority}/",
         };
         var endpoint = new AuthenticationEndpoint(new Uri(server.Uri, "/broker/oauth/authorize?" + string.Join("&",
             query.Where(q => !string.IsNullOrEmpty(q.Value)).Select(q => $"{q.Key}={Uri.EscapeDataString(q.Value!)}"))));
 
+        ((Server)server).OAuthState = state;
         eventAggregator.GetEvent<ServerAuthenticatingEvent>().Publish(new ServerAuthenticatingEventArgs { Server = server, AuthenticationEndpoint = endpoint });
         endpoint.Uri.ToString().OpenUri();
     }

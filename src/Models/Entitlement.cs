@@ -48,7 +48,12 @@ public class Entitlement : IEntitlement
         set => server?.SetFavorite(Id, value);
     }
 
-    public bool IsAutoConnect { get; set; }
+    // "Connect at start", kept in the desktop's preference.
+    public bool IsAutoConnect
+    {
+        get => server?.ServerPreference.GetDesktop(Id).IsAutoConnect == true;
+        set => server?.ServerPreference.GetDesktop(Id).IsAutoConnect = value;
+    }
 
     public ICollection<RemoteProtocol> SupportedProtocols { get; } = new List<RemoteProtocol>();
 
@@ -58,8 +63,10 @@ public class Entitlement : IEntitlement
 
     public int PreferredRemoteSystemDPI { get; set; }
 
-    // The stand-in sends no application icons.
-    public string GetAppPreferredIcon() => null;
+    // The icon file the server sent, null when it has none.
+    internal string? Icon { get; init; }
+
+    public string GetAppPreferredIcon() => Icon;
 
     public void CreateDesktopShortcut() => CreateShortcut(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory));
 

@@ -20,9 +20,6 @@ public partial class Server
 
     private readonly List<Entitlement> entitlements = new();
 
-    // The stand-in offers no plug-in files.
-    private readonly List<IInstallationFileInfo> installationFiles = new();
-
     // The applications the idle timeout disconnected, reopened by GetStuffBack.
     private readonly List<string> idleDropped = new();
 
@@ -33,12 +30,14 @@ public partial class Server
     private bool idleWarned;
     private bool idleTimedOut;
     private bool subscribed;
+    private bool resumptionDeclined;
 
     public IEnumerable<ISession> Sessions => sessions;
 
     public IEnumerable<ISession> MeaningfulSessions => sessions.Where(s => !s.InPrelaunchMode);
 
-    public IEnumerable<ISession> SessionsToForceLogoffAfterDisconnection => Enumerable.Empty<ISession>();
+    public IEnumerable<ISession> SessionsToForceLogoffAfterDisconnection =>
+        sessions.Where(s => s.Remote.LogoffAfterDisconnect);
 
     public bool HasDesktopSession => sessions.Any(s => s.IsDesktop);
 
@@ -71,11 +70,14 @@ public partial class Server
         ServerPreference.Favorites = favorites;
     }
 
-    // Applications still open on the server from an earlier visit.
+    // Applications still open on the server from an earlier visit, unless declined ("Not now") since signing in.
     public bool ShouldShowResumptionPrompt() =>
-        Preference.AppReconnectBehavior == ApplicationReconnectBehavior.ShowPrompt && ApplicationsLeftOpen().Any();
+        Preference.AppReconnectBehavior == ApplicationReconnectBehavior.ShowPrompt && !resumptionDeclined && ApplicationsLeftOpen().Any();
 
-    public IList<IInstallationFileInfo> GetInstallationFileInfo() => installationFiles;
+    public IList<IInstallationFileInfo> GetInstallationFileInfo() =>
+        Connection?.IsLoggedIn == true
+            ? Connection.Files.Select(f => new InstallationFile(f.Id, f.Name, f.UpToDate)).ToList<IInstallationFileInfo>()
+            : new List<IInstallationFileInfo>();
 
     // Signs in again after the idle timeout (as a re-authentication) and then reopens the applications it disconnected.
     public void GetStuffBack()
@@ -134,14 +136,22 @@ public partial class Server
         }
     }
 
-    // The stand-in's applications have no file types to associate.
-    public Task RegisterAppAssociationsAsync() => Task.CompletedTask;
+    // The file types of the applications open with this client (through the SDK), or no longer.
+    public Task RegisterAppAssociationsAsync()
+    {
+        Connection!.RegisterFileTypes(true);
+        return Task.CompletedTask;
+    }
 
-    public Task UnregisterAppAssociationsAsync() => Task.CompletedTask;
+    public Task UnregisterAppAssociationsAsync()
+    {
+        Connection!.RegisterFileTypes(false);
+        return Task.CompletedTask;
+    }
 
     public bool StartFileInstallation(IList<string> installationIds)
     {
-        if (!installationFiles.Any(f => installationIds.Contains(f.Id)))
+        if (!Connection!.InstallFiles(installationIds))
         {
             return false;
         }
@@ -172,22 +182,42 @@ public partial class Server
                     ApplicationsLeftOpen().Select(s => (Entitlement)LookupEntitlement(s.EntitlementId)).ToList().ForEach(e => Launch(e, null));
                 }
             });
+            EventAggregator.GetEvent<CancelAppResumptionEvent>().Subscribe(server => resumptionDeclined |= server == this);
+
+            // The display settings applied on the settings pages reach the open sessions.
+            EventAggregator.GetEvent<DesktopLayoutChangedEvent>().Subscribe(args => Display(args.Entitlement, d =>
+                (d.Layout, d.Width, d.Height, d.Monitors) = (args.DesktopLayout.ToString(), args.CustomWidth, args.CustomHeight,
+                    ServerPreference.GetDesktop(args.Entitlement.Id).SelectedMonitors?.ToList() ?? new())));
+            EventAggregator.GetEvent<RemoteResolutionChangedEvent>().Subscribe(args => Display(args.Entitlement, d =>
+                (d.ResolutionWidth, d.ResolutionHeight) = (args.Width, args.Height)));
+            EventAggregator.GetEvent<RemoteDpiScalingChangedEvent>().Subscribe(args => Display(args.Entitlement, d => d.Dpi = args.DPI));
+            EventAggregator.GetEvent<ApplicationDisplayChangedEvent>().Subscribe(() => sessions.Where(s => s.IsApplication).ToList()
+                .ForEach(s => s.Remote.Display.Monitors = Preference.AppSelectedMonitors?.ToList() ?? new()));
+        }
+
+        // The desktop set to connect at start.
+        if (entitlements.FirstOrDefault(e => e.IsDesktop && e.IsAutoConnect) is { } autoConnect && LookupSession(autoConnect.Id) == null)
+        {
+            EventAggregator.GetEvent<SessionLaunchingEvent>().Publish(new SessionLaunchingEventArgs { Server = this, Entitlement = autoConnect });
+            Launch(autoConnect, null);
         }
 
         loggedInAt = lastActivity = DateTime.UtcNow;
         brokerWarned = idleWarned = idleTimedOut = false;
         var context = SynchronizationContext.Current;
-        timeoutTimer ??= new Timer(_ =>
+        void OnContext(Action action)
         {
             if (context is null)
             {
-                CheckTimeouts(DateTime.UtcNow);
+                action();
             }
             else
             {
-                context.Post(_ => CheckTimeouts(DateTime.UtcNow), null);
+                context.Post(_ => action(), null);
             }
-        }, null, 1000, 1000);
+        }
+
+        timeoutTimer ??= new Timer(_ => OnContext(() => CheckTimeouts(DateTime.UtcNow)), null, 1000, 1000);
 
         if (ServerPreference.InstallShortcutEnabled)
         {
@@ -201,11 +231,16 @@ public partial class Server
             }
         }
 
-        EventAggregator.GetEvent<FileInstallInfoAllReadyEvent>().Publish(new FileInstallInfoAllReadyEventArgs());
+        // The plug-in list is ready once the posted handlers of the login have run (FileInstallationService starts in one).
+        OnContext(() => EventAggregator.GetEvent<FileInstallInfoAllReadyEvent>().Publish(new FileInstallInfoAllReadyEventArgs()));
     }
 
     // Logging out disconnects the sessions here (they stay open on the server).
-    partial void OnLoggedOut() => sessions.ToList().ForEach(Disconnected);
+    partial void OnLoggedOut()
+    {
+        resumptionDeclined = false;
+        sessions.ToList().ForEach(Disconnected);
+    }
 
     // The countdowns (the timer calls this each second): a warning once, then the timeout.
     internal void CheckTimeouts(DateTime now)
@@ -270,6 +305,9 @@ public partial class Server
                 IsApplication = item.Type == EntitlementKind.Application,
                 CanReset = item.CanReset,
                 CanRestart = item.CanRestart,
+                CanMultiLaunch = item.MultiLaunch,
+                OriginId = item.FarmId,
+                Icon = Connection.IconFile(item.Id),
             };
             item.Protocols.ForEach(p => entitlement.SupportedProtocols.Add(Enum.Parse<RemoteProtocol>(p, true)));
             entitlement.DefaultProtocol = entitlement.SupportedProtocols.FirstOrDefault();
@@ -284,12 +322,13 @@ public partial class Server
             ? Connection.Sessions.Where(b => LookupEntitlement(b.EntitlementId)?.IsApplication == true && sessions.All(s => s.Id != b.Id))
             : Enumerable.Empty<BrokerSession>();
 
-    // With the protocol chosen for the desktop (or the applications) when the item offers it, else its default; a desktop
-    // open with another protocol asks to be logged off first (SwitchProtocolEvent).
+    // With the protocol chosen for the desktop (as its menu shows) or the applications when the item offers it, else its
+    // default, and the saved display settings; a desktop open with another protocol asks to be logged off first
+    // (SwitchProtocolEvent), which ends this launch.
     private void Launch(Entitlement entitlement, IParametricPreference? parametric)
     {
         var desktop = entitlement.IsDesktop ? ServerPreference.GetDesktop(entitlement.Id) : null;
-        var chosen = desktop != null ? desktop.Protocol ?? GlobalPreferredProtocol : parametric?.AppProtocol ?? ServerPreference.AppPreferredProtocol;
+        var chosen = desktop != null ? desktop.Protocol ?? entitlement.DefaultProtocol : parametric?.AppProtocol ?? ServerPreference.AppPreferredProtocol;
         var protocol = chosen is { } p && entitlement.SupportedProtocols.Contains(p) ? p : entitlement.DefaultProtocol;
         try
         {
@@ -302,18 +341,23 @@ public partial class Server
                     EntitlementId = entitlement.Id,
                     ExistingProtocol = Enum.Parse<RemoteProtocol>(open.Protocol, true),
                 });
+                EventAggregator.GetEvent<EntitlementLaunchCancelledEvent>().Publish(this);
                 return;
             }
 
-            var launched = Connection.Launch(entitlement.Id, protocol.ToString());
-            sessions.RemoveAll(s => s.Id == launched.Id);
-            var session = new Session(this, launched.Id, entitlement.Id)
+            var launched = Connection.Launch(entitlement.Id, protocol.ToString(), new DisplaySettings
             {
-                IsDesktop = entitlement.IsDesktop,
-                IsApplication = entitlement.IsApplication,
-                IsFullscreen = desktop?.DesktopLayout <= DesktopLayout.FullScreen,
-                AllowDisplayScaling = desktop?.AllowDisplayScaling == true,
-            };
+                Layout = desktop?.DesktopLayout.ToString() ?? "",
+                Width = desktop?.CustomWidth ?? 0,
+                Height = desktop?.CustomHeight ?? 0,
+                ResolutionWidth = desktop?.ResolutionWidth ?? 0,
+                ResolutionHeight = desktop?.ResolutionHeight ?? 0,
+                Dpi = desktop?.RemoteSystemDPI ?? 0,
+                Monitors = (desktop != null ? desktop.SelectedMonitors : Preference.AppSelectedMonitors)?.ToList() ?? new(),
+                Scaling = desktop?.AllowDisplayScaling ?? ServerPreference.IsAppScalingEnabled,
+            });
+            sessions.RemoveAll(s => s.Id == launched.Id);
+            var session = new Session(this, launched) { IsDesktop = entitlement.IsDesktop, IsApplication = entitlement.IsApplication };
             sessions.Add(session);
             if (entitlement.IsDesktop)
             {
@@ -352,9 +396,21 @@ public partial class Server
         }
     }
 
+    // Applies a display setting to the open session of the entitlement.
+    private void Display(IEntitlement entitlement, Action<DisplaySettings> apply)
+    {
+        if (LookupSession(entitlement.Id) is Session session)
+        {
+            apply(session.Remote.Display);
+        }
+    }
+
     private void Disconnected(Session session)
     {
         sessions.Remove(session);
         EventAggregator.GetEvent<SessionDisconnectedEvent>().Publish(new SessionDisconnectedEventArgs { Session = session });
     }
+
+    // A plug-in file as GetInstallationFileInfo lists it.
+    private sealed record InstallationFile(string Id, string Name, bool? UpToDate) : IInstallationFileInfo;
 }

@@ -30,6 +30,13 @@ public partial class Server : IServer
     // The SDK connection while connected (null before, after a failure and after logging out).
     internal BrokerConnection? Connection { get; private set; }
 
+    // The signed-in connection that a re-authentication (GetStuffBack) keeps until it signs in again: a cancel
+    // returns to it.
+    private BrokerConnection? signedIn;
+
+    // The state of the OAuth request the browser has (AuthenticationEndpointService): its answer carries it back.
+    internal string? OAuthState { get; set; }
+
     internal IEventAggregator EventAggregator { get; }
 
     // Loads what a logged-in server offers (Server.Sessions.cs), between ServerLoggedInEvent and EntitlementLoadedEvent.
@@ -84,17 +91,26 @@ public partial class Server : IServer
     // else the first screen or logged in; no server there gives ServerConnetionFailedEvent.
     internal void Connect()
     {
-        Connection?.Disconnect();
+        if (IsLoggedIn && Connection?.IsLoggedIn == true)
+        {
+            signedIn = Connection;
+        }
+        else
+        {
+            Connection?.Disconnect();
+        }
         IsAnonymousAuthenticated = false;
         try
         {
-            Connection = HorizonClient.Current().Connect(Uri.ToString());
+            Connection = HorizonClient.Current().Connect(Uri.ToString(), ParametricPreference?.RefreshToken);
         }
         catch (HorizonException e)
         {
             ConnectionFailed(e.Message);
             return;
         }
+
+        Connection.SmartCardRemoved += () => EventAggregator.GetEvent<SmartCardRemovedEvent>().Publish(this);
 
         if (!Connection.CertificatePending)
         {
@@ -174,12 +190,31 @@ public partial class Server : IServer
     public void ContinueAuthentication() =>
         Submit(Connection?.NextScreen, ("username", ParametricPreference?.UserName ?? SignedInUserName), ("code", ParametricPreference?.RefreshToken));
 
+    // The OAuth answer the client's URI brings back (ParametricLauncher): the code for the OAuth screen waiting, if it
+    // answers the request this server made.
+    internal void SubmitOAuthCode(string code, string? state)
+    {
+        if (state == OAuthState)
+        {
+            Submit("OAuthCode", ("code", code));
+        }
+        else
+        {
+            logger.For().Warn("The OAuth answer for {server} answers another request.", Uri);
+        }
+    }
+
     public void AuthenticationCanceled() => logger.For().Info("The authentication at {server} is cancelled.", Uri);
 
     public void CancelLogin(bool? isReAuthentication)
     {
         if (isReAuthentication == true)
         {
+            if (signedIn != null)
+            {
+                Connection?.Disconnect();
+                (Connection, signedIn) = (signedIn, null);
+            }
             EventAggregator.GetEvent<ServerReAuthCanceledEvent>().Publish(this);
         }
         else
@@ -192,17 +227,18 @@ public partial class Server : IServer
     public void Disconnect(bool notify = true)
     {
         logger.For().Info("Disconnecting from {server} (notify: {notify}).", Uri, notify);
-        if (IsLoggedIn)
-        {
-            EventAggregator.GetEvent<ServerLoggingOutEvent>().Publish(this);
-        }
-
         LoggedOut();
     }
 
     internal void LoggedOut()
     {
+        if (IsLoggedIn)
+        {
+            EventAggregator.GetEvent<ServerLoggingOutEvent>().Publish(this);
+        }
+
         Connection?.Disconnect();
+        signedIn?.Disconnect();
         Connection = null;
         IsLoggedIn = false;
         OnLoggedOut();
@@ -227,6 +263,14 @@ public partial class Server : IServer
     {
         ServerTrustState = trustState;
         EventAggregator.GetEvent<ServerConnectedEvent>().Publish(this);
+        if (Connection?.Warning is { } warning)
+        {
+            EventAggregator.GetEvent<ServerGeneralWarningEvent>().Publish(new ServerGeneralWarningEventArgs { Message = warning });
+        }
+        if (Connection?.ClientVersionWarning is { } version)
+        {
+            EventAggregator.GetEvent<ClientVersionWarningEvent>().Publish(new ClientVersionWarningEventArgs { Title = Name, Warning = version });
+        }
         Next(null);
     }
 
@@ -252,6 +296,12 @@ public partial class Server : IServer
         }
         else if (Connection?.NextScreen is { } name)
         {
+            SignedInUPN = Connection.ScreenValues.GetValueOrDefault("@upn") as string ?? SignedInUPN;
+            if (Connection.ScreenValues.GetValueOrDefault("@peerCertificates") is IEnumerable<byte[]> peers)
+            {
+                PeerCertificates.Clear();
+                PeerCertificates.AddRange(peers.Select(c => X509CertificateLoader.LoadCertificate(c)).ToArray());
+            }
             var values = Connection.ScreenValues.ToDictionary(
                 v => v.Key switch { "@accounts" => Keys.AnonymousAccounts, "@defaultAccount" => Keys.AnonymousDefaultAccount, _ => v.Key },
                 v => v.Value is BrokerCertificateStatus state ? (object?)(state switch
@@ -266,6 +316,8 @@ public partial class Server : IServer
         else if (Connection?.IsLoggedIn == true)
         {
             IsLoggedIn = true;
+            signedIn?.Disconnect();
+            signedIn = null;
             SignedInUserName = Connection.User;
             SignedInUPN = Connection.Domain == null ? Connection.User : $"{Connection.User}@{Connection.Domain}";
             logger.For().Info("Logged in to {server} as {user}.", Uri, SignedInUPN);
@@ -273,9 +325,19 @@ public partial class Server : IServer
             OnLoggedIn();
             EventAggregator.GetEvent<EntitlementLoadedEvent>().Publish(this);
         }
+        else if (Connection?.NotInCompliance is { } message)
+        {
+            EventAggregator.GetEvent<NotInComplianceErrorEvent>().Publish(new NotInComplianceErrorEventArgs { Server = this, ErrorMessage = message });
+        }
         else
         {
-            AuthenticationFailed(error ?? $"The connection to {Uri.Host} is closed.");
+            // Final (a locked account, a closed connection): the page showing may take it over (ConnectingViewModel,
+            // AuthenticatingViewModel), else the mode's error handling.
+            logger.For().Error("{server}: {error}", Uri, error);
+            EventAggregator.GetEvent<ServerGeneralErrorEvent>().Publish(new ServerGeneralErrorEventArgs
+            {
+                Server = this, Message = error ?? $"The connection to {Uri.Host} is closed.", Kind = ErrorTypes.NotAuthenticated, ExitCode = ExitCode.AuthenticationFailed,
+            });
         }
     }
 

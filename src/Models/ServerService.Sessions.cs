@@ -23,14 +23,15 @@ public partial class ServerService
     public void EntitlementLaunching(IServer server, IEntitlement entitlement) =>
         eventAggregator.GetEvent<SessionLaunchingEvent>().Publish(new SessionLaunchingEventArgs { Server = server, Entitlement = entitlement });
 
-    // Back to the server's list once its session is open; a desktop session hooks the desktop hot keys (HotkeyService,
-    // which needs this service: resolved here, not injected).
+    // Back to the server's list once its session is open; a desktop session not yet hooked hooks the desktop hot keys,
+    // and tells HotkeyService of them when pressed (HotkeyService needs this service: resolved here, not injected).
     public void SessionConnected(IServer server)
     {
         eventAggregator.GetEvent<ShowEntitlementsEvent>().Publish(server);
         var hotKeyService = ContainerLocator.Container.Resolve<IHotKeyService>();
-        foreach (var session in server.Sessions.Where(s => s.IsDesktop))
+        foreach (var session in server.Sessions.OfType<Session>().Where(s => s.IsDesktop && s.HotKeys == null))
         {
+            session.HotKeys = hotKeyService;
             hotKeyService.RegisterDesktopHotKeys(session);
         }
     }

@@ -11,7 +11,8 @@ using EvteTo.Horizon.Client.SdkExtensions;
 namespace EvteTo.Horizon.Client.Models;
 
 // The saved servers and the one the client works with (Current: the server being connected to or logged in). A
-// connect request while another server is logged in waits for its log-out (asked first; CancelPendingActions drops it).
+// connect request while another server is logged in waits for its log-out (asked first; CancelPendingActions drops it),
+// and is made after the UI has handled the log-out (it goes to the server list; the new server's screens come next).
 public partial class ServerService : IServerService
 {
     private readonly IEventAggregator eventAggregator;
@@ -39,7 +40,7 @@ public partial class ServerService : IServerService
                 pendingConnect = null;
                 RequestConnect(request);
             }
-        });
+        }, ThreadOption.UIThread);
     }
 
     public IServer? Current { get; private set; }
@@ -48,7 +49,17 @@ public partial class ServerService : IServerService
 
     public void Startup()
     {
-        HorizonClient.Current().CertificateMode = (groupPolicies.CertificateVerification ?? preference.CertificateVerification).ToSdkCertificateMode();
+        var sdk = HorizonClient.Current();
+        sdk.CertificateMode = (groupPolicies.CertificateVerification ?? preference.CertificateVerification).ToSdkCertificateMode();
+        sdk.ProtocolCertificateMode = (groupPolicies.ProtocolCertCheckMode ?? preference.ProtocolCertCheckMode).ToSdkProtocolCertMode();
+        sdk.AllowClientBlastCodec = groupPolicies.AllowClientBlastCodec ?? preference.BlastAllowBlastCodec;
+        sdk.AllowClientH264 = groupPolicies.AllowClientH264 ?? preference.BlastAllowH264;
+        sdk.AllowClientH264YUV444 = groupPolicies.AllowClientH264YUV444 ?? preference.BlastAllowH264YUV444;
+        sdk.AllowClientHEVC = groupPolicies.AllowClientHEVC ?? preference.BlastAllowHEVC;
+        sdk.AllowClientHEVCYUV444 = groupPolicies.AllowClientHEVCYUV444 ?? preference.BlastAllowHEVCYUV444;
+        sdk.AllowClientHDR = groupPolicies.AllowClientHDR ?? preference.BlastAllowHDR;
+        sdk.AllowClientAV1 = groupPolicies.AllowClientAV1 ?? preference.BlastAllowAV1;
+        sdk.BlastAllowProxy = groupPolicies.BlastConnectThroughProxy ?? preference.BlastThroughProxy;
         foreach (var serverPreference in preference.Servers)
         {
             Resolve(serverPreference.Uri);

@@ -28,6 +28,10 @@ public class ParametricPreference : IParametricPreference
     public SecureString? Password { get; set; }
     public string? RefreshToken { get; set; }
 
+    // The OAuth answer a URI brings back: the authorization code and the state of the request it answers.
+    public string? Code { get; set; }
+    public string? State { get; set; }
+
     public void ClearSensitiveInfo()
     {
         Ota?.Dispose();

@@ -16,6 +16,7 @@ public class SessionPreference : PreferenceValues, ISessionPreference
     public bool IsLocalIMEEnabled { get => Get(false); set => Set(value); }
     public int AutoSyncToggleKeysMode { get => Get(0); set => Set(value); }
     public IEnumerable<int>? SelectedMonitors { get => Get<IEnumerable<int>?>(null); set => Set(value); }
+    public bool IsAutoConnect { get => Get(false); set => Set(value); }
 
     public bool? GetMultiSessionEnabled(string entitlementId) => Get<bool?>(null, MultiSessionKey(entitlementId));
 

@@ -19,12 +19,12 @@ public static class SdkExtensions
         ((CertificateVerifyMode)mode).ToSdkCertificateMode();
 
     // Passes a screen without anyone at the client: the screens in keepPaths are left to the broker, a disclaimer is
-    // accepted when acceptDisclaimer, the password screen gets the account of the command line; any other screen, or
-    // one asked again with an error (a wrong password), cannot be answered (false).
+    // accepted when acceptDisclaimer, the password and unauthenticated-access screens get the account of the command
+    // line; any other screen, or one asked again with an error (a wrong account), cannot be answered (false).
     public static bool AutoLogin(this IAuthenticationScreen screen, IGroupPolicies policies, out string errMsg, List<string> keepPaths, bool acceptDisclaimer)
     {
         errMsg = null;
-        if (keepPaths?.Contains(screen.Name) == true)
+        if (keepPaths?.Contains(screen.Name) == true && string.IsNullOrEmpty(screen.Error))
         {
             return true;
         }
@@ -36,6 +36,11 @@ public static class SdkExtensions
         if (screen.Name == "WindowsPassword" && string.IsNullOrEmpty(screen.Error) && screen.Server.ParametricPreference is { Password: { } password } parametric)
         {
             screen.Server.SubmitWindowsPassword(parametric.UserName, password, parametric.DomainName);
+            return true;
+        }
+        if (screen.Name == "AnonymousAuth" && string.IsNullOrEmpty(screen.Error) && screen.Server.ParametricPreference?.UnauthenticatedAccessAccount is { } account)
+        {
+            screen.Server.SubmitAnonymousLogin(account);
             return true;
         }
         errMsg = string.IsNullOrEmpty(screen.Error) ? $"The screen '{screen.Name}' needs an answer from the user and cannot be passed unattended." : screen.Error;

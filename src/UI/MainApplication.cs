@@ -436,9 +436,10 @@ namespace EvteTo.Horizon.Client.UI
             }
 
             // Check the single instance policy
-            if (!appInstance.IsFirst && Policies.BlockMultipleInstances == true)
+            if (!appInstance.IsFirst && (Policies.BlockMultipleInstances == true || ParametricType is ParametricType.URI))
             {
                 logger.For().Info("An existing instance is detected, client quits due to policy 'BlockMultipleInstances' is enabled.");
+                ProcessIdentity.Send(Environment.GetCommandLineArgs()[1..]);
 
                 if (NonInteractive || Unattended)
                 {

@@ -7,12 +7,14 @@ public sealed class BrokerConnection
     private readonly ServerState server;
     private readonly CertificateCheckMode mode;
     private readonly List<string> screens;
+    private readonly string? refreshToken;
     private AccountData? account;
 
-    internal BrokerConnection(ServerState server, CertificateCheckMode mode)
+    internal BrokerConnection(ServerState server, CertificateCheckMode mode, string? refreshToken = null)
     {
         this.server = server;
         this.mode = mode;
+        this.refreshToken = refreshToken;
         screens = new List<string>(server.Data.Screens);
         Address = HorizonClient.HostOf(server.Data.Address);
         CertificateState = server.Data.Certificate;
@@ -37,7 +39,8 @@ public sealed class BrokerConnection
     public string? NextScreen => IsConnected && !CertificatePending && screens.Count > 0 ? screens[0] : null;
 
     // What the current screen shows: "@disclaimer", "@accounts" (IList<string>), "@defaultAccount",
-    // "@SecurIdPasscodeAuthType", "@peerCertificatesErrorCode" (BrokerCertificateStatus), "@user", "@userreadonly".
+    // "@SecurIdPasscodeAuthType", "@peerCertificatesErrorCode" (BrokerCertificateStatus), "@peerCertificates" (DER
+    // bytes), "@upn" (the holder of the refresh token on the OAuth screen), "@user", "@userreadonly".
     public IReadOnlyDictionary<string, object> ScreenValues { get; private set; }
 
     // True once every screen has been passed.
@@ -46,6 +49,17 @@ public sealed class BrokerConnection
     // The account identified so far (user name and domain), null before.
     public string? User => account?.User;
     public string? Domain => account?.Domain;
+
+    // What the server tells the client when it connects (null: nothing).
+    public string? Warning => server.Data.Warning;
+    public string? ClientVersionWarning => server.Data.ClientVersionWarning;
+
+    // The server's message when it found the client not in compliance once the screens were passed (the connection is
+    // closed then); null otherwise.
+    public string? NotInCompliance { get; private set; }
+
+    // Raised when the smart card this connection signed in with is taken out (HorizonClient.RemoveSmartCard).
+    public event Action? SmartCardRemoved;
 
     // Minutes before the server ends the broker session / an idle session; null when it sets none.
     public int? BrokerTimeoutMinutes => server.Data.BrokerTimeoutMinutes;
@@ -64,7 +78,8 @@ public sealed class BrokerConnection
     }
 
     // Submits the values of a screen ("username", "domain", "password", "oldPassword", "newPassword", "confirmPassword",
-    // "passcode", "tokencode", "pin", "confirmPin", "code"); a right answer moves to the next screen or to logged in.
+    // "passcode", "tokencode", "pin", "confirmPin", "code"); a right answer moves to the next screen or to logged in. A
+    // locked account or a client not in compliance ends the sign-in: the connection is closed, NextScreen is null.
     public BrokerAuthResult Submit(string screen, IDictionary<string, string> values)
     {
         lock (server)
@@ -79,6 +94,10 @@ public sealed class BrokerConnection
             {
                 screens.RemoveAt(0);
                 InsertFollowUps(expected);
+                if (screens.Count == 0 && server.Data.NotInCompliance is { } message)
+                {
+                    (NotInCompliance, error, IsConnected) = (message, message, false);
+                }
             }
             ScreenValues = ValuesFor(NextScreen);
             return new(error == null, NextScreen, error);
@@ -108,8 +127,9 @@ public sealed class BrokerConnection
         }
     }
 
-    // Opens (or returns the open) session of an entitlement; protocol null means its default.
-    public BrokerSession Launch(string entitlementId, string? protocol)
+    // Opens (or returns the open) session of an entitlement, its display in front with the settings given; protocol null
+    // means its default.
+    public BrokerSession Launch(string entitlementId, string? protocol, DisplaySettings? display = null)
     {
         EnsureLoggedIn();
         var item = server.Data.Entitlements.FirstOrDefault(e => e.Id == entitlementId)
@@ -128,10 +148,71 @@ public sealed class BrokerConnection
             }
             if (open == null)
             {
-                open = new BrokerSession($"{Address}-{++server.LastSessionNumber}", item.Id, account!.User, chosen);
+                open = new BrokerSession($"{Address}-{++server.LastSessionNumber}", item.Id, account!.User, chosen)
+                {
+                    LogoffAfterDisconnect = item.LogoffAfterDisconnect,
+                };
                 server.Sessions.Add(open);
+                if (item.Type == EntitlementKind.Application)
+                {
+                    open.RunningApplications.Add(item.Name);
+                }
             }
+            open.Display = display ?? open.Display;
+            open.SwitchTo();
             return open;
+        }
+    }
+
+    // The plug-in files the server offers.
+    public IReadOnlyList<BrokerFile> Files
+    {
+        get
+        {
+            EnsureLoggedIn();
+            return server.Data.Files;
+        }
+    }
+
+    // Installs the plug-in files named on this machine; false when the server offers none of them.
+    public bool InstallFiles(IEnumerable<string> ids)
+    {
+        var files = Files.Where(f => ids.Contains(f.Id)).ToList();
+        files.ForEach(f => f.UpToDate = true);
+        return files.Count > 0;
+    }
+
+    // The icon file of an entitlement as the server sends it (saved in the temporary folder), null when it has none.
+    public string? IconFile(string entitlementId)
+    {
+        var icon = Entitlements.FirstOrDefault(e => e.Id == entitlementId)?.Icon;
+        if (icon == null)
+        {
+            return null;
+        }
+        var path = Path.Combine(Path.GetTempPath(), "horizon-sdk-icons", $"{Address}-{entitlementId}.png");
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        File.WriteAllBytes(path, Convert.FromBase64String(icon));
+        return path;
+    }
+
+    // Makes this machine open the file types of the user's applications with the client (register), or no longer.
+    public void RegisterFileTypes(bool register)
+    {
+        var associations = HorizonClient.Current().FileAssociations;
+        foreach (var item in Entitlements)
+        {
+            foreach (var type in item.FileTypes)
+            {
+                if (register)
+                {
+                    associations[type] = item.Id;
+                }
+                else if (associations.GetValueOrDefault(type) == item.Id)
+                {
+                    associations.Remove(type);
+                }
+            }
         }
     }
 
@@ -147,6 +228,7 @@ public sealed class BrokerConnection
     // Closes the connection (the sessions stay on the server).
     public void Disconnect()
     {
+        HorizonClient.Current().CardRemoved -= CardRemoved;
         IsConnected = false;
         ScreenValues = ValuesFor(null);
     }
@@ -192,9 +274,15 @@ public sealed class BrokerConnection
             case "SmartCardReAuth":
                 // the card in the reader belongs to the first account with a PIN unless a user is named
                 var holder = Value("username") ?? account?.User ?? server.Data.Accounts.FirstOrDefault(a => a.Pin != null)?.User;
-                return Login(holder, null, a => a.Pin, Value("pin"), "The smart card PIN is wrong.");
+                var pinError = Login(holder, null, a => a.Pin, Value("pin"), "The smart card PIN is wrong.");
+                if (pinError == null)
+                {
+                    HorizonClient.Current().CardRemoved += CardRemoved;
+                }
+                return pinError;
             case "OAuthCode":
-                return Login(Value("username"), null, a => a.Code, Value("code"), "The authorization code is not valid.");
+                // the code (from the browser, or a refresh token) names its account; a user given must be that one
+                return Login(Value("username") ?? CodeHolder(Value("code"))?.User, null, a => a.Code, Value("code"), "The authorization code is not valid.");
             case "SecurIdNextTokencode":
                 return Value("tokencode") == account?.NextTokencode ? null : "The next tokencode is wrong.";
             case "AnonymousAuth":
@@ -227,6 +315,11 @@ public sealed class BrokerConnection
         if (match == null || (account != null && match != account))
         {
             return error;
+        }
+        if (match.Locked)
+        {
+            IsConnected = false;
+            return $"The account {match.User} is locked.";
         }
         account = match;
         return null;
@@ -275,10 +368,26 @@ public sealed class BrokerConnection
                 values["@SecurIdPasscodeAuthType"] = server.Data.PasscodeAuthType;
                 break;
             case "PeerCertificate":
-                values["@peerCertificatesErrorCode"] = CertificateState;
+                values["@peerCertificatesErrorCode"] = server.Data.PeerCertificate;
+                values["@peerCertificates"] = server.Data.PeerCertificates;
+                break;
+            case "OAuthCode" when CodeHolder(refreshToken) is { } holder:
+                values["@upn"] = holder.Domain == null ? holder.User : $"{holder.User}@{holder.Domain}";
                 break;
         }
         return values;
+    }
+
+    private AccountData? CodeHolder(string? code) => server.Data.Accounts.FirstOrDefault(a => a.Code != null && a.Code == code);
+
+    // The card taken out: a connection still open tells the client once.
+    private void CardRemoved()
+    {
+        HorizonClient.Current().CardRemoved -= CardRemoved;
+        if (IsConnected)
+        {
+            SmartCardRemoved?.Invoke();
+        }
     }
 
     private static bool Same(string? a, string? b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);

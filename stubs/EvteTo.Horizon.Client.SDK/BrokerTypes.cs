@@ -49,10 +49,23 @@ public sealed class BrokerEntitlement
     public List<string> Protocols { get; init; } = new();
     public bool CanReset { get; init; }
     public bool CanRestart { get; init; }
+    // An application the user may open more than once, and the farm it runs on.
+    public bool MultiLaunch { get; init; }
+    public string? FarmId { get; init; }
+    // The application's icon (PNG, base64) and the file types it opens.
+    public string? Icon { get; init; }
+    public List<string> FileTypes { get; init; } = new();
+    // The server logs its sessions off once they are disconnected.
+    public bool LogoffAfterDisconnect { get; init; }
 }
 
-// A remote session opened by Launch; it lives on the server until logged off, reset or restarted.
-public sealed record BrokerSession(string Id, string EntitlementId, string User, string Protocol);
+// A plug-in file the server offers (data file "files"); UpToDate once installed on this machine.
+public sealed class BrokerFile
+{
+    public string Id { get; init; } = "";
+    public string Name { get; init; } = "";
+    public bool UpToDate { get; set; }
+}
 
 // An SDK call the server refused (unknown server, not logged in, unknown entitlement or session ...).
 public sealed class HorizonException(string message) : Exception(message);

@@ -43,6 +43,7 @@ public class ModeTests : SdkTests
         events.GetEvent<ServerConnetionFailedEvent>().Subscribe(service.OnServerConnectionFailed);
         events.GetEvent<ServerAuthenticateEvent>().Subscribe(service.OnServerAuthenticate);
         events.GetEvent<ServerAuthenticationFailedEvent>().Subscribe(service.OnServerAuthenticationFailed);
+        events.GetEvent<ServerGeneralErrorEvent>().Subscribe(service.OnServerError);
         events.GetEvent<EntitlementLoadedEvent>().Subscribe(service.OnServerLoaded);
         events.GetEvent<EntitlementNotFoundEvent>().Subscribe(service.OnServerEntitlementNotFound);
         events.GetEvent<LaunchFailedEvent>().Subscribe(service.OnSessionLaunchFailed);
@@ -55,11 +56,14 @@ public class ModeTests : SdkTests
 
     // J32: the self-signed certificate is passed, the disclaimer accepted, the command line's account submitted and the
     // first entitlement launched; a wrong password (the screen asked again with the error) quits instead of looping;
-    // an unauthenticated-access server is signed in by the broker with the command line's account.
+    // an unauthenticated-access server is signed in by the broker with the command line's account, and quits when the
+    // server refuses it; a locked account ends the sign-in with a server error carrying the exit code.
     [Theory]
     [InlineData("kiosk.example.test -userName kiosk-lobby -domainName KIOSK -password Kiosk#1", null, "desktop-lobby")]
     [InlineData("kiosk.example.test -userName kiosk-lobby -domainName KIOSK -password Wrong#1", ExitCode.AuthenticationFailed, null)]
     [InlineData("guest.example.test -unauthenticatedAccessAccount guest-2", null, "desktop-guest")]
+    [InlineData("guest.example.test -unauthenticatedAccessAccount guest-9", ExitCode.AuthenticationFailed, null)]
+    [InlineData("apps.example.test -userName fay -domainName APPS -password Fay#1", ExitCode.AuthenticationFailed, null)]
     public void Kiosk_logs_in_with_the_command_line_account_and_launches(string account, ExitCode? exit, string? launched)
     {
         var code = Run<KioskAppService>($"-serverURL {account} -unattended");
@@ -77,6 +81,18 @@ public class ModeTests : SdkTests
     public void Non_interactive_launches_the_named_item_or_quits_with_an_exit_code(string server, string password, string desktop, ExitCode? exit, string? launched)
     {
         var code = Run<NonInteractiveAppService>($"-serverURL {server} -userName erin -password {password} -desktopName {desktop} -nonInteractive");
+
+        Assert.Equal((exit, exit is not null, launched), (code, quit, session?.EntitlementId));
+    }
+
+    // J33, non-interactive: an unauthenticated-access server is signed in with the command line's account; a locked
+    // account quits with the exit code of the server error.
+    [Theory]
+    [InlineData("guest.example.test -unauthenticatedAccessAccount guest-2 -desktopName desktop-guest", null, "desktop-guest")]
+    [InlineData("apps.example.test -userName fay -password Fay#1 -desktopName Editor", ExitCode.AuthenticationFailed, null)]
+    public void Non_interactive_signs_in_with_the_unauthenticated_account_or_quits_on_a_locked_account(string account, ExitCode? exit, string? launched)
+    {
+        var code = Run<NonInteractiveAppService>($"-serverURL {account} -nonInteractive");
 
         Assert.Equal((exit, exit is not null, launched), (code, quit, session?.EntitlementId));
     }

@@ -1,4 +1,6 @@
+using System.IO;
 using Microsoft.Extensions.Logging.Abstractions;
+using Prism.Events;
 using Prism.Ioc;
 using Prism.Regions;
 using Prism.Unity;
@@ -10,7 +12,10 @@ using EvteTo.Horizon.Client.Models;
 using EvteTo.Horizon.Client.Models.Requests;
 using EvteTo.Horizon.Client.Preferences;
 using EvteTo.Horizon.Client.SDK;
+using EvteTo.Horizon.Client.UI.Contracts;
+using EvteTo.Horizon.Client.UI.Properties;
 using EvteTo.Horizon.Client.UI.ViewModels;
+using EvteTo.Horizon.Client.UI.ViewModels.Settings;
 using Xunit;
 
 namespace EvteTo.Horizon.Client.UI.Tests;
@@ -32,6 +37,7 @@ public class SessionTests : SdkTests
         Watch<BrokerSessionTimeoutWarningEvent, BrokerSessionTimeoutWarningEventArgs>(); Watch<BrokerTimeoutEvent, BrokerTimeoutEventArgs>();
         Watch<ShortcutsInstallConfirmEvent, IServer>(); Watch<ServerAuthenticateEvent, IAuthenticationScreen>(); Watch<ServerUnlockingEvent, IServer>();
         Watch<EntitlementRefreshEvent, IServer>(); Watch<EntitlementLoadedEvent, IServer>(); Watch<ServerLoggedInEvent, IServer>(); Watch<ShowEntitlementsEvent, IServer>();
+        Watch<EntitlementLaunchCancelledEvent, IServer>();
         server = (Server)service.Resolve(new Uri("https://sessions.example.test/"));
         service.RequestConnect(new ServerConnectRequest(server, service));
         server.SubmitWindowsPassword("dana", Secret("Sample#1"), null);
@@ -48,13 +54,27 @@ public class SessionTests : SdkTests
     private EntitlementItem Item(string id) =>
         new(server.LookupEntitlement(id), server, service, events, null, policies, NullLogger.Instance, null);
 
+    private BrokerSession Remote(string id) => ((Session)server.LookupSession(id)!).Remote;
+
+    private void SignInAgain()
+    {
+        service.RequestConnect(new ServerConnectRequest(server, service));
+        server.SubmitWindowsPassword("dana", Secret("Sample#1"), null);
+    }
+
+    // Hooks a key as HotkeyService does (its key codes come from WPF) and records the keys it is told of.
     private sealed class HotKeys : IHotKeyService
     {
         public List<ISession> Registered { get; } = new();
-        public void RegisterDesktopHotKeys(ISession session) => Registered.Add(session);
+        public List<(object, uint, uint)> Pressed { get; } = new();
+        public void RegisterDesktopHotKeys(ISession session)
+        {
+            Registered.Add(session);
+            session.AddHookedHotKey(0x7B, 2);
+        }
         public void RegisterGrabDesktopHotKey(nint windowPtr) { }
         public void UnregisterGrabDesktopHotKey(nint windowPtr) { }
-        public void HotKeyPressed(object sender, uint key, uint modifier) { }
+        public void HotKeyPressed(object sender, uint key, uint modifier) => Pressed.Add((sender, key, modifier));
     }
 
     [Fact]
@@ -123,7 +143,7 @@ public class SessionTests : SdkTests
     // A launch by name (command line, kiosk) of the open desktop: the SDK's error, a protocol switch, an unknown name.
     [Theory]
     [InlineData("Office Desktop", "lost", "LaunchFailed")]
-    [InlineData("Office Desktop", "RDP", "SwitchProtocol")]
+    [InlineData("Office Desktop", "RDP", "SwitchProtocol EntitlementLaunchCancelled")]
     [InlineData("Nowhere", "", "EntitlementNotFound")]
     public void A_launch_that_cannot_connect_says_why(string name, string change, string expected)
     {
@@ -141,7 +161,7 @@ public class SessionTests : SdkTests
 
         service.RequestEntitlementAction(new EntitlementLaunchRequest(service) { Entitlement = name });
 
-        Assert.Equal(expected, Names.Last());
+        Assert.Equal(expected, string.Join(" ", Names.Where(n => n != "SessionLaunching")));
         Assert.Single(server.Sessions);
     }
 
@@ -236,9 +256,10 @@ public class SessionTests : SdkTests
     }
 
     // MainAppService.OnSessionConnected (WPF-bound class) calls ServerService.SessionConnected: back to the list, and the
-    // desktop hot keys of the server's desktop sessions (HotkeyService reads WPF key codes: a recording one stands in).
+    // desktop hot keys of each desktop session once (HotkeyService reads WPF key codes: a recording one stands in). A
+    // hooked key pressed in a desktop reaches the service; the grab hot key brings back the desktop launched last.
     [Fact]
-    public void J27_a_connected_desktop_registers_the_desktop_hot_keys()
+    public void J27_each_desktop_hooks_the_hot_keys_once_and_they_reach_the_hot_key_service()
     {
         var hotKeys = new HotKeys();
         var container = new UnityContainerExtension();
@@ -248,9 +269,17 @@ public class SessionTests : SdkTests
 
         Item("app").LaunchCommand.Execute();
         Item("desk").LaunchCommand.Execute();
+        Item("lab").LaunchCommand.Execute();
 
-        Assert.Same(server.LookupSession("desk"), Assert.Single(hotKeys.Registered));
-        Assert.Equal(2, Names.Count(n => n == "ShowEntitlements"));
+        Assert.Equal([server.LookupSession("desk"), server.LookupSession("lab")], hotKeys.Registered);
+        Assert.Equal(3, Names.Count(n => n == "ShowEntitlements"));
+        Assert.False(Remote("lab").Press(0x7A, 2));
+        Assert.True(Remote("lab").Press(0x7B, 2));
+        Assert.Equal([(server.LookupSession("lab"), 0x7Bu, 2u)], hotKeys.Pressed);
+
+        server.LookupSession("lab").Minimize();
+        service.GrabLastLaunchedDesktop();
+        Assert.Equal((true, true, false), (Remote("lab").Foreground, Remote("lab").Grabbed, Remote("lab").Minimized));
     }
 
     // J2/J21: a URI handed on to the logged-in client: "browse" selects the desktop it names in the list, else it launches.
@@ -265,5 +294,165 @@ public class SessionTests : SdkTests
 
         Assert.Equal(next, Names.Last());
         Assert.Equal("lab", next == "EntitlementBrowse" ? Last<EntitlementBrowseEventArgs>().Entitlement : ((Session)Last<ISession>()).EntitlementId);
+    }
+
+    // "Not now" on the resumption prompt holds on later visits of the list, until the next sign-in.
+    [Fact]
+    public void J21_not_now_on_the_resumption_prompt_holds_until_the_next_sign_in()
+    {
+        Elsewhere().Launch("app", null);
+        var vm = new EntitlementsViewModel(null, service, null, events, null, preference, policies, NullLogger.Instance, null,
+                                           SettingsTests.Fake<IFileInstallationService>.Of(), null, null);
+        var visit = () => vm.OnNavigatedTo(new NavigationContext(null, null, new NavigationParameters { { "server", server } }));
+        visit();
+        vm.CancelAppResumptionCommand.Execute();
+        visit();
+        Assert.False(vm.IsShowResumptionPrompt);
+
+        server.Disconnect(false);
+        SignInAgain();
+        visit();
+        Assert.True(vm.IsShowResumptionPrompt);
+    }
+
+    // A desktop without a protocol of its own launches with the one its menu checks (the application page's choice is
+    // not it), with the saved resolution, DPI and monitors.
+    [Fact]
+    public void J22_launch_uses_the_protocol_the_menu_shows_and_the_saved_display_settings()
+    {
+        server.GlobalPreferredProtocol = RemoteProtocol.RDP;
+        var saved = server.ServerPreference.GetDesktop("desk");
+        (saved.ResolutionWidth, saved.ResolutionHeight, saved.RemoteSystemDPI, saved.SelectedMonitors) = (1920, 1080, 120, [1]);
+        var item = Item("desk");
+
+        item.LaunchCommand.Execute();
+
+        Assert.True(item.IsBlastChecked);
+        Assert.Equal("BLAST", Remote("desk").Protocol);
+        var d = Remote("desk").Display;
+        Assert.Equal(("FULLSCREEN", 1920, 120, 1), (d.Layout, d.ResolutionWidth, d.Dpi, d.Monitors.Single()));
+    }
+
+    // The logged-out screen after a broker timeout (MainAppService, WPF) calls ServerService.LoggedOut: it logs out as a
+    // log-out does, ServerLoggingOutEvent first (on which MainAppService stops FileInstallationService).
+    [Fact]
+    public void J25_a_broker_timeout_logs_out_as_a_log_out_does()
+    {
+        Watch<ServerLoggingOutEvent, IServer>(); Watch<ServerLoggedOutEvent, IServer>();
+        server.CheckTimeouts(loginTime.AddMinutes(61));
+        var timedOut = Last<BrokerTimeoutEventArgs>().Server;
+        seen.Clear();
+
+        service.LoggedOut(timedOut);
+
+        Assert.Equal(["ServerLoggingOut", "ServerLoggedOut"], Names);
+    }
+
+    // The plug-in files come from the server; the list is ready after the posted login handlers (as on the UI thread,
+    // where MainAppService starts FileInstallationService in one), and installing brings the files up to date.
+    [Fact]
+    public void J26_plug_in_files_are_ready_after_the_login_handlers_and_installing_brings_them_up_to_date()
+    {
+        server.Disconnect(false);
+        var ui = new Posted();
+        events.GetEvent<ServerLoggedInEvent>().SynchronizationContext = events.GetEvent<FileInstallInfoAllReadyEvent>().SynchronizationContext = ui;
+        IList<IInstallationFileInfo>? files = null;
+        events.GetEvent<ServerLoggedInEvent>().Subscribe(s => events.GetEvent<FileInstallInfoAllReadyEvent>()
+            .Subscribe(_ => files = s.GetInstallationFileInfo(), ThreadOption.UIThread), ThreadOption.UIThread);
+        SynchronizationContext.SetSynchronizationContext(ui);
+        try
+        {
+            SignInAgain();
+        }
+        finally
+        {
+            SynchronizationContext.SetSynchronizationContext(null);
+        }
+        ui.Run();
+
+        Assert.Equal([("scan", (bool?)false), ("print", true)], files!.Select(f => (f.Id, f.UpToDate)));
+        Assert.True(server.StartFileInstallation(["scan"]));
+        Assert.All(server.GetInstallationFileInfo(), f => Assert.True(f.UpToDate));
+    }
+
+    private sealed class Posted : SynchronizationContext
+    {
+        private readonly System.Collections.Concurrent.ConcurrentQueue<(SendOrPostCallback, object?)> queue = new();
+        public override void Post(SendOrPostCallback d, object? state) => queue.Enqueue((d, state));
+        public void Run()
+        {
+            while (queue.TryDequeue(out var post)) post.Item1(post.Item2);
+        }
+    }
+
+    // The desktop and application pages' changes reach the open sessions (the SDK's remote displays), and the USB page
+    // lists the open application session.
+    [Fact]
+    public void J28_what_the_settings_pages_change_reaches_the_open_sessions()
+    {
+        Item("desk").LaunchCommand.Execute();
+        Item("app").LaunchCommand.Execute();
+        var localizer = new SettingsTests.Localizer();
+        var monitors = SettingsTests.Fake<IMonitorService>.Of();
+        var page = new DesktopSettingViewModel(server.LookupEntitlement("desk"), null, server.ServerPreference.GetDesktop("desk"), null,
+                                               localizer, events, monitors, policies, server);
+
+        page.Resolution = page.Resolutions.Single(r => r.Width == 1280 && r.Height == 720);
+        page.Scaling = page.Scalings.Single(s => s.Scaling == 150);
+        page.LocalIMEEnabled = page.AutoSyncToggleKeys = true;
+        server.ServerPreference.GetDesktop("desk").SelectedMonitors = [1];
+        page.SelectedDesktopLayout = page.DesktopLayouts.First(l => l.DesktoLayout == DesktopLayout.WINDOW_LARGE);
+        preference.AppSelectedMonitors = [0, 1];
+        new ApplicationSettingViewModel(preference, policies, server.ServerPreference, localizer, null, events, monitors, server).ApplyDisplaySettingCommand.Execute();
+
+        var desk = Remote("desk");
+        Assert.Equal(("WINDOW_LARGE", 1280, 144, 1), (desk.Display.Layout, desk.Display.ResolutionWidth, desk.Display.Dpi, desk.Display.Monitors.Single()));
+        Assert.Equal((true, 7, false), (desk.LocalIME, desk.ToggleKeySync, server.LookupSession("desk").IsFullscreen));
+        Assert.Equal([0, 1], Remote("app").Display.Monitors);
+        Assert.Equal(["desk", "app"], new SessionsViewModel(null, policies, null, NullLogger.Instance, localizer, server).Sessions.Select(s => ((Session)s.Session).EntitlementId));
+    }
+
+    // The multi-launch page offers the server's multi-launch application with its icon and keeps its choice per farm;
+    // the file association switch registers the application's file types through the SDK, and removes them.
+    [Fact]
+    public void J28_multi_launch_icons_and_file_associations_come_from_the_server()
+    {
+        var item = Assert.IsType<MultiLaunchItemViewModel>(Assert.Single(new MultiLaunchSettingViewModel(null, null, server, preference, server.ServerPreference).MultiLaunchEntitlements));
+        Assert.True(File.Exists(item.Image));
+        item.IsMultiLaunchModeOn = true;
+        Assert.True(new Preference(dir).GetServer(server.Uri).GetFarm("farm-1").GetMultiSessionEnabled("app"));
+
+        var page = new ApplicationSettingViewModel(preference, policies, server.ServerPreference, new SettingsTests.Localizer(), null, events, null, server);
+        page.IsFileAssociationEnabled = true;
+        Assert.Equal("app", HorizonClient.Current().FileAssociations[".txt"]);
+        page.IsFileAssociationEnabled = false;
+        Assert.Empty(HorizonClient.Current().FileAssociations);
+    }
+
+    // "Connect at start" on a desktop's page is saved, and that desktop is launched after the next sign-in.
+    [Fact]
+    public void J28_a_desktop_set_to_connect_at_start_is_launched_after_signing_in()
+    {
+        var localizer = new SettingsTests.Localizer();
+        new DesktopSettingViewModel(server.LookupEntitlement("lab"), null, server.ServerPreference.GetDesktop("lab"), null, localizer, events,
+                                    null, policies, server).AutoConectToThisDesktop = true;
+        server.Disconnect(false);
+        seen.Clear();
+
+        SignInAgain();
+
+        Assert.Equal(["ServerLoggedIn", "SessionLaunching", "SessionConnected", "EntitlementLoaded"], Names.Where(n => n is not ("ServerAuthenticate" or "ShortcutsInstallConfirm")));
+        Assert.True(new Preference(dir).GetServer(server.Uri).GetDesktop("lab").IsAutoConnect);
+    }
+
+    // The log-out confirmation says which sessions the server will log off (those of a desktop it logs off on disconnect).
+    [Theory]
+    [InlineData("lab", nameof(Resources.ServerLogOffConfirmWithSessionToForceLogoff_Text))]
+    [InlineData("desk", nameof(Resources.ServerLogOffConfirmWithSessionConnected_Text))]
+    public void J24_the_log_out_text_names_sessions_the_server_logs_off(string open, string text)
+    {
+        Item(open).LaunchCommand.Execute();
+
+        Assert.Equal(Resources.ResourceManager.GetString(text), new ServerLogOffConfirmViewModel(server).ServerLogOffConfirmText);
     }
 }

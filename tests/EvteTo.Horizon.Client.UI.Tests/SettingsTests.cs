@@ -34,7 +34,8 @@ public class SettingsTests : IDisposable
     {
         var sdk = HorizonClient.Current();
         sdk.AllowClientBlastCodec = sdk.AllowClientH264 = true;
-        sdk.CertificateMode = CertificateCheckMode.WarnUntrusted;
+        sdk.BlastAllowProxy = false;
+        sdk.CertificateMode = sdk.ProtocolCertificateMode = CertificateCheckMode.WarnUntrusted;
         Directory.Delete(dir, true);
     }
 
@@ -151,6 +152,20 @@ public class SettingsTests : IDisposable
         Assert.Equal((!blastLast, blastLast), (new Preference(dir).BlastAllowBlastCodec, new Preference(dir).BlastAllowH264));
     }
 
+    // J29: what the client settings saved reaches the SDK when the client starts (policy over preference).
+    [Fact]
+    public void Saved_blast_proxy_and_protocol_certificate_settings_reach_the_sdk_at_start()
+    {
+        var preference = new Preference(dir) { BlastAllowH264 = false, BlastThroughProxy = true, ProtocolCertCheckMode = ProtocolConnectionCertCheckMode.CertCheckModeNever };
+
+        new ServerService(NullLogger.Instance, events, preference, Policies(("AllowClientH264YUV444", 1))).Startup();
+
+        var sdk = HorizonClient.Current();
+        Assert.Equal((false, true, true, CertificateCheckMode.NeverConnectUntrusted),
+                     (sdk.AllowClientH264, sdk.AllowClientH264YUV444, sdk.BlastAllowProxy, sdk.ProtocolCertificateMode));
+    }
+
+    // Webcams, microphones (J28) and the video codecs the Blast page offers come from the machine (the SDK's devices).
     [Fact]
     public void Webcam_and_microphone_listed_by_the_sdk_and_chosen_on_their_page_are_chosen_after_a_restart()
     {
@@ -167,6 +182,8 @@ public class SettingsTests : IDisposable
             var restarted = Rtav(new Preference(dir));
             Assert.Equal(("Rear Camera", MicrophoneSelectOption.DefaultDevice),
                          (restarted.PreferredWebcam.Id, restarted.PreferredMicrophone.MicrophoneOption));
+            var blast = new BlastSettingViewModel(new Preference(dir), null!, Policies(), new ClientService());
+            Assert.Equal((true, true, false), (blast.BlastAllowHEVC, blast.IsBlastAllowHEVCEnabled, blast.IsBlastAllowAV1Enabled));
         }
         finally
         {
@@ -237,7 +254,7 @@ public class SettingsTests : IDisposable
         }
     }
 
-    private sealed class Localizer : IStringLocalizer
+    internal sealed class Localizer : IStringLocalizer
     {
         public LocalizedString this[string name] => new(name, name);
         public LocalizedString this[string name, params object[] arguments] => new(name, name);

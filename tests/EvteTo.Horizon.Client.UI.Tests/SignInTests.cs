@@ -1,9 +1,12 @@
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using Microsoft.Extensions.Logging.Abstractions;
 using Prism.Events;
 using Prism.Regions;
 using EvteTo.Horizon.Client.Contracts;
 using EvteTo.Horizon.Client.Contracts.Preferences;
 using EvteTo.Horizon.Client.Events;
+using EvteTo.Horizon.Client.Infra;
 using EvteTo.Horizon.Client.Models;
 using EvteTo.Horizon.Client.Models.Requests;
 using EvteTo.Horizon.Client.Preferences;
@@ -173,16 +176,14 @@ public class SignInTests : SdkTests
         Assert.Equal("WindowsPassword", Last<IAuthenticationScreen>().Name);
     }
 
-    [Theory]
-    [InlineData(null, "ServerLoggedOut")]
-    [InlineData(true, "ServerReAuthCanceled")]
-    public void Cancelled_sign_in_returns_to_the_list_or_after_a_reauthentication_to_the_entitlements(bool? reAuthentication, string next)
+    [Fact]
+    public void Cancelled_sign_in_returns_to_the_list()
     {
         var server = Connect("pwd.example.test").Server;
 
-        server.CancelLogin(reAuthentication);
+        server.CancelLogin(null);
 
-        Assert.Equal([next], Names);
+        Assert.Equal(["ServerLoggedOut"], Names);
     }
 
     [Fact]
@@ -290,24 +291,58 @@ public class SignInTests : SdkTests
         AssertLoggedIn(server, "dave");
     }
 
-    // OAuthCodeViewModel takes IApplication (WPF types): its Continue is followed one level down, through the refresh
-    // token of the command line. Its Login opens the browser (AuthenticationEndpointService): not run here.
+    // J16 with the command line's refresh token: the SDK names its holder on the OAuth screen, so the screen continues by
+    // itself. OAuthCodeViewModel takes IApplication (WPF types): it is made without its constructor. Its Login opens the
+    // browser (AuthenticationEndpointService): not run here.
     [Fact]
-    public void J16_oauth_code_continues_with_the_refresh_token()
+    public void J16_oauth_code_continues_by_itself_with_the_refresh_token_of_the_command_line()
+    {
+        new ParametricLauncher(null, service, events).Request(ParametricLauncher.Parse(["-serverURL", "oauth.example.test", "-userName", "frank", "-refreshToken", "refresh-1"]));
+        var screen = Last<IAuthenticationScreen>();
+        seen.Clear();
+        var vm = (OAuthCodeViewModel)RuntimeHelpers.GetUninitializedObject(typeof(OAuthCodeViewModel));
+        typeof(OAuthCodeViewModel).GetField("eventAggregator", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(vm, events);
+
+        vm.OnNavigatedTo(Nav(("screen", screen)));
+
+        Assert.Equal("frank", vm.SignedInUser);
+        AssertLoggedIn(screen.Server, "frank");
+    }
+
+    // J2, J3, J16: the browser's return to the client's URI starts the client again; that later start hands it to the
+    // running client over the pipe, whose launcher gives the code to the server waiting if it answers its request.
+    [Theory]
+    [InlineData("select_account", true)]
+    [InlineData("login", false)]
+    public async Task J16_the_oauth_answer_of_a_later_start_signs_in_the_running_client(string state, bool loggedIn)
     {
         var server = (Server)Connect("oauth.example.test").Server;
-        server.ParametricPreference = new ParametricPreference { UserName = "frank", RefreshToken = "refresh-1" };
+        server.OAuthState = "select_account";
+        var identity = new ProcessIdentity();
+        var handled = new TaskCompletionSource();
+        var listening = identity.StartAsync(args =>
+        {
+            new ParametricLauncher(null, service, events).Invoke(args);
+            handled.SetResult();
+        });
 
-        server.ContinueAuthentication();
+        ProcessIdentity.Send([$"evteto-horizon-client://oauth.example.test/?code=refresh-1&state={state}"]);
+        await handled.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        identity.Stop();
+        await listening;
 
-        AssertLoggedIn(server, "frank");
+        Assert.Equal(loggedIn, server.IsLoggedIn);
     }
 
     [Fact]
-    public void J17_J18_peer_certificate_continued_then_the_smart_card_pin_logs_in()
+    public void J17_J18_peer_certificate_continued_then_the_smart_card_pin_logs_in_until_the_card_is_removed()
     {
+        Watch<SmartCardRemovedEvent, IServer>();
+        var screen = Connect("card.example.test");
         var peer = new PeerCertificateViewModel(null);
-        peer.OnNavigatedTo(Nav(("screen", Connect("card.example.test"))));
+        peer.OnNavigatedTo(Nav(("screen", screen)));
+        Assert.True(peer.ContinueButtonVisible);
+        Assert.Equal("CN=gateway.example.test", Assert.Single(screen.Server.PeerCertificates).Subject);
         peer.ContinueCommand.Execute();
         var card = new SmartCardAuthViewModel(events, policies);
         card.OnNavigatedTo(Nav(("screen", Last<IAuthenticationScreen>())));
@@ -318,15 +353,21 @@ public class SignInTests : SdkTests
         card.LoginCommand.Execute();
 
         AssertLoggedIn(Last<IServer>(), "erin");
+        seen.Clear();
+        HorizonClient.Current().RemoveSmartCard();
+        Assert.Equal(["SmartCardRemoved"], Names);
     }
 
+    // J19: the OAuth answer for a locked account ends the sign-in; the authenticating screen's hook takes the error over
+    // (MainApplication.OnServerError runs the hooks first).
     [Fact]
-    public void J19_authenticating_error_goes_to_authentication_failed_whose_cancel_returns_to_the_list()
+    public void J19_a_locked_account_goes_from_authenticating_to_authentication_failed_whose_cancel_returns_to_the_list()
     {
-        var server = Connect("pwd.example.test").Server;
+        var server = (Server)Connect("oauth.example.test").Server;
         var vm = new AuthenticatingViewModel(events, service, new AuthenticationEndpointService(events));
         vm.OnNavigatedTo(Nav(("server", server)));
-        events.GetEvent<ServerGeneralErrorEvent>().Hook(new ServerGeneralErrorEventArgs { Server = server, Message = "denied" });
+        events.GetEvent<ServerGeneralErrorEvent>().Subscribe(e => events.GetEvent<ServerGeneralErrorEvent>().Hook(e));
+        server.SubmitOAuthCode("code-2", null);
         vm.OnNavigatedFrom(Nav());
         var failed = new AuthenticationFailedViewModel(NullLogger.Instance, policies);
         failed.OnNavigatedTo(Nav(("server", server), ("error", Last<ServerAuthenticationFailedEventArgs>().Error)));
@@ -334,20 +375,34 @@ public class SignInTests : SdkTests
         failed.CancelCommand.Execute();
 
         Assert.Equal(["ServerAuthenticationFailed", "ServerLoggedOut"], Names);
-        Assert.Equal("denied", failed.Error);
+        Assert.Equal("The account gina is locked.", failed.Error);
     }
 
     [Fact]
-    public void J20_not_in_compliance_cancel_returns_to_the_list()
+    public void J20_a_client_not_in_compliance_is_told_why_and_cancel_returns_to_the_list()
     {
-        var server = Connect("pwd.example.test").Server;
+        Watch<NotInComplianceErrorEvent, NotInComplianceErrorEventArgs>();
+        Connect("posture.example.test").Server.SubmitWindowsPassword("hal", Secret("Hal#1"), null);
+        var args = Last<NotInComplianceErrorEventArgs>();
         var vm = new NotInComplianceErrorViewModel(service, NullLogger.Instance, policies);
-        vm.OnNavigatedTo(Nav(("server", server), ("message", "Not compliant.")));
+        vm.OnNavigatedTo(Nav(("server", args.Server), ("message", args.ErrorMessage)));
 
         vm.CancelCommand.Execute();
 
-        Assert.Equal(["ServerLoggedOut"], Names);
+        Assert.Equal(["NotInComplianceError", "ServerLoggedOut"], Names);
+        Assert.Equal("Antivirus is out of date.", vm.Error);
         Assert.Null(service.Current);
+    }
+
+    [Fact]
+    public void Connecting_tells_the_server_s_warning_and_client_version_warning()
+    {
+        Watch<ServerGeneralWarningEvent, ServerGeneralWarningEventArgs>(); Watch<ClientVersionWarningEvent, ClientVersionWarningEventArgs>();
+
+        service.RequestConnect(new ServerConnectRequest(service.Resolve(new Uri("https://posture.example.test/")), service));
+
+        Assert.Equal(("Maintenance tonight.", "posture.example.test", "Update the client."),
+                     (Last<ServerGeneralWarningEventArgs>().Message, Last<ClientVersionWarningEventArgs>().Title, Last<ClientVersionWarningEventArgs>().Warning));
     }
 
     private IServer LogIn()
@@ -372,18 +427,61 @@ public class SignInTests : SdkTests
         Assert.Null(service.Current);
     }
 
-    [Theory]
-    [InlineData(false, "rsa.example.test")]
-    [InlineData(true, null)]
-    public void Connecting_elsewhere_while_logged_in_waits_for_the_log_out_unless_it_is_declined(bool declined, string? current)
+    // J18, J25: Reconnect after the idle timeout signs in again as a re-authentication; cancelling it goes back to the
+    // signed-in connection, so the list still refreshes.
+    [Fact]
+    public void J25_a_cancelled_reauthentication_keeps_the_list_working()
     {
         var server = LogIn();
-        service.RequestConnect(new ServerConnectRequest(service.Resolve(new Uri("https://rsa.example.test/")), service));
-        Assert.Equal(["ServerDisconnectRequest"], Names);
-        if (declined) service.CancelPendingActions();
+        new ReconnectConfirmViewModel(server).ReconnectToServer.Execute(null);
+        var disclaimer = new DisclaimerViewModel(null, events);
+        disclaimer.OnNavigatedTo(Nav(("screen", Last<IAuthenticationScreen>())));
+
+        disclaimer.CancelCommand.Execute();
+        server.RequestRefreshLaunchItemList(true);
+
+        Assert.Equal(["ServerAuthenticate", "ServerReAuthCanceled", "EntitlementLoaded"], Names);
+        Assert.True(Last<IAuthenticationScreen>().IsReAuthentication && server.IsLoggedIn);
+    }
+
+    // A UI thread's queue (what ThreadOption.UIThread posts), run by Run.
+    private sealed class UiQueue : SynchronizationContext
+    {
+        private readonly Queue<Action> posted = new();
+
+        public override void Post(SendOrPostCallback d, object? state) => posted.Enqueue(() => d(state));
+
+        public void Run()
+        {
+            while (posted.TryDequeue(out var action)) action();
+        }
+    }
+
+    // J24: connecting elsewhere while logged in waits for the log-out unless declined; the UI (MainApplication posts
+    // each event to it) shows the server list, then the new server's first screen.
+    [Theory]
+    [InlineData(false, "rsa.example.test", "SecurIdPasscode")]
+    [InlineData(true, null, "ServersView")]
+    public void Connecting_elsewhere_while_logged_in_ends_on_the_new_server_s_first_screen_unless_declined(bool declined, string? current, string last)
+    {
+        var (ui, before) = (new UiQueue(), SynchronizationContext.Current);
+        SynchronizationContext.SetSynchronizationContext(ui);
+        var uiEvents = new EventAggregator();
+        SynchronizationContext.SetSynchronizationContext(before);
+        var servers = new ServerService(NullLogger.Instance, uiEvents, preference, policies);
+        var shown = new List<string>();
+        uiEvents.GetEvent<ServerLoggedOutEvent>().Subscribe(_ => shown.Add("ServersView"), ThreadOption.UIThread);
+        uiEvents.GetEvent<ServerAuthenticateEvent>().Subscribe(s => shown.Add(s.Name), ThreadOption.UIThread);
+        var server = servers.Resolve(new Uri("https://pwd.example.test/"));
+        servers.RequestConnect(new ServerConnectRequest(server, servers));
+        server.ContinueAuthentication();
+        server.SubmitWindowsPassword("alice", Secret("Passw0rd!"), "EXAMPLE");
+        servers.RequestConnect(new ServerConnectRequest(servers.Resolve(new Uri("https://rsa.example.test/")), servers));
+        if (declined) servers.CancelPendingActions();
 
         server.Disconnect(false);
+        ui.Run();
 
-        Assert.Equal(current, service.Current?.Uri.Host);
+        Assert.Equal((current, last), (servers.Current?.Uri.Host, shown.Last()));
     }
 }

@@ -14,6 +14,7 @@ public interface ISessionPreference
     bool IsLocalIMEEnabled { get; set; }
     int AutoSyncToggleKeysMode { get; set; }
     IEnumerable<int>? SelectedMonitors { get; set; }
+    bool IsAutoConnect { get; set; }
 
     bool? GetMultiSessionEnabled(string entitlementId);
     void SetMultiSessionEnabled(string entitlementId, bool enabled);

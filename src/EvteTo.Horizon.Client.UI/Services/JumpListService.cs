@@ -2,11 +2,12 @@ using System.Windows;
 using System.Windows.Shell;
 using EvteTo.Horizon.Client.Contracts;
 using EvteTo.Horizon.Client.Contracts.Preferences;
+using EvteTo.Horizon.Client.Infra;
 
 namespace EvteTo.Horizon.Client.UI.Services;
 
-// The taskbar jump list: one task per saved server, starting the client with the command line "-serverURL server"
-// (a running client is handed the arguments and connects).
+// The taskbar jump list: one task per saved server, starting the client with its URI "evteto-horizon-client://server/"
+// (a running client is handed the URI and connects).
 public class JumpListService : IJumpListService
 {
     private readonly IPreference preference;
@@ -25,7 +26,7 @@ public class JumpListService : IJumpListService
             {
                 Title = server.Uri.Authority,
                 ApplicationPath = Environment.ProcessPath,
-                Arguments = $"-serverURL {server.Uri.Authority}",
+                Arguments = $"{ParametricLauncher.UriScheme}://{server.Uri.Authority}/",
             });
         }
 

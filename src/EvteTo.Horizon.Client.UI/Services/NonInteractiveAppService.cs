@@ -53,6 +53,9 @@ internal class NonInteractiveAppService : BaseApplicationService
 
     public override void OnServerAuthenticationFailed(ServerAuthenticationFailedEventArgs args) => Quit(ExitCode.AuthenticationFailed, args.Error);
 
+    // A server error that ends the sign-in (a locked account ...) quits with the exit code it carries.
+    public override void OnServerError(ServerGeneralErrorEventArgs args) => Quit(args.ExitCode ?? ExitCode.OperationFailed, args.Message);
+
     // The desktop or application the command line names (by name or id); one not there is EntitlementNotFoundEvent.
     public override void OnServerLoaded(IServer server)
     {
