@@ -4,7 +4,7 @@ using Prism.Unity;
 
 namespace EvteTo.Horizon.Client.UI;
 
-// The entry point: the Unity-backed Prism container, the WPF application and MainApplication's life cycle.
+// The entry point: the Unity-backed Prism container, the WPF application with its resources and MainApplication's life cycle.
 public class App : System.Windows.Application
 {
     [STAThread]
@@ -14,6 +14,7 @@ public class App : System.Windows.Application
         ContainerLocator.SetContainerExtension(() => container);
 
         var app = new App { ShutdownMode = ShutdownMode.OnExplicitShutdown };
+        app.Resources.MergedDictionaries.Add(new ResourceDictionary { Source = new Uri("EvteTo.Horizon.Client.UI/AppResources.xaml", UriKind.Relative) });
         using var main = new MainApplication();
 
         app.Startup += (s, e) =>

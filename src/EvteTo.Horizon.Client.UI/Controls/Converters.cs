@@ -22,6 +22,9 @@ public static class Converters
     // A non-empty string -> Visible, else Collapsed.
     public static readonly IValueConverter NotEmpty = new NotEmptyToVisibility();
 
+    // Whether the value equals the converter parameter (a menu item checked on the current choice).
+    public static readonly IValueConverter Equal = new Equality();
+
     private sealed class BoolToVisibility(bool invert) : IValueConverter
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture) =>
@@ -45,6 +48,13 @@ public static class Converters
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) =>
             value is int index && index >= 0 ? Enum.ToObject(Nullable.GetUnderlyingType(targetType) ?? targetType, index) : Binding.DoNothing;
+    }
+
+    private sealed class Equality : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture) => Equals(value, parameter);
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) => Binding.DoNothing;
     }
 
     private sealed class NotEmptyToVisibility : IValueConverter

@@ -8,16 +8,16 @@ namespace ModernWpf.Controls;
 
 public enum PasswordRevealMode
 {
-    Peek,
     Hidden,
     Visible,
 }
 
+// A flyout that shows its content in a bordered box.
 [ContentProperty(nameof(Content))]
 public class Flyout : FlyoutBase
 {
     public static readonly DependencyProperty ContentProperty =
-        DependencyProperty.Register(nameof(Content), typeof(UIElement), typeof(Flyout));
+        DependencyProperty.Register(nameof(Content), typeof(UIElement), typeof(Flyout), new PropertyMetadata(null, OnContentChanged));
 
     public UIElement Content
     {
@@ -25,44 +25,26 @@ public class Flyout : FlyoutBase
         set => SetValue(ContentProperty, value);
     }
 
-    protected override UIElement CreatePresenter() => new Border
+    private static void OnContentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) => ((Flyout)d).Popup.Child = new Border
     {
         Background = SystemColors.ControlBrush,
         BorderBrush = SystemColors.ActiveBorderBrush,
         BorderThickness = new Thickness(1),
         Padding = new Thickness(12),
-        Child = Content,
+        Child = (UIElement)e.NewValue,
     };
 }
 
-// A button that shows its label (when it has no content) and opens its flyout when clicked.
+// A button that opens its flyout when clicked.
 public class AppBarButton : Button
 {
     public static readonly DependencyProperty FlyoutProperty =
         DependencyProperty.Register(nameof(Flyout), typeof(FlyoutBase), typeof(AppBarButton));
 
-    public static readonly DependencyProperty LabelProperty =
-        DependencyProperty.Register(nameof(Label), typeof(string), typeof(AppBarButton), new PropertyMetadata(null, OnLabelChanged));
-
     public FlyoutBase Flyout
     {
         get => (FlyoutBase)GetValue(FlyoutProperty);
         set => SetValue(FlyoutProperty, value);
-    }
-
-    public string Label
-    {
-        get => (string)GetValue(LabelProperty);
-        set => SetValue(LabelProperty, value);
-    }
-
-    private static void OnLabelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
-    {
-        var button = (AppBarButton)d;
-        if (button.Content == null || Equals(button.Content, e.OldValue))
-        {
-            button.Content = e.NewValue;
-        }
     }
 
     protected override void OnClick()

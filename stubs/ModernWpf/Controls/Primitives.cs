@@ -16,23 +16,15 @@ public static class WindowHelper
 // A flyout is a light-dismiss popup placed under its target.
 public abstract class FlyoutBase : DependencyObject
 {
-    private Popup popup;
-
-    protected abstract UIElement CreatePresenter();
+    // Made with the flyout, so that its content is in the popup's tree (bindings there find the popup) before it shows.
+    protected Popup Popup { get; } = new Popup { StaysOpen = false, Placement = PlacementMode.Bottom };
 
     public void ShowAt(FrameworkElement placementTarget)
     {
-        popup ??= new Popup { StaysOpen = false, Placement = PlacementMode.Bottom, Child = CreatePresenter() };
-        popup.PlacementTarget = placementTarget;
-        popup.DataContext = placementTarget.DataContext;
-        popup.IsOpen = true;
+        Popup.PlacementTarget = placementTarget;
+        Popup.DataContext = placementTarget.DataContext;
+        Popup.IsOpen = true;
     }
 
-    public void Hide()
-    {
-        if (popup != null)
-        {
-            popup.IsOpen = false;
-        }
-    }
+    public void Hide() => Popup.IsOpen = false;
 }
