@@ -78,7 +78,7 @@ public class ParametricLauncher : IParametricLauncher
         var server = serverService.Resolve(preference.ServerUri);
         if (server is Server waiting && preference.Code is not null)
         {
-            waiting.SubmitOAuthCode(preference.Code, preference.State);
+            waiting.SubmitOAuthCode(preference.Code);
             return;
         }
 

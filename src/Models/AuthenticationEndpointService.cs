@@ -29,7 +29,6 @@ public class AuthenticationEndpointService : IAuthenticationEndpointService
         var endpoint = new AuthenticationEndpoint(new Uri(server.Uri, "/broker/oauth/authorize?" + string.Join("&",
             query.Where(q => !string.IsNullOrEmpty(q.Value)).Select(q => $"{q.Key}={Uri.EscapeDataString(q.Value!)}"))));
 
-        ((Server)server).OAuthState = state;
         eventAggregator.GetEvent<ServerAuthenticatingEvent>().Publish(new ServerAuthenticatingEventArgs { Server = server, AuthenticationEndpoint = endpoint });
         endpoint.Uri.ToString().OpenUri();
     }

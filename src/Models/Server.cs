@@ -34,9 +34,6 @@ public partial class Server : IServer
     // returns to it.
     private BrokerConnection? signedIn;
 
-    // The state of the OAuth request the browser has (AuthenticationEndpointService): its answer carries it back.
-    internal string? OAuthState { get; set; }
-
     internal IEventAggregator EventAggregator { get; }
 
     // Loads what a logged-in server offers (Server.Sessions.cs), between ServerLoggedInEvent and EntitlementLoadedEvent.
@@ -190,19 +187,8 @@ public partial class Server : IServer
     public void ContinueAuthentication() =>
         Submit(Connection?.NextScreen, ("username", ParametricPreference?.UserName ?? SignedInUserName), ("code", ParametricPreference?.RefreshToken));
 
-    // The OAuth answer the client's URI brings back (ParametricLauncher): the code for the OAuth screen waiting, if it
-    // answers the request this server made.
-    internal void SubmitOAuthCode(string code, string? state)
-    {
-        if (state == OAuthState)
-        {
-            Submit("OAuthCode", ("code", code));
-        }
-        else
-        {
-            logger.For().Warn("The OAuth answer for {server} answers another request.", Uri);
-        }
-    }
+    // The OAuth answer the client's URI brings back (ParametricLauncher): the code for the OAuth screen waiting.
+    internal void SubmitOAuthCode(string code) => Submit("OAuthCode", ("code", code));
 
     public void AuthenticationCanceled() => logger.For().Info("The authentication at {server} is cancelled.", Uri);
 

@@ -51,12 +51,23 @@ public class AutoUpdateTests : IDisposable
         Assert.Equal(badge, list.ClientHasNewVersion);
     }
 
-    // The installer copied but unable to start (a text stand-in, no opener on PATH), or not found beside the feed.
+    // The installer copied and started (on Linux, by a desktop opener put on PATH), the client then quitting; copied but
+    // unable to start (a text stand-in, no opener); or not found beside the feed.
     [Theory]
-    [InlineData(true, 100)]
-    [InlineData(false, 0)]
-    public async Task Download_fails_unless_the_installer_the_feed_names_starts(bool installerBesideFeed, double progress)
+    [InlineData(true, true, AutoUpdateState.WaitForInstall, 100)]
+    [InlineData(true, false, AutoUpdateState.DownloadFailed, 100)]
+    [InlineData(false, false, AutoUpdateState.DownloadFailed, 0)]
+    public async Task Download_starts_the_installer_the_feed_names_and_quits(bool installerBesideFeed, bool opener, AutoUpdateState state, double progress)
     {
+        if (opener && OperatingSystem.IsWindows())
+        {
+            return;
+        }
+        if (opener)
+        {
+            File.WriteAllText(Path.Combine(dir, "xdg-open"), "#!/bin/sh\nexit 0\n");
+            File.SetUnixFileMode(Path.Combine(dir, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
+        }
         var feed = installerBesideFeed ? Feed : Path.Combine(dir, "feed.json");
         if (!installerBesideFeed)
         {
@@ -64,13 +75,14 @@ public class AutoUpdateTests : IDisposable
         }
 
         var (_, window, _) = await Start("8.13.0 (24053001)", feed);
+        var quit = false;
+        events.GetEvent<ClientQuitEvent>().Subscribe(() => quit = true);
         var ended = Ended();
 
         window.DownloadInstallCommand.Execute();
 
         await ended;
-        Assert.Equal(AutoUpdateState.DownloadFailed, window.AutoUpdateState);
-        Assert.Equal(progress, window.AutoUpdateProgress);
+        Assert.Equal((state, progress, opener), (window.AutoUpdateState, window.AutoUpdateProgress, quit));
     }
 
     // The update window and the service as the program starts them, once the check that Startup begins has ended.

@@ -1,5 +1,6 @@
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Windows.Input;
 using Microsoft.Extensions.Logging.Abstractions;
 using Prism.Events;
 using Prism.Regions;
@@ -91,7 +92,7 @@ public class SignInTests : SdkTests
         var cancelled = 0;
         events.GetEvent<NewServerCancelledEvent>().Subscribe(() => cancelled++);
         vm.OnNavigatedTo(Nav());
-        Assert.False(vm.ConnectCommand.CanExecute());
+        Assert.False(((ICommand)vm.ConnectCommand).CanExecute(null));
 
         vm.Address = "rsa.example.test";
         vm.ConnectCommand.Execute();
@@ -310,14 +311,11 @@ public class SignInTests : SdkTests
     }
 
     // J2, J3, J16: the browser's return to the client's URI starts the client again; that later start hands it to the
-    // running client over the pipe, whose launcher gives the code to the server waiting if it answers its request.
-    [Theory]
-    [InlineData("select_account", true)]
-    [InlineData("login", false)]
-    public async Task J16_the_oauth_answer_of_a_later_start_signs_in_the_running_client(string state, bool loggedIn)
+    // running client over the pipe, whose launcher gives the code to the server waiting.
+    [Fact]
+    public async Task J16_the_oauth_answer_of_a_later_start_signs_in_the_running_client()
     {
         var server = (Server)Connect("oauth.example.test").Server;
-        server.OAuthState = "select_account";
         var identity = new ProcessIdentity();
         var handled = new TaskCompletionSource();
         var listening = identity.StartAsync(args =>
@@ -326,12 +324,12 @@ public class SignInTests : SdkTests
             handled.SetResult();
         });
 
-        ProcessIdentity.Send([$"evteto-horizon-client://oauth.example.test/?code=refresh-1&state={state}"]);
+        ProcessIdentity.Send(["evteto-horizon-client://oauth.example.test/?code=refresh-1&state=select_account"]);
         await handled.Task.WaitAsync(TimeSpan.FromSeconds(10));
         identity.Stop();
         await listening;
 
-        Assert.Equal(loggedIn, server.IsLoggedIn);
+        AssertLoggedIn(server, "frank");
     }
 
     [Fact]
@@ -367,7 +365,7 @@ public class SignInTests : SdkTests
         var vm = new AuthenticatingViewModel(events, service, new AuthenticationEndpointService(events));
         vm.OnNavigatedTo(Nav(("server", server)));
         events.GetEvent<ServerGeneralErrorEvent>().Subscribe(e => events.GetEvent<ServerGeneralErrorEvent>().Hook(e));
-        server.SubmitOAuthCode("code-2", null);
+        server.SubmitOAuthCode("code-2");
         vm.OnNavigatedFrom(Nav());
         var failed = new AuthenticationFailedViewModel(NullLogger.Instance, policies);
         failed.OnNavigatedTo(Nav(("server", server), ("error", Last<ServerAuthenticationFailedEventArgs>().Error)));

@@ -54,9 +54,7 @@ public class DelegateCommand : DelegateCommandBase
 
     public void Execute() => executeMethod();
 
-    public bool CanExecute() => canExecuteMethod();
-
-    protected override bool CanExecute(object parameter) => CanExecute();
+    protected override bool CanExecute(object parameter) => canExecuteMethod();
 
     protected override void Execute(object parameter) => Execute();
 }
