@@ -49,3 +49,16 @@ public abstract class SdkTests : IDisposable
         return s;
     }
 }
+
+// A UI thread's queue (what ThreadOption.UIThread posts), run by Run.
+public sealed class UiQueue : SynchronizationContext
+{
+    private readonly System.Collections.Concurrent.ConcurrentQueue<(SendOrPostCallback, object?)> posted = new();
+
+    public override void Post(SendOrPostCallback d, object? state) => posted.Enqueue((d, state));
+
+    public void Run()
+    {
+        while (posted.TryDequeue(out var post)) post.Item1(post.Item2);
+    }
+}

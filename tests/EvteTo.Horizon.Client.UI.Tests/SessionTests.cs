@@ -354,7 +354,7 @@ public class SessionTests : SdkTests
     public void J26_plug_in_files_are_ready_after_the_login_handlers_and_installing_brings_them_up_to_date()
     {
         server.Disconnect(false);
-        var ui = new Posted();
+        var ui = new UiQueue();
         events.GetEvent<ServerLoggedInEvent>().SynchronizationContext = events.GetEvent<FileInstallInfoAllReadyEvent>().SynchronizationContext = ui;
         IList<IInstallationFileInfo>? files = null;
         events.GetEvent<ServerLoggedInEvent>().Subscribe(s => events.GetEvent<FileInstallInfoAllReadyEvent>()
@@ -373,16 +373,6 @@ public class SessionTests : SdkTests
         Assert.Equal([("scan", (bool?)false), ("print", true)], files!.Select(f => (f.Id, f.UpToDate)));
         Assert.True(server.StartFileInstallation(["scan"]));
         Assert.All(server.GetInstallationFileInfo(), f => Assert.True(f.UpToDate));
-    }
-
-    private sealed class Posted : SynchronizationContext
-    {
-        private readonly System.Collections.Concurrent.ConcurrentQueue<(SendOrPostCallback, object?)> queue = new();
-        public override void Post(SendOrPostCallback d, object? state) => queue.Enqueue((d, state));
-        public void Run()
-        {
-            while (queue.TryDequeue(out var post)) post.Item1(post.Item2);
-        }
     }
 
     // The desktop and application pages' changes reach the open sessions (the SDK's remote displays), and the USB page

@@ -442,19 +442,6 @@ public class SignInTests : SdkTests
         Assert.True(Last<IAuthenticationScreen>().IsReAuthentication && server.IsLoggedIn);
     }
 
-    // A UI thread's queue (what ThreadOption.UIThread posts), run by Run.
-    private sealed class UiQueue : SynchronizationContext
-    {
-        private readonly Queue<Action> posted = new();
-
-        public override void Post(SendOrPostCallback d, object? state) => posted.Enqueue(() => d(state));
-
-        public void Run()
-        {
-            while (posted.TryDequeue(out var action)) action();
-        }
-    }
-
     // J24: connecting elsewhere while logged in waits for the log-out unless declined; the UI (MainApplication posts
     // each event to it) shows the server list, then the new server's first screen.
     [Theory]
