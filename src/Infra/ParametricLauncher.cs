@@ -205,7 +205,7 @@ public class ParametricLauncher : IParametricLauncher
             case "action": return (preference.Action = value.ToLowerInvariant()) is "browse" or "start-session";
             case "unauthenticatedaccessaccount": preference.UnauthenticatedAccessAccount = value; break;
             case "code": preference.Code = value; break;
-            case "state": preference.State = value; break;
+            case "state": break; // the OAuth request's state comes back with the code; the code alone answers it
             default: preference.RefreshToken = value; break;
         }
         return value.Length > 0;

@@ -28,9 +28,8 @@ public class ParametricPreference : IParametricPreference
     public SecureString? Password { get; set; }
     public string? RefreshToken { get; set; }
 
-    // The OAuth answer a URI brings back: the authorization code and the state of the request it answers.
+    // The OAuth answer a URI brings back: the authorization code.
     public string? Code { get; set; }
-    public string? State { get; set; }
 
     public void ClearSensitiveInfo()
     {
