@@ -137,21 +137,29 @@ public partial class Server
     }
 
     // The file types of the applications open with this client (through the SDK), or no longer.
+    // Not signed in (logged out, re-authenticating), the choice is only saved (ApplicationSettingViewModel).
     public Task RegisterAppAssociationsAsync()
     {
-        Connection!.RegisterFileTypes(true);
+        if (Connection?.IsLoggedIn == true)
+        {
+            Connection.RegisterFileTypes(true);
+        }
         return Task.CompletedTask;
     }
 
     public Task UnregisterAppAssociationsAsync()
     {
-        Connection!.RegisterFileTypes(false);
+        if (Connection?.IsLoggedIn == true)
+        {
+            Connection.RegisterFileTypes(false);
+        }
         return Task.CompletedTask;
     }
 
+    // False when the server offers none of the files, or is not signed in.
     public bool StartFileInstallation(IList<string> installationIds)
     {
-        if (!Connection!.InstallFiles(installationIds))
+        if (Connection?.IsLoggedIn != true || !Connection.InstallFiles(installationIds))
         {
             return false;
         }
@@ -242,13 +250,19 @@ public partial class Server
         sessions.ToList().ForEach(Disconnected);
     }
 
-    // The countdowns (the timer calls this each second): a warning once, then the timeout.
+    // The countdowns (the timer calls this each second): a warning once, then the timeout. They wait while a
+    // re-authentication is pending, and go on after it signs in or is cancelled.
     internal void CheckTimeouts(DateTime now)
     {
-        if (Connection?.IsLoggedIn != true)
+        if (!IsLoggedIn)
         {
             timeoutTimer?.Dispose();
             timeoutTimer = null;
+            return;
+        }
+
+        if (Connection?.IsLoggedIn != true)
+        {
             return;
         }
 
@@ -324,7 +338,7 @@ public partial class Server
 
     // With the protocol chosen for the desktop (as its menu shows) or the applications when the item offers it, else its
     // default, and the saved display settings; a desktop open with another protocol asks to be logged off first
-    // (SwitchProtocolEvent), which ends this launch.
+    // (SwitchProtocolEvent), which ends this launch (normal mode returns to the list, the kiosk keeps its prompt).
     private void Launch(Entitlement entitlement, IParametricPreference? parametric)
     {
         var desktop = entitlement.IsDesktop ? ServerPreference.GetDesktop(entitlement.Id) : null;
@@ -341,7 +355,6 @@ public partial class Server
                     EntitlementId = entitlement.Id,
                     ExistingProtocol = Enum.Parse<RemoteProtocol>(open.Protocol, true),
                 });
-                EventAggregator.GetEvent<EntitlementLaunchCancelledEvent>().Publish(this);
                 return;
             }
 

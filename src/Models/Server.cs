@@ -187,8 +187,18 @@ public partial class Server : IServer
     public void ContinueAuthentication() =>
         Submit(Connection?.NextScreen, ("username", ParametricPreference?.UserName ?? SignedInUserName), ("code", ParametricPreference?.RefreshToken));
 
-    // The OAuth answer the client's URI brings back (ParametricLauncher): the code for the OAuth screen waiting.
-    internal void SubmitOAuthCode(string code) => Submit("OAuthCode", ("code", code));
+    // The OAuth answer the client's URI brings back (ParametricLauncher): the code for the OAuth screen waiting; an answer
+    // that no OAuth screen waits for (signed in already, not connected) changes nothing.
+    internal void SubmitOAuthCode(string code)
+    {
+        if (Connection?.NextScreen != "OAuthCode")
+        {
+            logger.For().Warn("No OAuth sign-in at {server} waits for an answer.", Uri);
+            return;
+        }
+
+        Submit("OAuthCode", ("code", code));
+    }
 
     public void AuthenticationCanceled() => logger.For().Info("The authentication at {server} is cancelled.", Uri);
 

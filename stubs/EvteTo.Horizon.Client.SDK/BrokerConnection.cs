@@ -21,6 +21,10 @@ public sealed class BrokerConnection
         CertificatePending = CertificateState != BrokerCertificateStatus.Valid && mode != CertificateCheckMode.NoVerification;
         IsConnected = true;
         ScreenValues = ValuesFor(NextScreen);
+        lock (server)
+        {
+            server.Connections.Add(this);
+        }
     }
 
     // Host name of the server.
@@ -225,10 +229,19 @@ public sealed class BrokerConnection
     // Restarts the desktop of a session (ending it); refused unless the entitlement can be restarted.
     public void Restart(string sessionId) => End(sessionId, e => e.CanRestart ? null : $"{e.Name} cannot be restarted.");
 
-    // Closes the connection (the sessions stay on the server).
+    // Closes the connection. The sessions stay on the server, but for those it logs off after disconnection once the user
+    // has no other connection signed in to it (a re-authentication's new connection takes over from the old one).
     public void Disconnect()
     {
         HorizonClient.Current().CardRemoved -= CardRemoved;
+        lock (server)
+        {
+            server.Connections.Remove(this);
+            if (IsLoggedIn && !server.Connections.Any(c => c.IsLoggedIn && c.User == User))
+            {
+                server.Sessions.RemoveAll(s => s.User == User && s.LogoffAfterDisconnect);
+            }
+        }
         IsConnected = false;
         ScreenValues = ValuesFor(null);
     }

@@ -44,6 +44,7 @@ public class ModeTests : SdkTests
         events.GetEvent<ServerAuthenticateEvent>().Subscribe(service.OnServerAuthenticate);
         events.GetEvent<ServerAuthenticationFailedEvent>().Subscribe(service.OnServerAuthenticationFailed);
         events.GetEvent<ServerGeneralErrorEvent>().Subscribe(service.OnServerError);
+        events.GetEvent<NotInComplianceErrorEvent>().Subscribe(service.OnServerNotInComplianceError);
         events.GetEvent<EntitlementLoadedEvent>().Subscribe(service.OnServerLoaded);
         events.GetEvent<EntitlementNotFoundEvent>().Subscribe(service.OnServerEntitlementNotFound);
         events.GetEvent<LaunchFailedEvent>().Subscribe(service.OnSessionLaunchFailed);
@@ -78,6 +79,7 @@ public class ModeTests : SdkTests
     [InlineData("apps.example.test", "Wrong#1", "Editor", ExitCode.AuthenticationFailed, null)]
     [InlineData("kiosk.example.test", "Kiosk#1", "Lobby", ExitCode.CertificateError, null)]
     [InlineData("absent.example.test", "Apps#1", "Editor", ExitCode.ServerConnectionError, null)]
+    [InlineData("posture.example.test", "Apps#1", "Editor", ExitCode.AuthenticationFailed, null)]
     public void Non_interactive_launches_the_named_item_or_quits_with_an_exit_code(string server, string password, string desktop, ExitCode? exit, string? launched)
     {
         var code = Run<NonInteractiveAppService>($"-serverURL {server} -userName erin -password {password} -desktopName {desktop} -nonInteractive");

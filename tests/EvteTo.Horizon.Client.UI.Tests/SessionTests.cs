@@ -143,7 +143,7 @@ public class SessionTests : SdkTests
     // A launch by name (command line, kiosk) of the open desktop: the SDK's error, a protocol switch, an unknown name.
     [Theory]
     [InlineData("Office Desktop", "lost", "LaunchFailed")]
-    [InlineData("Office Desktop", "RDP", "SwitchProtocol EntitlementLaunchCancelled")]
+    [InlineData("Office Desktop", "RDP", "SwitchProtocol")]
     [InlineData("Nowhere", "", "EntitlementNotFound")]
     public void A_launch_that_cannot_connect_says_why(string name, string change, string expected)
     {
@@ -200,12 +200,14 @@ public class SessionTests : SdkTests
         Assert.Equal(kept, server.LookupSession(id) != null);
     }
 
-    // Idle timeout: the applications are disconnected; Reconnect signs in again and reopens them.
+    // Idle timeout: the applications are disconnected; Reconnect signs in again and reopens them. The desktops stay open,
+    // the one the server logs off after disconnection too.
     [Fact]
     public void J25_idle_timeout_then_reconnect_gets_the_applications_back()
     {
         Item("app").LaunchCommand.Execute();
         Item("desk").LaunchCommand.Execute();
+        Item("lab").LaunchCommand.Execute();
         server.CheckTimeouts(loginTime.AddMinutes(11));
         Assert.Equal(["IdleTimeout"], Names.Where(n => n.StartsWith("Idle")));
         Assert.Null(server.LookupSession("app"));
@@ -219,6 +221,21 @@ public class SessionTests : SdkTests
                      Names.Where(n => n != "ShortcutsInstallConfirm"));
         Assert.NotNull(server.LookupSession("app"));
         Assert.NotNull(server.LookupSession("desk"));
+        Assert.NotNull(server.LookupSession("lab"));
+    }
+
+    // The countdowns wait while a re-authentication is pending; cancelled, its timer still runs and the broker timeout comes.
+    [Fact]
+    public void J25_the_countdowns_go_on_after_a_cancelled_reauthentication()
+    {
+        var timer = typeof(Server).GetField("timeoutTimer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
+        new ReconnectConfirmViewModel(server).ReconnectToServer.Execute(null);
+        server.CheckTimeouts(loginTime.AddMinutes(61));
+        server.CancelLogin(true);
+        Assert.NotNull(timer.GetValue(server));
+
+        server.CheckTimeouts(loginTime.AddMinutes(61));
+        Assert.Equal(["BrokerTimeout"], Names.Where(n => n.StartsWith("Broker")));
     }
 
     // Each countdown warns once, a minute ahead, then times out (idle: 10 minutes, broker session: 60).
@@ -248,6 +265,7 @@ public class SessionTests : SdkTests
         seen.Clear();
 
         server.GetStuffBack();
+        Assert.False(server.StartFileInstallation(["scan"]));
         server.SubmitWindowsPassword("dana", Secret("Sample#1"), null);
 
         Assert.DoesNotContain("ShortcutsInstallConfirm", Names);
@@ -403,7 +421,8 @@ public class SessionTests : SdkTests
     }
 
     // The multi-launch page offers the server's multi-launch application with its icon and keeps its choice per farm;
-    // the file association switch registers the application's file types through the SDK, and removes them.
+    // the file association switch registers the application's file types through the SDK, and removes them; signed out,
+    // it keeps the choice only.
     [Fact]
     public void J28_multi_launch_icons_and_file_associations_come_from_the_server()
     {
@@ -416,6 +435,11 @@ public class SessionTests : SdkTests
         page.IsFileAssociationEnabled = true;
         Assert.Equal("app", HorizonClient.Current().FileAssociations[".txt"]);
         page.IsFileAssociationEnabled = false;
+        Assert.Empty(HorizonClient.Current().FileAssociations);
+
+        server.Disconnect(false);
+        page.IsFileAssociationEnabled = true;
+        Assert.True(server.ServerPreference.IsFileRedirEnabled);
         Assert.Empty(HorizonClient.Current().FileAssociations);
     }
 
@@ -444,5 +468,18 @@ public class SessionTests : SdkTests
         Item(open).LaunchCommand.Execute();
 
         Assert.Equal(Resources.ResourceManager.GetString(text), new ServerLogOffConfirmViewModel(server).ServerLogOffConfirmText);
+    }
+
+    // Logging out, the server logs off those sessions; the others stay open.
+    [Fact]
+    public void J24_logging_out_the_server_logs_off_the_sessions_it_logs_off_after_disconnection()
+    {
+        Item("lab").LaunchCommand.Execute();
+        Item("desk").LaunchCommand.Execute();
+
+        server.Disconnect(false);
+        SignInAgain();
+
+        Assert.Equal(["desk"], server.Connection!.Sessions.Select(s => s.EntitlementId));
     }
 }

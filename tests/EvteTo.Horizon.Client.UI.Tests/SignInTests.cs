@@ -332,6 +332,22 @@ public class SignInTests : SdkTests
         AssertLoggedIn(server, "frank");
     }
 
+    // J16: an OAuth answer that no OAuth screen waits for (again once signed in, or for a server not connected) changes nothing.
+    [Fact]
+    public void J16_an_oauth_answer_no_screen_waits_for_changes_nothing()
+    {
+        var launcher = new ParametricLauncher(null, service, events);
+        var server = Connect("oauth.example.test").Server;
+        launcher.Request(ParametricLauncher.Parse(["evteto-horizon-client://oauth.example.test/?code=refresh-1"]));
+        seen.Clear();
+
+        launcher.Request(ParametricLauncher.Parse(["evteto-horizon-client://oauth.example.test/?code=refresh-1"]));
+        launcher.Request(ParametricLauncher.Parse(["evteto-horizon-client://pwd.example.test/?code=refresh-1"]));
+
+        Assert.Empty(Names);
+        Assert.True(server.IsLoggedIn);
+    }
+
     [Fact]
     public void J17_J18_peer_certificate_continued_then_the_smart_card_pin_logs_in_until_the_card_is_removed()
     {

@@ -53,6 +53,9 @@ internal class NonInteractiveAppService : BaseApplicationService
 
     public override void OnServerAuthenticationFailed(ServerAuthenticationFailedEventArgs args) => Quit(ExitCode.AuthenticationFailed, args.Error);
 
+    // The server refuses the client (not in compliance): as a refused sign-in, with the server's message.
+    public override void OnServerNotInComplianceError(NotInComplianceErrorEventArgs args) => Quit(ExitCode.AuthenticationFailed, args.ErrorMessage);
+
     // A server error that ends the sign-in (a locked account ...) quits with the exit code it carries.
     public override void OnServerError(ServerGeneralErrorEventArgs args) => Quit(args.ExitCode ?? ExitCode.OperationFailed, args.Message);
 

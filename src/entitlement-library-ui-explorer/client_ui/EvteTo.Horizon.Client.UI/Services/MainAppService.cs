@@ -824,6 +824,9 @@ namespace EvteTo.Horizon.Client.UI.Services
 		{
 			base.OnServerSwitchProtocol(args);
 
+			// The launch ends here: the list shows behind the prompt.
+			OnSessionLaunchCancelled(args.Server);
+
 			var dialog = new SwitchProtocolView { DataContext = new SwitchProtocolViewModel(args.EntitlementId, args.ExistingProtocol, args.Server) };
 
 			await ShowContentDialogAsync(dialog).ConfigureAwait(true);
