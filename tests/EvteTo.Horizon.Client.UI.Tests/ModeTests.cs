@@ -48,6 +48,7 @@ public class ModeTests : SdkTests
         events.GetEvent<EntitlementLoadedEvent>().Subscribe(service.OnServerLoaded);
         events.GetEvent<EntitlementNotFoundEvent>().Subscribe(service.OnServerEntitlementNotFound);
         events.GetEvent<LaunchFailedEvent>().Subscribe(service.OnSessionLaunchFailed);
+        events.GetEvent<SwitchProtocolEvent>().Subscribe(service.OnServerSwitchProtocol);
 
         this.service.Startup();
         new ParametricLauncher(null, this.service, events).Request(ParametricLauncher.Parse(commandLine.Split(' ')));
@@ -72,10 +73,12 @@ public class ModeTests : SdkTests
         Assert.Equal((exit, exit is not null, launched), (code, quit, session?.EntitlementId));
     }
 
-    // J33, non-interactive: signs in and launches what the command line names, else quits with the reason's exit code.
+    // J33, non-interactive: signs in and launches what the command line names, else quits with the reason's exit code
+    // (a desktop open with another protocol cannot be logged off without a prompt: LaunchFailed).
     [Theory]
     [InlineData("apps.example.test", "Apps#1", "Editor", null, "app-editor")]
     [InlineData("apps.example.test", "Apps#1", "Nowhere", ExitCode.EntitlementNotFound, null)]
+    [InlineData("apps.example.test", "Apps#1", "desktop-apps", ExitCode.LaunchFailed, null)]
     [InlineData("apps.example.test", "Wrong#1", "Editor", ExitCode.AuthenticationFailed, null)]
     [InlineData("kiosk.example.test", "Kiosk#1", "Lobby", ExitCode.CertificateError, null)]
     [InlineData("absent.example.test", "Apps#1", "Editor", ExitCode.ServerConnectionError, null)]

@@ -74,6 +74,10 @@ internal class NonInteractiveAppService : BaseApplicationService
 
     public override void OnSessionLaunchFailed(LaunchFailedEventArgs args) => Quit(ExitCode.LaunchFailed, args.ErrorMessage);
 
+    // The desktop is open with another protocol: nobody is there to confirm its log-off, so the launch fails.
+    public override void OnServerSwitchProtocol(SwitchProtocolEventArgs args) =>
+        Quit(ExitCode.LaunchFailed, $"{args.Server.LookupEntitlement(args.EntitlementId)?.Name} is open with {args.ExistingProtocol}.");
+
     // A session ended by an error quits with LaunchFailed; otherwise the client quits once no session is left.
     public override void OnSessionDisconnected(SessionDisconnectedEventArgs args)
     {
