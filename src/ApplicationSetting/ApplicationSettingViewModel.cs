@@ -274,7 +274,7 @@ namespace EvteTo.Horizon.Client.UI.ViewModels.Settings
             var preferredProtocol = serverPreference.AppPreferredProtocol ?? server.GlobalPreferredProtocol;
 
             selectedProtocol = SupportedProtocols.Count != 1
-                             ? SupportedProtocols.FirstOrDefault(p => p.Protocol == preferredProtocol) ?? SupportedProtocols.ElementAt(0)
+                             ? SupportedProtocols.FirstOrDefault(p => p.Protocol == preferredProtocol) ?? SupportedProtocols.FirstOrDefault()
                              : SupportedProtocols.ElementAt(0);
         }
 

@@ -78,7 +78,7 @@ public class ParametricLauncher : IParametricLauncher
         var server = serverService.Resolve(preference.ServerUri);
         if (server is Server waiting && preference.Code is not null)
         {
-            waiting.SubmitOAuthCode(preference.Code);
+            waiting.SubmitOAuthCode(preference.Code, preference.State);
             return;
         }
 
@@ -205,7 +205,7 @@ public class ParametricLauncher : IParametricLauncher
             case "action": return (preference.Action = value.ToLowerInvariant()) is "browse" or "start-session";
             case "unauthenticatedaccessaccount": preference.UnauthenticatedAccessAccount = value; break;
             case "code": preference.Code = value; break;
-            case "state": break; // the OAuth request's state comes back with the code; the code alone answers it
+            case "state": preference.State = value; break;
             default: preference.RefreshToken = value; break;
         }
         return value.Length > 0;

@@ -1,3 +1,4 @@
+using System.Security.Cryptography;
 using Prism.Events;
 using EvteTo.Horizon.Client.Contracts;
 using EvteTo.Horizon.Client.Events;
@@ -18,8 +19,11 @@ public class AuthenticationEndpointService : IAuthenticationEndpointService
         this.eventAggregator = eventAggregator;
     }
 
+    // The request's state is the screen's own ("login", "select_account") joined to a random part, so that only the
+    // answer to this request matches it (Server.SubmitOAuthCode).
     public void Authenticate(IServer server, string domain, string state, string? loginHint, bool domainSelected, string? ota, string codeChallenge, string codeChallengeMethod)
     {
+        state = ((Server)server).OAuthState = $"{state}.{Convert.ToHexString(RandomNumberGenerator.GetBytes(16))}";
         var query = new Dictionary<string, string?>
         {
             ["state"] = state, ["domain"] = domain, ["login_hint"] = loginHint, ["ota"] = ota,

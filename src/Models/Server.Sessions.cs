@@ -306,6 +306,11 @@ public partial class Server
                 idleWarned = true;
                 EventAggregator.GetEvent<IdleTimeoutWarningEvent>().Publish(new IdleTimeoutWarningEventArgs { PromptTimeBeforeIdleTimeout = (int)left.TotalSeconds });
             }
+            else if (left > TimeoutWarning)
+            {
+                // A request has restarted the countdown: its next minute warns again.
+                idleWarned = false;
+            }
         }
     }
 

@@ -34,6 +34,9 @@ public partial class Server : IServer
     // returns to it.
     private BrokerConnection? signedIn;
 
+    // The state of the OAuth request the browser has (AuthenticationEndpointService): its answer must bring it back.
+    internal string? OAuthState { get; set; }
+
     internal IEventAggregator EventAggregator { get; }
 
     // Loads what a logged-in server offers (Server.Sessions.cs), between ServerLoggedInEvent and EntitlementLoadedEvent.
@@ -90,7 +93,8 @@ public partial class Server : IServer
     {
         if (IsLoggedIn && Connection?.IsLoggedIn == true)
         {
-            signedIn = Connection;
+            // Kept aside: a new connection that fails must not take the signed-in one down with it.
+            (signedIn, Connection) = (Connection, null);
         }
         else
         {
@@ -188,12 +192,13 @@ public partial class Server : IServer
         Submit(Connection?.NextScreen, ("username", ParametricPreference?.UserName ?? SignedInUserName), ("code", ParametricPreference?.RefreshToken));
 
     // The OAuth answer the client's URI brings back (ParametricLauncher): the code for the OAuth screen waiting; an answer
-    // that no OAuth screen waits for (signed in already, not connected) changes nothing.
-    internal void SubmitOAuthCode(string code)
+    // that no OAuth screen waits for (signed in already, not connected), or that answers another request than the one
+    // this server made, changes nothing.
+    internal void SubmitOAuthCode(string code, string? state)
     {
-        if (Connection?.NextScreen != "OAuthCode")
+        if (Connection?.NextScreen != "OAuthCode" || OAuthState is null || state != OAuthState)
         {
-            logger.For().Warn("No OAuth sign-in at {server} waits for an answer.", Uri);
+            logger.For().Warn("No OAuth sign-in at {server} waits for this answer.", Uri);
             return;
         }
 

@@ -28,8 +28,9 @@ public class ParametricPreference : IParametricPreference
     public SecureString? Password { get; set; }
     public string? RefreshToken { get; set; }
 
-    // The OAuth answer a URI brings back: the authorization code.
+    // The OAuth answer a URI brings back: the authorization code, and the state of the request it answers.
     public string? Code { get; set; }
+    public string? State { get; set; }
 
     public void ClearSensitiveInfo()
     {

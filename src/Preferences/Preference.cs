@@ -76,7 +76,16 @@ public class Preference : PreferenceValues, IPreference
         {
             return;
         }
-        var json = JsonNode.Parse(File.ReadAllText(FilePath))!.AsObject();
+        JsonObject json;
+        try
+        {
+            json = JsonNode.Parse(File.ReadAllText(FilePath))!.AsObject();
+        }
+        catch (JsonException)
+        {
+            // A file left unreadable (cut short): the preferences start again from their defaults.
+            return;
+        }
         Values = json["Values"]?.AsObject() ?? new JsonObject();
         foreach (var node in json[nameof(Servers)]?.AsArray() ?? new JsonArray())
         {
@@ -94,7 +103,9 @@ public class Preference : PreferenceValues, IPreference
             [nameof(Servers)] = new JsonArray(servers.Select(s => (JsonNode?)s.ToJson()).ToArray()),
         };
         Directory.CreateDirectory(Path.GetDirectoryName(FilePath)!);
-        File.WriteAllText(FilePath, json.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
+        // Written beside it, then put in its place: a write cut short leaves the previous file whole.
+        File.WriteAllText(FilePath + ".tmp", json.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
+        File.Move(FilePath + ".tmp", FilePath, true);
     }
 
     public void SaveServer(IServerPreference server)

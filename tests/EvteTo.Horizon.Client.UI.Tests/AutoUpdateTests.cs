@@ -1,4 +1,6 @@
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using Microsoft.Extensions.Logging.Abstractions;
 using Prism.Events;
 using EvteTo.Horizon.Client.Contracts;
@@ -49,6 +51,7 @@ public class AutoUpdateTests : IDisposable
                                              service, null!, null!, null!);
         Assert.Equal(state, window.AutoUpdateState);
         Assert.Equal(badge, list.ClientHasNewVersion);
+        Assert.Equal(state == AutoUpdateState.WaitForDownload, window.DisableManualCheckForUpdate); // else checked again
     }
 
     // The installer copied and started (on Linux, by a desktop opener put on PATH), the client then quitting; copied but
@@ -65,8 +68,7 @@ public class AutoUpdateTests : IDisposable
         }
         if (opener)
         {
-            File.WriteAllText(Path.Combine(dir, "xdg-open"), "#!/bin/sh\nexit 0\n");
-            File.SetUnixFileMode(Path.Combine(dir, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
+            PutAnOpenerOnPath();
         }
         var feed = installerBesideFeed ? Feed : Path.Combine(dir, "feed.json");
         if (!installerBesideFeed)
@@ -74,6 +76,34 @@ public class AutoUpdateTests : IDisposable
             File.Copy(Feed, feed);
         }
 
+        Assert.Equal((state, progress, opener), await Download(feed));
+    }
+
+    // An installer that the feed names at a plain http address is neither fetched nor started (here, served on this
+    // machine, with a desktop opener on PATH that would start it).
+    [Fact]
+    public async Task Download_refuses_an_installer_that_is_not_on_https()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        using var http = new HttpListener { Prefixes = { $"http://localhost:{port}/" } };
+        http.Start();
+        _ = http.GetContextAsync().ContinueWith(c => { c.Result.Response.OutputStream.Write("MZ"u8); c.Result.Response.Close(); });
+        if (!OperatingSystem.IsWindows())
+        {
+            PutAnOpenerOnPath();
+        }
+        var feed = Path.Combine(dir, "feed.json");
+        File.WriteAllText(feed, File.ReadAllText(Feed).Replace("\"client-setup.exe\"", $"\"http://localhost:{port}/client-setup.exe\""));
+
+        Assert.Equal((AutoUpdateState.DownloadFailed, 0.0, false), await Download(feed));
+    }
+
+    // "Download and install" in the update window: its state and progress once done, and whether the client quit.
+    private async Task<(AutoUpdateState, double, bool)> Download(string feed)
+    {
         var (_, window, _) = await Start("8.13.0 (24053001)", feed);
         var quit = false;
         events.GetEvent<ClientQuitEvent>().Subscribe(() => quit = true);
@@ -82,7 +112,13 @@ public class AutoUpdateTests : IDisposable
         window.DownloadInstallCommand.Execute();
 
         await ended;
-        Assert.Equal((state, progress, opener), (window.AutoUpdateState, window.AutoUpdateProgress, quit));
+        return (window.AutoUpdateState, window.AutoUpdateProgress, quit);
+    }
+
+    private void PutAnOpenerOnPath()
+    {
+        File.WriteAllText(Path.Combine(dir, "xdg-open"), "#!/bin/sh\nexit 0\n");
+        File.SetUnixFileMode(Path.Combine(dir, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserExecute);
     }
 
     // The update window and the service as the program starts them, once the check that Startup begins has ended.

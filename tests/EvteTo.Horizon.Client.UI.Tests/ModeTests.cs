@@ -6,6 +6,7 @@ using EvteTo.Horizon.Client.Contracts;
 using EvteTo.Horizon.Client.Events;
 using EvteTo.Horizon.Client.Infra;
 using EvteTo.Horizon.Client.Models;
+using EvteTo.Horizon.Client.SDK;
 using EvteTo.Horizon.Client.UI.Services;
 using Xunit;
 
@@ -35,6 +36,7 @@ public class ModeTests : SdkTests
         FieldInfo Field(Type type, string name) => type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!;
         Field(typeof(BaseApplicationService), "serverService").SetValue(service, this.service);
         Field(typeof(BaseApplicationService), "groupPolicies").SetValue(service, policies);
+        Field(typeof(BaseApplicationService), "preference").SetValue(service, preference);
         for (var type = typeof(T); type != typeof(BaseApplicationService); type = type.BaseType!)
         {
             Field(type, "logger")?.SetValue(service, NullLogger.Instance);
@@ -56,18 +58,27 @@ public class ModeTests : SdkTests
         return (ExitCode?)Field(typeof(BaseApplicationService), "exitCode").GetValue(service);
     }
 
-    // J32: the self-signed certificate is passed, the disclaimer accepted, the command line's account submitted and the
-    // first entitlement launched; a wrong password (the screen asked again with the error) quits instead of looping;
-    // an unauthenticated-access server is signed in by the broker with the command line's account, and quits when the
-    // server refuses it; a locked account ends the sign-in with a server error carrying the exit code.
-    [Theory]
-    [InlineData("kiosk.example.test -userName kiosk-lobby -domainName KIOSK -password Kiosk#1", null, "desktop-lobby")]
-    [InlineData("kiosk.example.test -userName kiosk-lobby -domainName KIOSK -password Wrong#1", ExitCode.AuthenticationFailed, null)]
-    [InlineData("guest.example.test -unauthenticatedAccessAccount guest-2", null, "desktop-guest")]
-    [InlineData("guest.example.test -unauthenticatedAccessAccount guest-9", ExitCode.AuthenticationFailed, null)]
-    [InlineData("apps.example.test -userName fay -domainName APPS -password Fay#1", ExitCode.AuthenticationFailed, null)]
-    public void Kiosk_logs_in_with_the_command_line_account_and_launches(string account, ExitCode? exit, string? launched)
+    public override void Dispose()
     {
+        HorizonClient.Current().CertificateMode = CertificateCheckMode.WarnUntrusted;
+        base.Dispose();
+    }
+
+    // J32: the self-signed certificate is passed only by a client set not to verify certificates (else it quits), the
+    // disclaimer accepted, the command line's account submitted and the first entitlement launched; a wrong password
+    // (the screen asked again with the error) quits instead of looping; an unauthenticated-access server is signed in by
+    // the broker with the command line's account, and quits when the server refuses it; a locked account ends the
+    // sign-in with a server error carrying the exit code.
+    [Theory]
+    [InlineData("kiosk.example.test -userName kiosk-lobby -domainName KIOSK -password Kiosk#1", CertificateVerifyMode.CertCheckModeNone, null, "desktop-lobby")]
+    [InlineData("kiosk.example.test -userName kiosk-lobby -domainName KIOSK -password Kiosk#1", CertificateVerifyMode.CertCheckModeWarn, ExitCode.CertificateError, null)]
+    [InlineData("kiosk.example.test -userName kiosk-lobby -domainName KIOSK -password Wrong#1", CertificateVerifyMode.CertCheckModeNone, ExitCode.AuthenticationFailed, null)]
+    [InlineData("guest.example.test -unauthenticatedAccessAccount guest-2", CertificateVerifyMode.CertCheckModeWarn, null, "desktop-guest")]
+    [InlineData("guest.example.test -unauthenticatedAccessAccount guest-9", CertificateVerifyMode.CertCheckModeWarn, ExitCode.AuthenticationFailed, null)]
+    [InlineData("apps.example.test -userName fay -domainName APPS -password Fay#1", CertificateVerifyMode.CertCheckModeWarn, ExitCode.AuthenticationFailed, null)]
+    public void Kiosk_logs_in_with_the_command_line_account_and_launches(string account, CertificateVerifyMode verify, ExitCode? exit, string? launched)
+    {
+        preference.CertificateVerification = verify;
         var code = Run<KioskAppService>($"-serverURL {account} -unattended");
 
         Assert.Equal((exit, exit is not null, launched), (code, quit, session?.EntitlementId));

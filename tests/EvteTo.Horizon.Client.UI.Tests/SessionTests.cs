@@ -97,6 +97,19 @@ public class SessionTests : SdkTests
         Assert.Equal(["EntitlementRefresh", "EntitlementLoaded"], Names);
     }
 
+    // The list visited with no server: a server's icons ready afterwards are not its business.
+    [Fact]
+    public void J21_entitlement_list_without_a_server_lets_a_server_s_icons_pass()
+    {
+        var vm = new EntitlementsViewModel(null, service, null, events, null, preference, policies, NullLogger.Instance, null, null, null, null);
+        vm.OnNavigatedTo(new NavigationContext(null, null, new NavigationParameters()));
+        events.GetEvent<EntitlementIconsReadyEvent>().SynchronizationContext = null;
+
+        server.RequestRefreshLaunchItemList(true);
+
+        Assert.Empty(vm.EntitlementItems);
+    }
+
     // The favourites view orders by the server's favourite list (the item menu appends, the drop handler's action reorders:
     // FavoriteDropHandler itself takes a WPF IDropInfo, so its action is called as it calls it), kept in the preference.
     [Fact]
@@ -236,6 +249,36 @@ public class SessionTests : SdkTests
 
         server.CheckTimeouts(loginTime.AddMinutes(61));
         Assert.Equal(["BrokerTimeout"], Names.Where(n => n.StartsWith("Broker")));
+    }
+
+    // A request after the idle warning restarts the countdown, whose last minute warns again before the timeout.
+    [Fact]
+    public void The_idle_warning_comes_again_after_a_request_restarts_the_countdown()
+    {
+        server.CheckTimeouts(loginTime.AddMinutes(9.5));
+        server.RequestRefreshLaunchItemList(true);
+        var restarted = DateTime.UtcNow;
+
+        foreach (var minutes in new[] { 1, 9.5, 10.1 })
+        {
+            server.CheckTimeouts(restarted.AddMinutes(minutes));
+        }
+
+        Assert.Equal(["IdleTimeoutWarning", "IdleTimeoutWarning", "IdleTimeout"], Names.Where(n => n.StartsWith("Idle")));
+    }
+
+    // A re-authentication whose new connection cannot be made leaves the signed-in one as it was: cancelled, the client
+    // is back on it.
+    [Fact]
+    public void J25_a_reauthentication_that_cannot_connect_keeps_the_signed_in_connection()
+    {
+        Environment.SetEnvironmentVariable("HORIZON_SDK_DATA", Path.Combine(dir, "no-servers.json"));
+        HorizonClient.Current().Reload();
+
+        new ReconnectConfirmViewModel(server).ReconnectToServer.Execute(null);
+        server.CancelLogin(true);
+
+        Assert.True(server.Connection?.IsLoggedIn);
     }
 
     // Each countdown warns once, a minute ahead, then times out (idle: 10 minutes, broker session: 60).
@@ -441,6 +484,15 @@ public class SessionTests : SdkTests
         page.IsFileAssociationEnabled = true;
         Assert.True(server.ServerPreference.IsFileRedirEnabled);
         Assert.Empty(HorizonClient.Current().FileAssociations);
+    }
+
+    // The applications page of a server that offers no application protocol opens with none chosen.
+    [Fact]
+    public void J28_application_settings_of_a_server_with_no_application_protocol_choose_none()
+    {
+        var other = service.Resolve(new Uri("https://elsewhere.example.test/"));
+
+        Assert.Null(new ApplicationSettingViewModel(preference, policies, other.ServerPreference, null, null, events, null, other).SelectedProtocol);
     }
 
     // "Connect at start" on a desktop's page is saved, and that desktop is launched after the next sign-in.

@@ -1,3 +1,4 @@
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Reflection;
 using Microsoft.Extensions.Localization;
@@ -76,6 +77,32 @@ public class SettingsTests : IDisposable
         settings.OnDialogClosed();
 
         Assert.Equal(("ServerSettingsView", true, true), (view, applied, new Preference(dir).SharingAccessRemovable));
+    }
+
+    // The home folder shared at start, then unshared on the sharing page: its check box is told. (The page's folder list,
+    // which its view reads first, is made here: its folder icons are WPF images.)
+    [Fact]
+    public void Unsharing_the_home_folder_shared_at_start_is_told_to_the_view()
+    {
+        var preference = new Preference(dir) { SharingHomeDirectory = true };
+        var page = new StorageSharingSettingViewModel(preference, null!, Server(preference), Policies(), null!, NullLogger.Instance, localizer);
+        typeof(StorageSharingSettingViewModel).GetField("folderItems", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(page, new ObservableCollection<object>());
+        var told = new List<string?>();
+        page.PropertyChanged += (_, e) => told.Add(e.PropertyName);
+
+        page.IsShareHomeFolder = false;
+
+        Assert.Equal(["IsShareHomeFolder"], told);
+        Assert.False(new Preference(dir).SharingHomeDirectory);
+    }
+
+    // Calls sharing switched off on a page made with no server: saved, with no session to tell.
+    [Fact]
+    public void Calls_sharing_switched_with_no_server_is_saved()
+    {
+        new CallsSharingViewModel(new Preference(dir), null!, null!).WebrtcSharingAllowed = false;
+
+        Assert.False(new Preference(dir).WebrtcSharingAllowed);
     }
 
     [Fact]

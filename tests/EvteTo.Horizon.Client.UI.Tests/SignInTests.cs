@@ -151,12 +151,16 @@ public class SignInTests : SdkTests
         Assert.Equal(["ServerConnecting", "ServerCertificateError", next], Names);
     }
 
-    [Fact]
-    public void J11_certificate_error_refused_returns_to_the_list()
+    // An untrusted root may be continued; a revoked certificate may only be refused.
+    [Theory]
+    [InlineData("anon.example.test", true)]
+    [InlineData("revoked.example.test", false)]
+    public void J11_certificate_error_refused_returns_to_the_list(string host, bool canContinue)
     {
-        service.RequestConnect(new ServerConnectRequest(service.Resolve(new Uri("https://anon.example.test/")), service));
+        service.RequestConnect(new ServerConnectRequest(service.Resolve(new Uri($"https://{host}/")), service));
         var vm = new CertificateErrorViewModel(null, NullLogger.Instance);
         vm.OnNavigatedTo(Nav(("args", Last<ServerCertificateErrorEventArgs>())));
+        Assert.Equal(canContinue, vm.CanContinue);
 
         vm.CancelCommand.Execute();
 
@@ -241,10 +245,11 @@ public class SignInTests : SdkTests
         preference.CertificateVerification = CertificateVerifyMode.CertCheckModeNone;
         service.Startup();
         var screen = Connect("anon.example.test");
+        ((Server)screen.Server).ParametricPreference = new ParametricPreference { UnauthenticatedAccessAccount = "" }; // names no account
         var vm = new AnonymousLoginViewModel(events, policies, null);
         vm.OnNavigatedTo(Nav(("screen", screen)));
         Assert.Equal(["lobby", "library"], vm.AnonymousAccounts.Select(a => a.UserName));
-        Assert.Equal("library", vm.SelectedAccount.UserName);
+        Assert.Equal(("library", null), (vm.SelectedAccount.UserName, vm.Error));
 
         vm.LoginCommand.Execute();
 
@@ -310,12 +315,22 @@ public class SignInTests : SdkTests
         AssertLoggedIn(screen.Server, "frank");
     }
 
+    // The OAuth request that OAuthCodeViewModel.Login makes (the browser it opens is not here): the state it carries.
+    private string OAuthRequest(IServer server)
+    {
+        new AuthenticationEndpointService(events).Authenticate(server, null, "select_account", null, false, null, null, null);
+        return ((Server)server).OAuthState!;
+    }
+
     // J2, J3, J16: the browser's return to the client's URI starts the client again; that later start hands it to the
-    // running client over the pipe, whose launcher gives the code to the server waiting.
-    [Fact]
-    public async Task J16_the_oauth_answer_of_a_later_start_signs_in_the_running_client()
+    // running client over the pipe, whose launcher gives the code to the server waiting if it answers its request.
+    [Theory]
+    [InlineData(true, true)]
+    [InlineData(false, false)]
+    public async Task J16_the_oauth_answer_of_a_later_start_signs_in_the_running_client(bool ownRequest, bool loggedIn)
     {
         var server = (Server)Connect("oauth.example.test").Server;
+        var state = ownRequest ? OAuthRequest(server) : "select_account";
         var identity = new ProcessIdentity();
         var handled = new TaskCompletionSource();
         var listening = identity.StartAsync(args =>
@@ -324,12 +339,12 @@ public class SignInTests : SdkTests
             handled.SetResult();
         });
 
-        ProcessIdentity.Send(["evteto-horizon-client://oauth.example.test/?code=refresh-1&state=select_account"]);
+        ProcessIdentity.Send([$"evteto-horizon-client://oauth.example.test/?code=refresh-1&state={state}"]);
         await handled.Task.WaitAsync(TimeSpan.FromSeconds(10));
         identity.Stop();
         await listening;
 
-        AssertLoggedIn(server, "frank");
+        Assert.Equal(loggedIn, server.IsLoggedIn);
     }
 
     // J16: an OAuth answer that no OAuth screen waits for (again once signed in, or for a server not connected) changes nothing.
@@ -338,11 +353,12 @@ public class SignInTests : SdkTests
     {
         var launcher = new ParametricLauncher(null, service, events);
         var server = Connect("oauth.example.test").Server;
-        launcher.Request(ParametricLauncher.Parse(["evteto-horizon-client://oauth.example.test/?code=refresh-1"]));
+        var state = OAuthRequest(server);
+        launcher.Request(ParametricLauncher.Parse([$"evteto-horizon-client://oauth.example.test/?code=refresh-1&state={state}"]));
         seen.Clear();
 
-        launcher.Request(ParametricLauncher.Parse(["evteto-horizon-client://oauth.example.test/?code=refresh-1"]));
-        launcher.Request(ParametricLauncher.Parse(["evteto-horizon-client://pwd.example.test/?code=refresh-1"]));
+        launcher.Request(ParametricLauncher.Parse([$"evteto-horizon-client://oauth.example.test/?code=refresh-1&state={state}"]));
+        launcher.Request(ParametricLauncher.Parse([$"evteto-horizon-client://pwd.example.test/?code=refresh-1&state={state}"]));
 
         Assert.Empty(Names);
         Assert.True(server.IsLoggedIn);
@@ -372,16 +388,29 @@ public class SignInTests : SdkTests
         Assert.Equal(["SmartCardRemoved"], Names);
     }
 
+    // J17: a deprecated peer certificate shows its warning.
+    [Fact]
+    public void J17_a_deprecated_peer_certificate_shows_its_warning()
+    {
+        var values = new Dictionary<string, object?> { ["@peerCertificatesErrorCode"] = PeerCertificateErrorCode.Deprecated };
+        var peer = new PeerCertificateViewModel(null);
+
+        peer.OnNavigatedTo(Nav(("screen", new AuthenticationScreen("PeerCertificate", service.Resolve(new Uri("https://card.example.test/")), values))));
+
+        Assert.True(peer.ErrorTextVisible);
+    }
+
     // J19: the OAuth answer for a locked account ends the sign-in; the authenticating screen's hook takes the error over
     // (MainApplication.OnServerError runs the hooks first).
     [Fact]
     public void J19_a_locked_account_goes_from_authenticating_to_authentication_failed_whose_cancel_returns_to_the_list()
     {
         var server = (Server)Connect("oauth.example.test").Server;
+        var state = OAuthRequest(server);
         var vm = new AuthenticatingViewModel(events, service, new AuthenticationEndpointService(events));
         vm.OnNavigatedTo(Nav(("server", server)));
         events.GetEvent<ServerGeneralErrorEvent>().Subscribe(e => events.GetEvent<ServerGeneralErrorEvent>().Hook(e));
-        server.SubmitOAuthCode("code-2");
+        server.SubmitOAuthCode("code-2", state);
         vm.OnNavigatedFrom(Nav());
         var failed = new AuthenticationFailedViewModel(NullLogger.Instance, policies);
         failed.OnNavigatedTo(Nav(("server", server), ("error", Last<ServerAuthenticationFailedEventArgs>().Error)));

@@ -170,6 +170,15 @@ public class StartupTests : IDisposable
                       saved.LastDomain, saved.GetDesktop("desktop-win11").DesktopLayout));
     }
 
+    // A preference file cut short (the client stopped while writing it) does not stop the start: the defaults hold.
+    [Fact]
+    public void A_preference_file_cut_short_gives_the_defaults()
+    {
+        File.WriteAllText(Path.Combine(dir, Preference.FileName), "{ \"Values\": { \"LoginAsCurrentUser\": tr");
+
+        Assert.False(new Preference(dir).LoginAsCurrentUser);
+    }
+
     // Policies: a DWORD or a "true"/"false" string for a flag, the member's name or number for a choice; unset is null.
     [Fact]
     public void Policies_read_their_values_and_are_null_where_unset()

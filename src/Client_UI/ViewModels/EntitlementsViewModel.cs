@@ -432,7 +432,7 @@ namespace EvteTo.Horizon.Client.UI.ViewModels
             this.iconsReadyToken =
                 eventAggregator.GetEvent<EntitlementIconsReadyEvent>().Subscribe(s =>
                 {
-                    if (s.Uri == this.server.Uri)
+                    if (s.Uri == this.server?.Uri)
                     {
                         foreach (var item in this.EntitlementItems)
                         {

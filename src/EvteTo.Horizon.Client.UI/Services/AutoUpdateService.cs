@@ -14,8 +14,8 @@ namespace EvteTo.Horizon.Client.UI.Services;
 
 // Software updates from the feed that AutoUpdateURL names: a JSON document read over https or from this machine (a path
 // or a file: URI) giving the newest version (the NewVersionInfo members) and its "Installer" (an address relative to
-// the feed's). Download saves the installer in the updates folder under the temporary directory, starts it and quits
-// the client so that it can install.
+// the feed's: https, or a file for a local feed). Download saves the installer in the updates folder under the
+// temporary directory, starts it and quits the client so that it can install.
 public class AutoUpdateService : IAutoUpdateService
 {
     private static readonly string DownloadFolder = Path.Combine(Path.GetTempPath(), "EvteTo Horizon Client Updates");
@@ -125,6 +125,10 @@ public class AutoUpdateService : IAutoUpdateService
             try
             {
                 var source = new Uri(feed, installer ?? throw new IOException("The feed names no installer."));
+                if (source.Scheme != Uri.UriSchemeHttps && !(source.IsFile && feed.IsFile))
+                {
+                    throw new IOException($"The installer {source} is not on https, nor a file named by a local feed.");
+                }
                 var target = Path.Combine(DownloadFolder, Path.GetFileName(source.LocalPath));
                 Directory.CreateDirectory(DownloadFolder);
                 var (input, length) = await OpenAsync(source, cancel.Token);

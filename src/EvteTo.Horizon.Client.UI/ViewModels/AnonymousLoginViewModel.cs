@@ -126,7 +126,7 @@ namespace EvteTo.Horizon.Client.UI.ViewModels
         public void OnNavigatedTo(NavigationContext navigationContext)
         {
             this.screen = navigationContext.Parameters.GetValue<IAuthenticationScreen>(Keys.Screen);
-            this.error = this.screen.Error;
+            this.Error = this.screen.Error;
             var parametricPreference = screen.Server?.ParametricPreference;
             AlwaysUseThisAccount = screen?.Server.ServerPreference.AnonymousPrompt == false;
             RaisePropertyChanged(nameof(ServerUrl));
@@ -137,7 +137,7 @@ namespace EvteTo.Horizon.Client.UI.ViewModels
             this.defaultAccount = screen.GetValue<string>(Keys.AnonymousDefaultAccount);
             this.account = LastAnonymousUser ?? defaultAccount ?? this.accounts.First();
             var unauthenticatedAccount = !string.IsNullOrEmpty(groupPolicies.UnauthenticatedAccessAccount) ? groupPolicies.UnauthenticatedAccessAccount : parametricPreference?.UnauthenticatedAccessAccount;
-            var existedUnauthenticatedAccount = !string.IsNullOrEmpty(unauthenticatedAccount) && accounts.Contains(unauthenticatedAccount);
+            var existedUnauthenticatedAccount = !string.IsNullOrEmpty(unauthenticatedAccount) && accounts.Contains(unauthenticatedAccount, StringComparer.OrdinalIgnoreCase);
             if (existedUnauthenticatedAccount)
             {
                 account = unauthenticatedAccount;
@@ -147,7 +147,7 @@ namespace EvteTo.Horizon.Client.UI.ViewModels
             this.SelectedAccount = anonymousAccounts.FirstOrDefault(item => item.UserName.CompareNoCase(account) == 0) ?? anonymousAccounts.First();
             RaisePropertyChanged(nameof(AnonymousAccounts));
 
-            if (unauthenticatedAccount != null && !accounts.Contains(unauthenticatedAccount))
+            if (!string.IsNullOrEmpty(unauthenticatedAccount) && !existedUnauthenticatedAccount)
             {
                 this.Error = string.Format(Properties.Resources.UnauthenticateddAccountNotFound_Format, unauthenticatedAccount);
             }

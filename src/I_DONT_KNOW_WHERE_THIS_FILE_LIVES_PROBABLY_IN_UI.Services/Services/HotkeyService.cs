@@ -141,6 +141,7 @@ public class HotkeyService : IHotKeyService
     public void UnregisterGrabDesktopHotKey(nint windowPtr)
     {
         PInvoke.UnregisterHotKey((HWND)windowPtr, GRAB_DESKTOP_HOTKEY_ID);
+        HwndSource.FromHwnd(windowPtr)?.RemoveHook(WindowProc);
     }
 
     private nint WindowProc(nint hwnd, int msg, nint wParam, nint lParam, ref bool handled)

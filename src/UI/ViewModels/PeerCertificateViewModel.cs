@@ -71,9 +71,9 @@ namespace EvteTo.Horizon.Client.UI.ViewModels
                 var isValid = screen.Server.ServerPreference.IsValidCertificate;
                 certErrorCode = isValid ? PeerCertificateErrorCode.Untrusted : PeerCertificateErrorCode.Invalid;
             }
-            else if (peerCertificatesErrorCode == PeerCertificateErrorCode.Expired)
+            else if (peerCertificatesErrorCode == PeerCertificateErrorCode.Expired || peerCertificatesErrorCode == PeerCertificateErrorCode.Deprecated)
             {
-                certErrorCode = PeerCertificateErrorCode.Expired;
+                certErrorCode = peerCertificatesErrorCode;
             }
             else
             {

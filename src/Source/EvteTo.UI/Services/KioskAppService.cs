@@ -154,8 +154,10 @@ namespace EvteTo.Horizon.Client.UI.Services
 
       public override void OnServerCertificateError(Events.ServerCertificateErrorEventArgs args)
       {
-         if (args.PeerCertificateErrorCode == PeerCertificateErrorCode.ErrUntrustedSelfSigned ||
-             args.PeerCertificateErrorCode == PeerCertificateErrorCode.ErrCertificateName)
+         // no one is there to trust the certificate: only a client set not to verify certificates passes it.
+         if ((args.PeerCertificateErrorCode == PeerCertificateErrorCode.ErrUntrustedSelfSigned ||
+              args.PeerCertificateErrorCode == PeerCertificateErrorCode.ErrCertificateName) &&
+             (groupPolicies.CertificateVerification ?? preference.CertificateVerification) == CertificateVerifyMode.CertCheckModeNone)
          {
             logger.For().Warn("Self-signed certificate detected in '{ServerURL}'.", args.Url);
             // server is self-signed certificate, proceed ...

@@ -28,17 +28,7 @@ public class NewVersionInfo : INewVersionInfo
         var separators = new[] {'-', '.', ' '};
         var versionItems = $"{BuildVersion}-{BuildNumber}".Split(separators, StringSplitOptions.RemoveEmptyEntries);
         var anotherItems = another.Split(separators, StringSplitOptions.RemoveEmptyEntries);
-        if (versionItems.Length > anotherItems.Length)
-        {
-            return 1;
-        }
-
-        if (versionItems.Length < anotherItems.Length)
-        {
-            return -1;
-        }
-
-        for (int i = 0; i < versionItems.Length; i++)
+        for (int i = 0; i < Math.Min(versionItems.Length, anotherItems.Length); i++)
         {
             if (!long.TryParse(versionItems[i], out var v))
             {
@@ -61,6 +51,6 @@ public class NewVersionInfo : INewVersionInfo
             }
         }
 
-        return 0;
+        return versionItems.Length.CompareTo(anotherItems.Length);
     }
 }

@@ -38,7 +38,7 @@ namespace EvteTo.Horizon.Client.UI.ViewModels.Settings
             {
                this.preference.WebrtcSharingAllowed = value;
 
-               foreach (ISession session in this.server?.Sessions)
+               foreach (ISession session in this.server?.Sessions ?? Enumerable.Empty<ISession>())
                {
                   session.SetWebrtcSharingPerm(this.preference.WebrtcSharingAllowed);
                }

@@ -84,6 +84,7 @@ namespace EvteTo.Horizon.Client.UI.Services
                         }
 
                         serverService.IsBackground = false;
+						isLaunchMinimized = false;
 						OnClientShow();
 
 						if (!regionService.IsActiveView("MainRegion", "AboutView"))
@@ -149,6 +150,7 @@ namespace EvteTo.Horizon.Client.UI.Services
 						}
 
 						serverService.IsBackground = false;
+						isLaunchMinimized = false;
 						OnClientShow();
 
 						serverSettingsViewService.NavigateToPage(

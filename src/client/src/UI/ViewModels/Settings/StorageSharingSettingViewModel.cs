@@ -141,7 +141,7 @@ namespace EvteTo.Horizon.Client.UI.ViewModels.Settings
         }
         private void addSharingFolder()
         {
-            var dlg = new FolderBrowserDialog();
+            using var dlg = new FolderBrowserDialog();
             var result = dlg.ShowDialog();
             if (result != DialogResult.OK)
             {
@@ -267,6 +267,7 @@ namespace EvteTo.Horizon.Client.UI.ViewModels.Settings
             this.logger = logger;
             this.localizer = localizer;
             this.server = server;
+            this.isShareHomeFolder = preference.SharingHomeDirectory;
         }
     }
 

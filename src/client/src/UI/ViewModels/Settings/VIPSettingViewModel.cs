@@ -46,6 +46,11 @@ namespace EvteTo.Horizon.Client.UI.ViewModels.Settings
         {
             get
             {
+                // Clear tells no old items (Reset): the handlers on them are taken off here.
+                foreach (PrinterDeviceInfo printer in this.printerList)
+                {
+                    printer.PropertyChanged -= ChildOnPropertyChanged;
+                }
                 this.printerList.Clear();
                 foreach (var printer in this.printerService.PrinterList)
                 {

@@ -264,6 +264,7 @@ namespace EvteTo.Horizon.Client.UI.ViewModels
             registeredEventTokens.Add(this.eventAggregator.GetEvent<NewVersionNotFoundEvent>().Subscribe(() =>
             {
                 this.AutoUpdateState = AutoUpdateState.NoNewVersion;
+                DisableManualCheckForUpdate = false;
             },
             ThreadOption.UIThread));
 

@@ -44,7 +44,7 @@ namespace EvteTo.Horizon.Client.UI.ViewModels
         /// </summary>
         public bool CanContinue
         {
-            get => this.certErrorCode == PeerCertificateErrorCode.Handshake_CertificateRevoked || this.certErrorCode == PeerCertificateErrorCode.Exchange_ServerUntrustedRoot;
+            get => this.certErrorCode == PeerCertificateErrorCode.Exchange_ServerUntrustedRoot;
         }
 
         public CertificateState ServerTrustState
