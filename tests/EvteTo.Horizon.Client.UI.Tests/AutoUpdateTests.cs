@@ -1,6 +1,7 @@
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Versioning;
 using Microsoft.Extensions.Logging.Abstractions;
 using Prism.Events;
 using EvteTo.Horizon.Client.Contracts;
@@ -115,6 +116,7 @@ public class AutoUpdateTests : IDisposable
         return (window.AutoUpdateState, window.AutoUpdateProgress, quit);
     }
 
+    [UnsupportedOSPlatform("windows")]
     private void PutAnOpenerOnPath()
     {
         File.WriteAllText(Path.Combine(dir, "xdg-open"), "#!/bin/sh\nexit 0\n");
