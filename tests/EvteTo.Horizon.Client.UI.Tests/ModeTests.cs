@@ -6,7 +6,6 @@ using EvteTo.Horizon.Client.Contracts;
 using EvteTo.Horizon.Client.Events;
 using EvteTo.Horizon.Client.Infra;
 using EvteTo.Horizon.Client.Models;
-using EvteTo.Horizon.Client.SDK;
 using EvteTo.Horizon.Client.UI.Services;
 using Xunit;
 
@@ -56,12 +55,6 @@ public class ModeTests : SdkTests
         new ParametricLauncher(null, this.service, events).Request(ParametricLauncher.Parse(commandLine.Split(' ')));
 
         return (ExitCode?)Field(typeof(BaseApplicationService), "exitCode").GetValue(service);
-    }
-
-    public override void Dispose()
-    {
-        HorizonClient.Current().CertificateMode = CertificateCheckMode.WarnUntrusted;
-        base.Dispose();
     }
 
     // J32: the self-signed certificate is passed only by a client set not to verify certificates (else it quits), the

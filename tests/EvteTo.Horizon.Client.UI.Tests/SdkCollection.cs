@@ -33,7 +33,12 @@ public abstract class SdkTests : IDisposable
         service = new ServerService(NullLogger.Instance, events, preference, policies);
     }
 
-    public virtual void Dispose() => Directory.Delete(dir, true);
+    // The certificate mode a test set stays with the process-wide SDK: it goes back to the default.
+    public void Dispose()
+    {
+        HorizonClient.Current().CertificateMode = CertificateCheckMode.WarnUntrusted;
+        Directory.Delete(dir, true);
+    }
 
     protected void Watch<TEvent, T>() where TEvent : PubSubEvent<T>, new() =>
         events.GetEvent<TEvent>().Subscribe(payload => seen.Add((typeof(TEvent).Name.Replace("Event", ""), payload!)));

@@ -32,12 +32,6 @@ public class SignInTests : SdkTests
         Watch<ServerDisconnectRequestEvent, ServerDisconnectRequestEventArgs>(); Watch<ServerReAuthCanceledEvent, IServer>();
     }
 
-    public override void Dispose()
-    {
-        HorizonClient.Current().CertificateMode = CertificateCheckMode.WarnUntrusted;
-        base.Dispose();
-    }
-
     private static NavigationContext Nav(params (string Key, object Value)[] parameters)
     {
         var p = new NavigationParameters();
