@@ -13,7 +13,7 @@ using Xunit;
 
 namespace EvteTo.Horizon.Client.UI.Tests;
 
-// J31: the update feed (Data/update/feed.json, version 8.14.0-24120101) read by AutoUpdateService as the program starts it
+// The update feed (Data/update/feed.json, version 8.14.0-24120101) read by AutoUpdateService as the program starts it
 // (Startup(AutoUpdateURL)), seen by the update window's and the entitlement list's view models. PATH is emptied (hence
 // the collection): on Linux the installer stand-in, not executable, could only be started by a desktop opener (xdg-open).
 [Collection("Sdk")]

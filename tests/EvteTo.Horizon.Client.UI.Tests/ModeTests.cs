@@ -11,7 +11,7 @@ using Xunit;
 
 namespace EvteTo.Horizon.Client.UI.Tests;
 
-// Kiosk (J32), non-interactive and app-management (J33) modes: the command line parsed as the start parses it, handed
+// Kiosk, non-interactive and app-management modes: the command line parsed as the start parses it, handed
 // on to the server service as the launcher does once the start is done, and the mode service's handlers subscribed as
 // MainApplication.SubscribeEvents does, against the SDK stand-in (Data/kiosk.json), ending in the service's exit code
 // and ClientQuitEvent. The services take IApplication (WPF) in their constructor and show or hide the window in
@@ -57,7 +57,7 @@ public class ModeTests : SdkTests
         return (ExitCode?)Field(typeof(BaseApplicationService), "exitCode").GetValue(service);
     }
 
-    // J32: the self-signed certificate is passed only by a client set not to verify certificates (else it quits), the
+    // The self-signed certificate is passed only by a client set not to verify certificates (else it quits), the
     // disclaimer accepted, the command line's account submitted and the first entitlement launched; a wrong password
     // (the screen asked again with the error) quits instead of looping; an unauthenticated-access server is signed in by
     // the broker with the command line's account, and quits when the server refuses it; a locked account ends the
@@ -77,7 +77,7 @@ public class ModeTests : SdkTests
         Assert.Equal((exit, exit is not null, launched), (code, quit, session?.EntitlementId));
     }
 
-    // J33, non-interactive: signs in and launches what the command line names, else quits with the reason's exit code
+    // Non-interactive: signs in and launches what the command line names, else quits with the reason's exit code
     // (a desktop open with another protocol cannot be logged off without a prompt: LaunchFailed).
     [Theory]
     [InlineData("apps.example.test", "Apps#1", "Editor", null, "app-editor")]
@@ -94,7 +94,7 @@ public class ModeTests : SdkTests
         Assert.Equal((exit, exit is not null, launched), (code, quit, session?.EntitlementId));
     }
 
-    // J33, non-interactive: an unauthenticated-access server is signed in with the command line's account; a locked
+    // Non-interactive: an unauthenticated-access server is signed in with the command line's account; a locked
     // account quits with the exit code of the server error.
     [Theory]
     [InlineData("guest.example.test -unauthenticatedAccessAccount guest-2 -desktopName desktop-guest", null, "desktop-guest")]
@@ -106,7 +106,7 @@ public class ModeTests : SdkTests
         Assert.Equal((exit, exit is not null, launched), (code, quit, session?.EntitlementId));
     }
 
-    // J33, app management: signs in, installs the server's shortcuts (the Start menu folder of Server.UserConfirmedShortcutsInstall)
+    // App management: signs in, installs the server's shortcuts (the Start menu folder of Server.UserConfirmedShortcutsInstall)
     // and quits with no error, launching nothing.
     [Fact]
     public void App_management_installs_the_shortcuts_and_quits()

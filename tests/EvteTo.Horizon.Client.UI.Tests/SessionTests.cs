@@ -20,7 +20,7 @@ using Xunit;
 
 namespace EvteTo.Horizon.Client.UI.Tests;
 
-// Entitlements and sessions (J21-J23, J25-J27): a first-commit view model or service -> Server/ServerService -> the
+// Entitlements and sessions: a view model or service -> Server/ServerService -> the
 // SDK stand-in (Data/sessions.json) -> the event the next screen reacts to.
 [Collection("Sdk")]
 public class SessionTests : SdkTests
@@ -78,7 +78,7 @@ public class SessionTests : SdkTests
     }
 
     [Fact]
-    public void J21_entitlement_list_shows_the_servers_items_offers_to_reopen_applications_and_refreshes()
+    public void Entitlement_list_shows_the_servers_items_offers_to_reopen_applications_and_refreshes()
     {
         Elsewhere().Launch("app", null);
         var vm = new EntitlementsViewModel(null, service, null, events, null, preference, policies, NullLogger.Instance, null, null, null, null);
@@ -99,7 +99,7 @@ public class SessionTests : SdkTests
 
     // The list visited with no server: a server's icons ready afterwards are not its business.
     [Fact]
-    public void J21_entitlement_list_without_a_server_lets_a_server_s_icons_pass()
+    public void Entitlement_list_without_a_server_lets_a_server_s_icons_pass()
     {
         var vm = new EntitlementsViewModel(null, service, null, events, null, preference, policies, NullLogger.Instance, null, null, null, null);
         vm.OnNavigatedTo(new NavigationContext(null, null, new NavigationParameters()));
@@ -134,7 +134,7 @@ public class SessionTests : SdkTests
     }
 
     [Fact]
-    public void J22_launch_uses_the_protocol_and_layout_chosen_in_the_items_menu()
+    public void Launch_uses_the_protocol_and_layout_chosen_in_the_items_menu()
     {
         var item = Item("desk");
         item.SetProtocolCommand.Execute(RemoteProtocol.RDP);
@@ -180,7 +180,7 @@ public class SessionTests : SdkTests
 
     // The item's Reset asks for confirmation (MainAppService, WPF); confirmed, it calls the server as MainAppService does.
     [Fact]
-    public void J23_reset_from_the_items_menu_ends_the_desktop_session()
+    public void Reset_from_the_items_menu_ends_the_desktop_session()
     {
         events.GetEvent<ResetDesktopRequestEvent>().Subscribe(args => args.Server.ResetDesktop(args.EntitlementId));
         var item = Item("desk");
@@ -216,7 +216,7 @@ public class SessionTests : SdkTests
     // Idle timeout: the applications are disconnected; Reconnect signs in again and reopens them. The desktops stay open,
     // the one the server logs off after disconnection too.
     [Fact]
-    public void J25_idle_timeout_then_reconnect_gets_the_applications_back()
+    public void Idle_timeout_then_reconnect_gets_the_applications_back()
     {
         Item("app").LaunchCommand.Execute();
         Item("desk").LaunchCommand.Execute();
@@ -239,7 +239,7 @@ public class SessionTests : SdkTests
 
     // The countdowns wait while a re-authentication is pending; cancelled, its timer still runs and the broker timeout comes.
     [Fact]
-    public void J25_the_countdowns_go_on_after_a_cancelled_reauthentication()
+    public void The_countdowns_go_on_after_a_cancelled_reauthentication()
     {
         var timer = typeof(Server).GetField("timeoutTimer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!;
         new ReconnectConfirmViewModel(server).ReconnectToServer.Execute(null);
@@ -270,7 +270,7 @@ public class SessionTests : SdkTests
     // A re-authentication whose new connection cannot be made leaves the signed-in one as it was: cancelled, the client
     // is back on it.
     [Fact]
-    public void J25_a_reauthentication_that_cannot_connect_keeps_the_signed_in_connection()
+    public void A_reauthentication_that_cannot_connect_keeps_the_signed_in_connection()
     {
         Environment.SetEnvironmentVariable("HORIZON_SDK_DATA", Path.Combine(dir, "no-servers.json"));
         HorizonClient.Current().Reload();
@@ -300,7 +300,7 @@ public class SessionTests : SdkTests
     // Shortcuts are offered after signing in until refused; the plug-in list is ready after ServerLoggedInEvent (on which
     // MainAppService starts FileInstallationService, a WPF-bound class: its wait is checked by the order of the events).
     [Fact]
-    public void J26_shortcuts_are_offered_until_refused_and_the_plug_in_list_comes_after_login()
+    public void Shortcuts_are_offered_until_refused_and_the_plug_in_list_comes_after_login()
     {
         events.GetEvent<FileInstallInfoAllReadyEvent>().Subscribe(_ => seen.Add(("FileInstallInfoAllReady", null)));
         Assert.Contains("ShortcutsInstallConfirm", Names);
@@ -320,7 +320,7 @@ public class SessionTests : SdkTests
     // desktop hot keys of each desktop session once (HotkeyService reads WPF key codes: a recording one stands in). A
     // hooked key pressed in a desktop reaches the service; the grab hot key brings back the desktop launched last.
     [Fact]
-    public void J27_each_desktop_hooks_the_hot_keys_once_and_they_reach_the_hot_key_service()
+    public void Each_desktop_hooks_the_hot_keys_once_and_they_reach_the_hot_key_service()
     {
         var hotKeys = new HotKeys();
         var container = new UnityContainerExtension();
@@ -343,7 +343,7 @@ public class SessionTests : SdkTests
         Assert.Equal((true, true, false), (Remote("lab").Foreground, Remote("lab").Grabbed, Remote("lab").Minimized));
     }
 
-    // J2/J21: a URI handed on to the logged-in client: "browse" selects the desktop it names in the list, else it launches.
+    // A URI handed on to the logged-in client: "browse" selects the desktop it names in the list, else it launches.
     [Theory]
     [InlineData("?action=browse", "EntitlementBrowse")]
     [InlineData("", "SessionConnected")]
@@ -359,7 +359,7 @@ public class SessionTests : SdkTests
 
     // "Not now" on the resumption prompt holds on later visits of the list, until the next sign-in.
     [Fact]
-    public void J21_not_now_on_the_resumption_prompt_holds_until_the_next_sign_in()
+    public void Not_now_on_the_resumption_prompt_holds_until_the_next_sign_in()
     {
         Elsewhere().Launch("app", null);
         var vm = new EntitlementsViewModel(null, service, null, events, null, preference, policies, NullLogger.Instance, null,
@@ -379,7 +379,7 @@ public class SessionTests : SdkTests
     // A desktop without a protocol of its own launches with the one its menu checks (the application page's choice is
     // not it), with the saved resolution, DPI and monitors.
     [Fact]
-    public void J22_launch_uses_the_protocol_the_menu_shows_and_the_saved_display_settings()
+    public void Launch_uses_the_protocol_the_menu_shows_and_the_saved_display_settings()
     {
         server.GlobalPreferredProtocol = RemoteProtocol.RDP;
         var saved = server.ServerPreference.GetDesktop("desk");
@@ -397,7 +397,7 @@ public class SessionTests : SdkTests
     // The logged-out screen after a broker timeout (MainAppService, WPF) calls ServerService.LoggedOut: it logs out as a
     // log-out does, ServerLoggingOutEvent first (on which MainAppService stops FileInstallationService).
     [Fact]
-    public void J25_a_broker_timeout_logs_out_as_a_log_out_does()
+    public void A_broker_timeout_logs_out_as_a_log_out_does()
     {
         Watch<ServerLoggingOutEvent, IServer>(); Watch<ServerLoggedOutEvent, IServer>();
         server.CheckTimeouts(loginTime.AddMinutes(61));
@@ -412,7 +412,7 @@ public class SessionTests : SdkTests
     // The plug-in files come from the server; the list is ready after the posted login handlers (as on the UI thread,
     // where MainAppService starts FileInstallationService in one), and installing brings the files up to date.
     [Fact]
-    public void J26_plug_in_files_are_ready_after_the_login_handlers_and_installing_brings_them_up_to_date()
+    public void Plug_in_files_are_ready_after_the_login_handlers_and_installing_brings_them_up_to_date()
     {
         server.Disconnect(false);
         var ui = new UiQueue();
@@ -439,7 +439,7 @@ public class SessionTests : SdkTests
     // The desktop and application pages' changes reach the open sessions (the SDK's remote displays), and the USB page
     // lists the open application session.
     [Fact]
-    public void J28_what_the_settings_pages_change_reaches_the_open_sessions()
+    public void What_the_settings_pages_change_reaches_the_open_sessions()
     {
         Item("desk").LaunchCommand.Execute();
         Item("app").LaunchCommand.Execute();
@@ -467,7 +467,7 @@ public class SessionTests : SdkTests
     // the file association switch registers the application's file types through the SDK, and removes them; signed out,
     // it keeps the choice only.
     [Fact]
-    public void J28_multi_launch_icons_and_file_associations_come_from_the_server()
+    public void Multi_launch_icons_and_file_associations_come_from_the_server()
     {
         var item = Assert.IsType<MultiLaunchItemViewModel>(Assert.Single(new MultiLaunchSettingViewModel(null, null, server, preference, server.ServerPreference).MultiLaunchEntitlements));
         Assert.True(File.Exists(item.Image));
@@ -488,7 +488,7 @@ public class SessionTests : SdkTests
 
     // The applications page of a server that offers no application protocol opens with none chosen.
     [Fact]
-    public void J28_application_settings_of_a_server_with_no_application_protocol_choose_none()
+    public void Application_settings_of_a_server_with_no_application_protocol_choose_none()
     {
         var other = service.Resolve(new Uri("https://elsewhere.example.test/"));
 
@@ -497,7 +497,7 @@ public class SessionTests : SdkTests
 
     // "Connect at start" on a desktop's page is saved, and that desktop is launched after the next sign-in.
     [Fact]
-    public void J28_a_desktop_set_to_connect_at_start_is_launched_after_signing_in()
+    public void A_desktop_set_to_connect_at_start_is_launched_after_signing_in()
     {
         var localizer = new SettingsTests.Localizer();
         new DesktopSettingViewModel(server.LookupEntitlement("lab"), null, server.ServerPreference.GetDesktop("lab"), null, localizer, events,
@@ -515,7 +515,7 @@ public class SessionTests : SdkTests
     [Theory]
     [InlineData("lab", nameof(Resources.ServerLogOffConfirmWithSessionToForceLogoff_Text))]
     [InlineData("desk", nameof(Resources.ServerLogOffConfirmWithSessionConnected_Text))]
-    public void J24_the_log_out_text_names_sessions_the_server_logs_off(string open, string text)
+    public void The_log_out_text_names_sessions_the_server_logs_off(string open, string text)
     {
         Item(open).LaunchCommand.Execute();
 
@@ -524,7 +524,7 @@ public class SessionTests : SdkTests
 
     // Logging out, the server logs off those sessions; the others stay open.
     [Fact]
-    public void J24_logging_out_the_server_logs_off_the_sessions_it_logs_off_after_disconnection()
+    public void Logging_out_the_server_logs_off_the_sessions_it_logs_off_after_disconnection()
     {
         Item("lab").LaunchCommand.Execute();
         Item("desk").LaunchCommand.Execute();

@@ -21,7 +21,7 @@ using Xunit;
 
 namespace EvteTo.Horizon.Client.UI.Tests;
 
-// Server settings (J28) and client settings (J29), through ServerSettingsViewService, the settings view models and the
+// Server settings and client settings, through ServerSettingsViewService, the settings view models and the
 // preference file; the server is a stand-in answering the members the pages read.
 [Collection("Sdk")]
 public class SettingsTests : IDisposable
@@ -179,7 +179,7 @@ public class SettingsTests : IDisposable
         Assert.Equal((!blastLast, blastLast), (new Preference(dir).BlastAllowBlastCodec, new Preference(dir).BlastAllowH264));
     }
 
-    // J29: what the client settings saved reaches the SDK when the client starts (policy over preference).
+    // What the client settings saved reaches the SDK when the client starts (policy over preference).
     [Fact]
     public void Saved_blast_proxy_and_protocol_certificate_settings_reach_the_sdk_at_start()
     {
@@ -192,7 +192,7 @@ public class SettingsTests : IDisposable
                      (sdk.AllowClientH264, sdk.AllowClientH264YUV444, sdk.BlastAllowProxy, sdk.ProtocolCertificateMode));
     }
 
-    // Webcams, microphones (J28) and the video codecs the Blast page offers come from the machine (the SDK's devices).
+    // Webcams, microphones and the video codecs the Blast page offers come from the machine (the SDK's devices).
     [Fact]
     public void Webcam_and_microphone_listed_by_the_sdk_and_chosen_on_their_page_are_chosen_after_a_restart()
     {

@@ -17,7 +17,7 @@ using Xunit;
 
 namespace EvteTo.Horizon.Client.UI.Tests;
 
-// Servers, connecting and signing in (J7-J20, J24): a first-commit view model's command -> ServerService/Server ->
+// Servers, connecting and signing in: a view model's command -> ServerService/Server ->
 // the SDK stand-in (Data/servers.json) -> the event the next screen reacts to.
 [Collection("Sdk")]
 public class SignInTests : SdkTests
@@ -56,7 +56,7 @@ public class SignInTests : SdkTests
     }
 
     [Fact]
-    public void J7_server_list_connects_deletes_marks_auto_connect_and_forgets_the_account()
+    public void Server_list_connects_deletes_marks_auto_connect_and_forgets_the_account()
     {
         var server = service.Resolve(new Uri("https://pwd.example.test/"));
         server.ServerPreference.AnonymousPrompt = false;
@@ -80,7 +80,7 @@ public class SignInTests : SdkTests
     }
 
     [Fact]
-    public void J8_new_server_connects_to_the_address_entered_or_cancels_back_to_the_list()
+    public void New_server_connects_to_the_address_entered_or_cancels_back_to_the_list()
     {
         var vm = new NewServerViewModel(service, events);
         var cancelled = 0;
@@ -98,7 +98,7 @@ public class SignInTests : SdkTests
     }
 
     [Fact]
-    public void J10_connecting_cancel_and_a_general_error_while_connecting()
+    public void Connecting_cancel_and_a_general_error_while_connecting()
     {
         var server = Connect("pwd.example.test").Server;
         var vm = new ConnectingViewModel(events, service);
@@ -131,7 +131,7 @@ public class SignInTests : SdkTests
     [Theory]
     [InlineData(CertificateVerifyMode.CertCheckModeWarn, "ServerAuthenticate")]
     [InlineData(CertificateVerifyMode.CertCheckModeNever, "ServerConnetionFailed")]
-    public void J11_certificate_error_continued_goes_on_unless_the_mode_never_connects_to_untrusted_servers(CertificateVerifyMode mode, string next)
+    public void Certificate_error_continued_goes_on_unless_the_mode_never_connects_to_untrusted_servers(CertificateVerifyMode mode, string next)
     {
         preference.CertificateVerification = mode;
         service.Startup();
@@ -149,7 +149,7 @@ public class SignInTests : SdkTests
     [Theory]
     [InlineData("anon.example.test", true)]
     [InlineData("revoked.example.test", false)]
-    public void J11_certificate_error_refused_returns_to_the_list(string host, bool canContinue)
+    public void Certificate_error_refused_returns_to_the_list(string host, bool canContinue)
     {
         service.RequestConnect(new ServerConnectRequest(service.Resolve(new Uri($"https://{host}/")), service));
         var vm = new CertificateErrorViewModel(null, NullLogger.Instance);
@@ -163,7 +163,7 @@ public class SignInTests : SdkTests
     }
 
     [Fact]
-    public void J12_disclaimer_accepted_goes_to_the_next_screen()
+    public void Disclaimer_accepted_goes_to_the_next_screen()
     {
         var vm = new DisclaimerViewModel(null, events);
         vm.OnNavigatedTo(Nav(("screen", Connect("pwd.example.test"))));
@@ -186,7 +186,7 @@ public class SignInTests : SdkTests
     }
 
     [Fact]
-    public void J13_windows_password_then_the_password_change_logs_in()
+    public void Windows_password_then_the_password_change_logs_in()
     {
         var server = Connect("pwd.example.test").Server;
         server.ContinueAuthentication();
@@ -234,7 +234,7 @@ public class SignInTests : SdkTests
     }
 
     [Fact]
-    public void J14_anonymous_login_with_the_chosen_account()
+    public void Anonymous_login_with_the_chosen_account()
     {
         preference.CertificateVerification = CertificateVerifyMode.CertCheckModeNone;
         service.Startup();
@@ -253,7 +253,7 @@ public class SignInTests : SdkTests
     }
 
     [Fact]
-    public void J15_securid_passcode_then_the_next_tokencode_logs_in()
+    public void Securid_passcode_then_the_next_tokencode_logs_in()
     {
         var vm = new SecurIdPasscodeAuthViewModel(events, policies, null);
         vm.OnNavigatedTo(Nav(("screen", Connect("rsa.example.test"))));
@@ -272,7 +272,7 @@ public class SignInTests : SdkTests
     }
 
     [Fact]
-    public void J15_securid_new_pin_then_wait_logs_in()
+    public void Securid_new_pin_then_wait_logs_in()
     {
         var server = Connect("rsa.example.test").Server;
         server.SubmitSecurIdPasscode("dave", Secret("111111"));
@@ -291,11 +291,11 @@ public class SignInTests : SdkTests
         AssertLoggedIn(server, "dave");
     }
 
-    // J16 with the command line's refresh token: the SDK names its holder on the OAuth screen, so the screen continues by
+    // With the command line's refresh token: the SDK names its holder on the OAuth screen, so the screen continues by
     // itself. OAuthCodeViewModel takes IApplication (WPF types): it is made without its constructor. Its Login opens the
     // browser (AuthenticationEndpointService): not run here.
     [Fact]
-    public void J16_oauth_code_continues_by_itself_with_the_refresh_token_of_the_command_line()
+    public void Oauth_code_continues_by_itself_with_the_refresh_token_of_the_command_line()
     {
         new ParametricLauncher(null, service, events).Request(ParametricLauncher.Parse(["-serverURL", "oauth.example.test", "-userName", "frank", "-refreshToken", "refresh-1"]));
         var screen = Last<IAuthenticationScreen>();
@@ -316,12 +316,12 @@ public class SignInTests : SdkTests
         return ((Server)server).OAuthState!;
     }
 
-    // J2, J3, J16: the browser's return to the client's URI starts the client again; that later start hands it to the
+    // The browser's return to the client's URI starts the client again; that later start hands it to the
     // running client over the pipe, whose launcher gives the code to the server waiting if it answers its request.
     [Theory]
     [InlineData(true, true)]
     [InlineData(false, false)]
-    public async Task J16_the_oauth_answer_of_a_later_start_signs_in_the_running_client(bool ownRequest, bool loggedIn)
+    public async Task The_oauth_answer_of_a_later_start_signs_in_the_running_client(bool ownRequest, bool loggedIn)
     {
         var server = (Server)Connect("oauth.example.test").Server;
         var state = ownRequest ? OAuthRequest(server) : "select_account";
@@ -341,9 +341,9 @@ public class SignInTests : SdkTests
         Assert.Equal(loggedIn, server.IsLoggedIn);
     }
 
-    // J16: an OAuth answer that no OAuth screen waits for (again once signed in, or for a server not connected) changes nothing.
+    // An OAuth answer that no OAuth screen waits for (again once signed in, or for a server not connected) changes nothing.
     [Fact]
-    public void J16_an_oauth_answer_no_screen_waits_for_changes_nothing()
+    public void An_oauth_answer_no_screen_waits_for_changes_nothing()
     {
         var launcher = new ParametricLauncher(null, service, events);
         var server = Connect("oauth.example.test").Server;
@@ -359,7 +359,7 @@ public class SignInTests : SdkTests
     }
 
     [Fact]
-    public void J17_J18_peer_certificate_continued_then_the_smart_card_pin_logs_in_until_the_card_is_removed()
+    public void Peer_certificate_continued_then_the_smart_card_pin_logs_in_until_the_card_is_removed()
     {
         Watch<SmartCardRemovedEvent, IServer>();
         var screen = Connect("card.example.test");
@@ -382,9 +382,9 @@ public class SignInTests : SdkTests
         Assert.Equal(["SmartCardRemoved"], Names);
     }
 
-    // J17: a deprecated peer certificate shows its warning.
+    // A deprecated peer certificate shows its warning.
     [Fact]
-    public void J17_a_deprecated_peer_certificate_shows_its_warning()
+    public void A_deprecated_peer_certificate_shows_its_warning()
     {
         var values = new Dictionary<string, object?> { ["@peerCertificatesErrorCode"] = PeerCertificateErrorCode.Deprecated };
         var peer = new PeerCertificateViewModel(null);
@@ -394,10 +394,10 @@ public class SignInTests : SdkTests
         Assert.True(peer.ErrorTextVisible);
     }
 
-    // J19: the OAuth answer for a locked account ends the sign-in; the authenticating screen's hook takes the error over
+    // The OAuth answer for a locked account ends the sign-in; the authenticating screen's hook takes the error over
     // (MainApplication.OnServerError runs the hooks first).
     [Fact]
-    public void J19_a_locked_account_goes_from_authenticating_to_authentication_failed_whose_cancel_returns_to_the_list()
+    public void A_locked_account_goes_from_authenticating_to_authentication_failed_whose_cancel_returns_to_the_list()
     {
         var server = (Server)Connect("oauth.example.test").Server;
         var state = OAuthRequest(server);
@@ -416,7 +416,7 @@ public class SignInTests : SdkTests
     }
 
     [Fact]
-    public void J20_a_client_not_in_compliance_is_told_why_and_cancel_returns_to_the_list()
+    public void A_client_not_in_compliance_is_told_why_and_cancel_returns_to_the_list()
     {
         Watch<NotInComplianceErrorEvent, NotInComplianceErrorEventArgs>();
         Connect("posture.example.test").Server.SubmitWindowsPassword("hal", Secret("Hal#1"), null);
@@ -452,7 +452,7 @@ public class SignInTests : SdkTests
     }
 
     [Fact]
-    public void J24_log_out_asks_then_logs_out()
+    public void Log_out_asks_then_logs_out()
     {
         var server = LogIn();
 
@@ -464,10 +464,10 @@ public class SignInTests : SdkTests
         Assert.Null(service.Current);
     }
 
-    // J18, J25: Reconnect after the idle timeout signs in again as a re-authentication; cancelling it goes back to the
+    // Reconnect after the idle timeout signs in again as a re-authentication; cancelling it goes back to the
     // signed-in connection, so the list still refreshes.
     [Fact]
-    public void J25_a_cancelled_reauthentication_keeps_the_list_working()
+    public void A_cancelled_reauthentication_keeps_the_list_working()
     {
         var server = LogIn();
         new ReconnectConfirmViewModel(server).ReconnectToServer.Execute(null);
@@ -481,7 +481,7 @@ public class SignInTests : SdkTests
         Assert.True(Last<IAuthenticationScreen>().IsReAuthentication && server.IsLoggedIn);
     }
 
-    // J24: connecting elsewhere while logged in waits for the log-out unless declined; the UI (MainApplication posts
+    // Connecting elsewhere while logged in waits for the log-out unless declined; the UI (MainApplication posts
     // each event to it) shows the server list, then the new server's first screen.
     [Theory]
     [InlineData(false, "rsa.example.test", "SecurIdPasscode")]

@@ -15,7 +15,7 @@ using Xunit;
 
 namespace EvteTo.Horizon.Client.UI.Tests;
 
-// The start (J1), command line and URI (J2), single instance (J3), logging (J5), auto-connect (J9) and the
+// The start, command line and URI, single instance, logging, auto-connect and the
 // preferences and policies under them.
 [Collection("Sdk")]
 public class StartupTests : IDisposable
@@ -36,7 +36,7 @@ public class StartupTests : IDisposable
         public IEnumerable<object> ActiveViews => Shown;
     }
 
-    // J1: RegisterTypes asks for the server list; MainWindow.OnLoaded asks again once its region exists. With arguments
+    // RegisterTypes asks for the server list; MainWindow.OnLoaded asks again once its region exists. With arguments
     // the window comes later, and a screen the mode asked for meanwhile wins.
     [Theory]
     [InlineData(true, null, "ServersView")]
@@ -57,7 +57,7 @@ public class StartupTests : IDisposable
         Assert.Equal([shown], region.Shown);
     }
 
-    // J2: what MainApplication.ProcessCommandLine reads, from a command line and from a URI.
+    // What MainApplication.ProcessCommandLine reads, from a command line and from a URI.
     [Fact]
     public void Command_line_and_uri_set_the_start_flags_and_the_request()
     {
@@ -88,7 +88,7 @@ public class StartupTests : IDisposable
         Assert.Contains(named, result.Error);
     }
 
-    // J2, a later launch handed on: the launcher connects through the server service; the sign-in screen the SDK
+    // A later launch handed on: the launcher connects through the server service; the sign-in screen the SDK
     // stand-in asks for carries the URI's user.
     [Fact]
     public void A_handed_on_uri_connects_and_signs_in_with_its_user()
@@ -107,7 +107,7 @@ public class StartupTests : IDisposable
         Assert.Equal(("WindowsPassword", "alice"), (screen?.Name, screen?.Server.ParametricPreference?.UserName));
     }
 
-    // J3: the named mutex tells a second instance apart; the first one's Dispose frees it.
+    // The named mutex tells a second instance apart; the first one's Dispose frees it.
     [Fact]
     public void A_second_instance_is_not_the_first_until_the_first_is_disposed()
     {
@@ -122,7 +122,7 @@ public class StartupTests : IDisposable
         Assert.True(third.IsFirst);
     }
 
-    // J5: the file honours the level; the retention policy keeps the current file and the newest ones, dropping the
+    // The file honours the level; the retention policy keeps the current file and the newest ones, dropping the
     // oldest and those past the days kept; the backup copies the file.
     [Fact]
     public void Logging_writes_by_level_keeps_the_newest_files_and_backs_up()
@@ -193,7 +193,7 @@ public class StartupTests : IDisposable
                       policies.MaxDaysKept, policies.NonInteractiveEnabled, policies.ServerURL));
     }
 
-    // J9: the policy ServerURL becomes the https address of the server the saved list already holds.
+    // The policy ServerURL becomes the https address of the server the saved list already holds.
     [Theory]
     [InlineData("horizon.example.test", "https://horizon.example.test/")]
     [InlineData("HORIZON.example.test:443", "https://horizon.example.test/")]
