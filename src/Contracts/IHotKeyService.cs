@@ -1,6 +1,5 @@
 namespace EvteTo.Horizon.Client.Contracts;
 
-// Declared in Contracts (not UI.Contracts): HotkeyService.cs and MainAppService.cs both import only this one.
 public interface IHotKeyService
 {
     void RegisterDesktopHotKeys(ISession session);

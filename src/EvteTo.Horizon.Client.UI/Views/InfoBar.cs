@@ -3,7 +3,6 @@ using System.Windows.Controls;
 using System.Windows.Interop;
 using static EvteTo.Horizon.Client.Controls.Extensions.NativeMethods;
 
-// In EvteTo.Horizon.Client.UI.Views because InfoBarService (its only user) imports no other namespace that could hold it.
 namespace EvteTo.Horizon.Client.UI.Views;
 
 public enum InfoBarLocation
