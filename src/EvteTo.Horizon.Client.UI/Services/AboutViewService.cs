@@ -18,8 +18,7 @@ namespace EvteTo.Horizon.Client.UI.Services
 
         public IDialogWindowEx ShowDialog()
         {
-            var dialog = dialogService.ShowModaless("AboutView");
-            return dialog;
+            return dialogService.ShowModaless("AboutView");
         }
 
         public void NavigateToPage()

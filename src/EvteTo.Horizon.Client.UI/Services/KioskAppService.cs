@@ -94,11 +94,11 @@ namespace EvteTo.Horizon.Client.UI.Services
          if (!string.IsNullOrEmpty(errorMessage) && !string.IsNullOrEmpty(errorTitle))
          {
             logger.For().Error("Client is about to quit due to\r\n{title}\r\n{error}", errorTitle, errorMessage);
-            var result = new ContentDialogContextView()
+            var context = new ContentDialogContextView()
             {
                DataContext = new ContentDialogContextViewModel(groupPolicies, errorMessage)
             };
-            var dialog = contentDialogService.CreateReadableContentDialog(errorTitle, result);
+            var dialog = contentDialogService.CreateReadableContentDialog(errorTitle, context);
             dialog.PrimaryButtonText = Resources.OK_Text;
             dialog.DefaultButton = ContentDialogButton.Primary;
 

@@ -290,11 +290,11 @@ namespace EvteTo.Horizon.Client.UI.ViewModels.Settings
 
         private void OnSelectedScreenChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            if (monitorService.IsValidateMonitors(selectedScreens?.Select(s => s.Index).ToList(), out string? text))
+            if (monitorService.IsValidateMonitors(selectedScreens?.Select(s => s.Index).ToList(), out string? errorMessage))
             {
                 preference.AppSelectedMonitors = selectedScreens?.Select(m => m.Index).ToList();
             }
-            MonitorSelectionErrorMessage = text;
+            MonitorSelectionErrorMessage = errorMessage;
         }
 
         private void OnSystemDisplaySettingsChanged(object? sender, EventArgs e)

@@ -302,8 +302,8 @@ namespace EvteTo.Horizon.Client.UI.ViewModels.Settings
                     return false;
                 }
 
-                var isSupport = server?.LookupSession(entitlement.Id);
-                return (isSupport != null) && isSupport.IsRelativeMouseSupported;
+                var currentSession = server?.LookupSession(entitlement.Id);
+                return (currentSession != null) && currentSession.IsRelativeMouseSupported;
             }
         }
 

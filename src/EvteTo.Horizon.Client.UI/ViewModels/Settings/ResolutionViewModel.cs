@@ -43,8 +43,8 @@ namespace EvteTo.Horizon.Client.UI.ViewModels.Settings
 		public override string ToString()
 		{
 			if (Width == 0 || Height == 0)
-				return (string)localizer["Resolution.Automatic"];
-			return string.Format((string)localizer["Resolution.Format"], Width, Height);
+				return localizer["Resolution.Automatic"];
+			return string.Format(localizer["Resolution.Format"], Width, Height);
 		}
 	}
 }
